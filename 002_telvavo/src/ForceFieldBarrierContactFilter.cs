@@ -1,0 +1,51 @@
+using Microsoft.Xna.Framework;
+using GLuaScript;
+using Box2D.XNA;
+using ProjectMercury;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Storage;
+using Microsoft.Xna.Framework.Media;
+using Microsoft.Xna.Framework.Audio;
+using velralix;
+using telvavo;
+using swg12Shared;
+
+namespace telvavo
+{ 
+  /// <summary>
+  /// Contact filter installed only when a level holds a SHIELD ball, letting launched balls pass
+  /// through a shield of their own colour.
+  /// </summary>
+  public class ForceFieldBarrierContactFilter:DefaultContactFilter
+  {
+    public override bool ShouldCollide(Fixture fixtureA, Fixture fixtureB)
+    {
+      if (base.ShouldCollide(fixtureA, fixtureB))
+      {
+        object ua = fixtureA.GetBody().GetUserData();
+        object ub = fixtureB.GetBody().GetUserData();
+        Ball ball1 = null;
+        Ball ball2 = null;
+        if (ua is Ball)
+          ball1 = (Ball)ua;
+        if (ub is Ball)
+          ball2 = (Ball)ub;
+        // Only ball-to-ball pairs get the colour test; every other pair keeps the base result.
+        if (ball1 != null && ball2 != null)
+      {
+          // A launched ball collides with a shield only when the colours differ; same-colour balls
+          // pass through.
+          if ((ball1.Shape == EBallShape.SHIELD && ball2.ObjectType == EObjectType.LAUNCH)||
+            (ball2.Shape == EBallShape.SHIELD && ball1.ObjectType == EObjectType.LAUNCH))
+            return ball1.BallColor != ball2.BallColor;
+        }
+        return true;
+      }
+      return false;
+    }
+  }
+}
