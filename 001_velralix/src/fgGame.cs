@@ -143,6 +143,14 @@ namespace velralix
          _p_this = null;
       }
 
+      public static void Run<T>() where T : fgGame, new()
+      {
+         using ( T game = new T() )
+         {
+            game.Run();
+         }
+      }
+
       /// <summary>
       /// Allows the game to perform any initialization it needs to before starting to run.
       /// This is where it can query for any required services and load any non-graphic

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using velralix;
-using GLuaScript;
 using telvavo;
 using swg12Shared;
 using Box2D.XNA;
@@ -9,11 +8,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 using ProjectMercury;
 using ProjectMercury.Emitters;
 

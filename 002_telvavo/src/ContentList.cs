@@ -1,6 +1,4 @@
 using System.Xml.Serialization; 
-using System.Windows.Forms;
-using System.Drawing.Imaging;
 
 namespace telvavo
 {

@@ -9,7 +9,6 @@ namespace telvavo
 
 	using Microsoft.Xna.Framework;
 	using Microsoft.Xna.Framework.Content;
-	using Microsoft.Xna.Framework.GamerServices;
 	using Microsoft.Xna.Framework.Graphics;
 	using Microsoft.Xna.Framework.Input;
 

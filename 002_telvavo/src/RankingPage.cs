@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using GLuaScript;
 using Box2D.XNA;
 using ProjectMercury;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Audio;
 using velralix;
