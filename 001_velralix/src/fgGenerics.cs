@@ -16,7 +16,7 @@ using System.Security.Cryptography;
 
 namespace velralix
 {
-	public class fgGenerics
+	public static class fgGenerics
 	{
 		//----------------------------------------------
 		//
@@ -64,7 +64,7 @@ namespace velralix
 			return string.Format( "{0:0}:{1:00}", sec, centi );
 		}
 
-		public static void TimePrettyPrintMS( System.Text.StringBuilder sb, float time, bool two_digits_min )
+		public static void TimePrettyPrintMS( this System.Text.StringBuilder sb, float time, bool two_digits_min )
 		{
 			sb.Length = 0;
 			int min = 0, sec = 0, centi = 0;
@@ -109,7 +109,7 @@ namespace velralix
 
 		//==============================================
 		//
-		public static string StringBuilderToString( StringBuilder sb )
+		public static string StringBuilderToString( this StringBuilder sb )
 		{
 			return sb.ToString();
 		}

@@ -7,6 +7,8 @@ namespace velralix
     {
         public const float PI = (float)Math.PI;
         public const float TWO_PI = 2.0f * PI;	
+        public const float DEG_TO_RAD = PI / 180f;
+        public const float HALF_PI = PI / 2f;
 
         /// <summary>
         /// Expects a unit vector, since Acos gives NaN for X outside [-1, 1]. The result is in [0,

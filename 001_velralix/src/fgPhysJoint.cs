@@ -27,7 +27,7 @@ namespace velralix
             RevoluteJointDef joint_def = new RevoluteJointDef();
             // Positions come in pixels and are scaled by 0.04 into physics units, so 100 pixels
             // become 4 units; a null second body pins the joint to the world's ground body.
-            joint_def.Initialize(b1.Body, b2 == null?fgPhys.Get.World.GroundBody:b2.Body, pos * 0.04f);
+            joint_def.Initialize(b1.LowLevelBody, b2 == null?fgPhys.Get.World.GroundBody:b2.LowLevelBody, pos * 0.04f);
 
             // A zero speed leaves the motor off; any nonzero speed turns it on with a fixed
             // maximum torque of 10000.
@@ -55,15 +55,15 @@ namespace velralix
         {
             WeldJointDef joint_def = new WeldJointDef();
             // Unlike the revolute and distance joints, a null second body is not replaced by
-            // ground here and would fail on b2.Body.
-            joint_def.Initialize(b1.Body, b2.Body, pos * 0.04f);
+            // ground here and would fail on b2.LowLevelBody.
+            joint_def.Initialize(b1.LowLevelBody, b2.LowLevelBody, pos * 0.04f);
 
             _joint = fgPhys.Get.World.CreateJoint(joint_def);
         }
 
         public void InitDistance(fgPhysDyna b1, fgPhysDyna b2, Vector2 local1, Vector2 local2)
         {
-            InitDistance(b1.Body, b2 == null ? fgPhys.Get.World.GroundBody : b2.Body, local1, local2);
+            InitDistance(b1.LowLevelBody, b2 == null ? fgPhys.Get.World.GroundBody : b2.LowLevelBody, local1, local2);
         }
         /// <summary>
         /// Anchors are local to each body and scaled from pixels by 0.04; the rest length is the

@@ -7,14 +7,6 @@ using swg12Shared;
 
 namespace telvavo
 {
-    public enum EAnimTextType{
-        NICE_SHOT,
-        SMALL_POINTS,
-        TIME_BONUS,
-        STANDARD,
-        READY,
-        PTSBONUS,
-    }
     public class AnimText
     {
         public Vector2 Position;

@@ -96,7 +96,7 @@ namespace telvavo
         public fgPhysDyna[] Doors { get { return _container_doors; } }
         public Ball Container { get { return _container; } set { _container = value; } }
 
-        public bool ShrinkedAndNotBackToNormalYet { get { return _shrink_val > 0 && _target_type == ETargetType.REGULAR; } }
+        public bool ShrinkedAndNotBackToNormalYet { get { return _shrink_val > 0 && _target_type == ETargetType.TT_SHRINK; } }
         public bool SwitchIsOff { get { return !_b_switch_is_on; } }
 
         public fgPhysDyna Dyna { get { return _dyna; } }
@@ -107,14 +107,14 @@ namespace telvavo
             set
             {
                 _dyna.Position = value;
-                if (Shape == EBallShape.BALLOON)
+                if (Shape == EBallShape.CONTAINER)
                     _UpdateDoors();
             }
         }
         void SetBodyType(BodyType bt)
         {
             Dyna.BodyType = bt;
-            if (Shape == EBallShape.BALLOON)
+            if (Shape == EBallShape.CONTAINER)
                 _UpdateDoors();
         }
         public float Rotation
@@ -124,7 +124,7 @@ namespace telvavo
             {
                 _dyna.Rotation = value;
                 // Update doors in the editor
-                if (Shape == EBallShape.BALLOON)
+                if (Shape == EBallShape.CONTAINER)
                     _UpdateDoors();
             }
         }
@@ -147,7 +147,7 @@ namespace telvavo
             set
             {
                 _target_type = value;
-                if (_target_type == ETargetType.REGULAR)
+                if (_target_type == ETargetType.TT_SHRINK)
                 {
                     _shrink_val = START_SHRINK_VAL;
                     _SetUpShrinkedBall();
@@ -178,7 +178,7 @@ namespace telvavo
             _bumper_anim_remaining_time = BUMPER_ANIM_TIME;
         }
 
-        public bool IsBumper { get { return Shape == EBallShape.BUMPER_BIG || Shape == EBallShape.BUMPER_SMALL; } }
+        public bool IsBumper { get { return Shape == EBallShape.BUMPER_SQUARE || Shape == EBallShape.BUMPER_CIRCLE; } }
 
         /// <summary>
         /// Change the ball's color if a random color is available
@@ -186,7 +186,7 @@ namespace telvavo
         public void RandomizeColor()
         {
             // To save memory, we create only one sprite. Each time we change a color we create a new sprite
-            if (_color != EBallColor.UNKNOWN && _color != EBallColor.NONE)
+            if (_color != EBallColor.COL_INVALID && _color != EBallColor.WHITE)
                 ChangeColor((EBallColor)fgMath.RangeRand((int)EBallColor.BLUE, (int)EBallColor.GREEN));
             SetUpSprite();
         }
@@ -250,12 +250,12 @@ namespace telvavo
             }
             _dyna = new fgPhysDyna();
             _dyna.Init(fixtures);
-            if (_shape == EBallShape.BALLOON)
+            if (_shape == EBallShape.CONTAINER)
             {
                 for (int i = 0; i < NB_CONTAINER_DOORS; ++i)
                 {
                     _container_doors[i] = new fgPhysDyna();
-                    _container_doors[i].Init(Globals.Get.GetFixtures(EBallShape.DOOR));
+                    _container_doors[i].Init(Globals.Get.GetFixtures(EBallShape.CONTAINER_DOOR));
                     _container_doors[i].Position = DoorsShift[i];
                     _container_doors[i].BodyType = BodyType.Dynamic;
                     _container_doors[i].SetFilter(GMGame.Get.GetCollisionGroup(CollisionGroup.OBJECT));
@@ -294,9 +294,9 @@ namespace telvavo
         public void SetObjectTypeFromShape()
         {
             if (Globals.Get.ShapeIsTarget(Shape))
-                SetObjectType(EObjectType.TARGET);
+                SetObjectType(EObjectType.OT_TARGET);
             else
-                SetObjectType(EObjectType.OBSTACLE);
+                SetObjectType(EObjectType.OT_OBJECT);
         }
 
         /// <summary>
@@ -311,32 +311,32 @@ namespace telvavo
             // Any type not listed keeps the NO_COL group with no contact callback.
             switch (type)
             {
-                case EObjectType.IGNORED:
+                case EObjectType.OT_GHOST:
                     group = CollisionGroup.NO_COL;
                     b_contact_callback = true;
                     break;
-                case EObjectType.OBSTACLE:
+                case EObjectType.OT_OBJECT:
                     group = CollisionGroup.OBJECT;
                     _dyna.SetRotDamping(.5f);
                     b_contact_callback = true;
                     break;
-                case EObjectType.TARGET_FIXED:
+                case EObjectType.OT_BALL:
                     // A SPECIAL shape always goes into the YELLOW_BUTTON group, whatever its
                     // target kind.
-                    group = Shape == EBallShape.SPECIAL ? CollisionGroup.YELLOW_BUTTON : CollisionGroup.TARGET_VIA_SCRIPT;
+                    group = Shape == EBallShape.CIRCLE_CONC ? CollisionGroup.CIRCLE_CONC : CollisionGroup.BALL;
                     _dyna.SetRestitution(.8f);
                     _dyna.BodyType = BodyType.Dynamic;
                     b_contact_callback = true;
                     break;
-                case EObjectType.TARGET:
-                    group = Shape == EBallShape.SPECIAL ? CollisionGroup.YELLOW_BUTTON : CollisionGroup.TARGET_VIA_BALL;
+                case EObjectType.OT_TARGET:
+                    group = Shape == EBallShape.CIRCLE_CONC ? CollisionGroup.CIRCLE_CONC : CollisionGroup.TARGET;
                     _dyna.BodyType = BodyType.Static;
                     _dyna.SetRotDamping(.5f);
                     _dyna.SetLinearDamping(.5f);
                     _dyna.SetRestitution(0.9f);
                     b_contact_callback = true;
                     break;
-                case EObjectType.NO_COL:
+                case EObjectType.OT_DISABLED:
                     group = CollisionGroup.NO_COL;
                     b_contact_callback = false;
                     break;
@@ -347,11 +347,11 @@ namespace telvavo
         }
 
         /// <summary>
-        /// Change the ball position type. Set to EPosType.ON_LAUNCHER if it is on the launcher
+        /// Change the ball position type. Set to EPosType.PT_ONLAUNCHER if it is on the launcher
         /// </summary>
         public void SetOnLauncher(Launcher launcher)
         {
-            _pos_type = EPosType.ON_LAUNCHER;
+            _pos_type = EPosType.PT_ONLAUNCHER;
             _dyna.BodyType = BodyType.Static;
         }
 
@@ -362,7 +362,7 @@ namespace telvavo
         {
             get
             {
-                return _obj_type == EObjectType.TARGET && BallColor != EBallColor.NONE;
+                return _obj_type == EObjectType.OT_TARGET && BallColor != EBallColor.WHITE;
             }
         }
 
@@ -391,7 +391,7 @@ namespace telvavo
             #endregion
 
             // Compute motionless
-            if (ObjectType == EObjectType.TARGET_FIXED && PosType != EPosType.ON_LAUNCHER && PosType != EPosType.ON_TELEPORTER && _dyna.BodyType == BodyType.Dynamic && !InBucket && _b_motionless)
+            if (ObjectType == EObjectType.OT_BALL && PosType != EPosType.PT_ONLAUNCHER && PosType != EPosType.PT_TELEPORTING && _dyna.BodyType == BodyType.Dynamic && !InBucket && _b_motionless)
             {
                 _motionless_time += delta_time;
                 if (_motionless_time > 1f)
@@ -408,7 +408,7 @@ namespace telvavo
                 Explode();
             }
             // Shrinkable balls
-            if (_target_type == ETargetType.REGULAR)
+            if (_target_type == ETargetType.TT_SHRINK)
             {
                 _time_since_last_shrink += delta_time;
             }
@@ -425,7 +425,7 @@ namespace telvavo
             }
 
             // Teleporter duration
-            if (_pos_type == EPosType.ON_TELEPORTER)
+            if (_pos_type == EPosType.PT_TELEPORTING)
             {
                 _teleport_duration -= delta_time;
                 if (_teleport_duration <= 0)
@@ -456,7 +456,7 @@ namespace telvavo
                 Dyna.ApplyImpulse(_impulse_force, _impulse_point);
             }
 
-            if (Shape == EBallShape.COLOR_SWITCH)
+            if (Shape == EBallShape.FORCE_FIELD_BARRIER)
             {
                 _time_since_last_col_change += delta_time;
                 if (_time_since_last_col_change > _col_change_time)
@@ -475,8 +475,8 @@ namespace telvavo
             }
             // Once the container balloon has been opened, which turns it into an OBSTACLE, the
             // ball it held becomes a free coloured ball.
-            if (Container != null && ObjectType == EObjectType.TARGET && Container.ObjectType == EObjectType.OBSTACLE)
-                SetObjectType(EObjectType.TARGET_FIXED);
+            if (Container != null && ObjectType == EObjectType.OT_TARGET && Container.ObjectType == EObjectType.OT_OBJECT)
+                SetObjectType(EObjectType.OT_BALL);
         }
 
         public void SwitchOn()
@@ -486,15 +486,15 @@ namespace telvavo
             for (int i = 0; i < balls.Count; ++i)
             {
                 Ball b = balls[i];
-                if (b.Shape == EBallShape.BLOCK && b.BallColor == BallColor)
+                if (b.Shape == EBallShape.SWITCH_BOX && b.BallColor == BallColor)
                 {
                     // Coloured blocks react to every switch of their colour; colourless blocks
                     // react only to their nearest switch.
-                    if (b.BallColor != EBallColor.NONE || b.FindNearestSwitch() == this)
+                    if (b.BallColor != EBallColor.WHITE || b.FindNearestSwitch() == this)
                         b.RemoveBlock();
                 }
                 // A colourless switch releases every other pressed yellow button.
-                if (BallColor == EBallColor.NONE && b.Shape == EBallShape.YELLOW_BUTTON && b != this && !b.SwitchIsOff)
+                if (BallColor == EBallColor.WHITE && b.Shape == EBallShape.SWITCH_SWITCH && b != this && !b.SwitchIsOff)
                     b.SwitchOff();
             }
         }
@@ -506,9 +506,9 @@ namespace telvavo
             for (int i = 0; i < balls.Count; ++i)
             {
                 Ball b = balls[i];
-                if (b.Shape == EBallShape.BLOCK && b.BallColor == BallColor)
+                if (b.Shape == EBallShape.SWITCH_BOX && b.BallColor == BallColor)
                 {
-                    if (b.BallColor != EBallColor.NONE || b.FindNearestSwitch() == this)
+                    if (b.BallColor != EBallColor.WHITE || b.FindNearestSwitch() == this)
                         b.ResetBlock();
                 }
             }
@@ -522,7 +522,7 @@ namespace telvavo
             for (int i = 0; i < balls.Count; ++i)
             {
                 Ball switch_ball = balls[i];
-                if (switch_ball.Shape == EBallShape.YELLOW_BUTTON)
+                if (switch_ball.Shape == EBallShape.SWITCH_SWITCH)
                 {
                     float dist_sqr = (switch_ball.Position - Position).LengthSquared();
                     if (dist_sqr < best_dist_sqr)
@@ -552,8 +552,8 @@ namespace telvavo
         {
             if (t != null)
             {
-                _pos_type = EPosType.ON_TELEPORTER;
-                SetObjectType(EObjectType.NO_COL);
+                _pos_type = EPosType.PT_TELEPORTING;
+                SetObjectType(EObjectType.OT_DISABLED);
                 _dest_teleporter = t;
                 _lin_vel_after_teleport = Dyna.LinearVelocity;
                 _ang_vel_after_teleport = Dyna.AngularVelocity;
@@ -563,8 +563,8 @@ namespace telvavo
             {
                 Dyna.LinearVelocity = _lin_vel_after_teleport;
                 Dyna.AngularVelocity = _ang_vel_after_teleport;
-                SetObjectType(EObjectType.TARGET_FIXED);
-                _pos_type = EPosType.FREE;
+                SetObjectType(EObjectType.OT_BALL);
+                _pos_type = EPosType.PT_STANDARD;
             }
         }
 
@@ -639,7 +639,7 @@ namespace telvavo
                     var poly = new ProjectMercury.Emitters.PolygonEmitter();
                     var shape = (Box2D.XNA.PolygonShape)Dyna.GetShape();
                     for (int i = 0; i < shape.GetVertexCount(); ++i)
-                        poly.Points.Add(shape.GetVertex(i) * fgGame.PHYS_TO_SCREEN);
+                        poly.Points.Add(shape.GetVertex(i) * fgPhys.METER2PIXEL);
                     poly.Rotation = Dyna.Rotation;
                     return poly;
             }
@@ -662,14 +662,14 @@ namespace telvavo
         {
             // Nothing is drawn while teleporting, for removed blocks or for ignored balls;
             // motionless state is then not updated either.
-            if (_pos_type == EPosType.ON_TELEPORTER || _b_no_draw || ObjectType == EObjectType.IGNORED)
+            if (_pos_type == EPosType.PT_TELEPORTING || _b_no_draw || ObjectType == EObjectType.OT_GHOST)
                 return;
             Color col = Color.White;
-            if (Shape == EBallShape.COLOR_SWITCH)
+            if (Shape == EBallShape.FORCE_FIELD_BARRIER)
                 col = s_colors[(int)BallColor];
             if (_b_disappearing)
                 col.A = (byte)fgMath.Lerp(_disappearing_time, 0, DISAPPEARING_TIME, 255, 0);
-            if (_target_type == ETargetType.REGULAR)
+            if (_target_type == ETargetType.TT_SHRINK)
             {
                 float actual_scale = _scale;
                 // The sine interpolation from the previous to the new size runs only for 0.15s
@@ -683,9 +683,9 @@ namespace telvavo
                 col.A = 200;
                 _sprite.DrawCenteredRotatedScaled(sb, Position, Rotation, col, .6f);
             }
-            else if (Shape == EBallShape.YELLOW_BUTTON && !SwitchIsOff)
+            else if (Shape == EBallShape.SWITCH_SWITCH && !SwitchIsOff)
             {
-                Globals.Get.GetSprite(EBallShape.YELLOW_BUTTON_PUSHED, BallColor).DrawCenteredRotatedScaled(sb, Position, Rotation, col, _scale);
+                Globals.Get.GetSprite(EBallShape.SWITCH_SWITCH_ON, BallColor).DrawCenteredRotatedScaled(sb, Position, Rotation, col, _scale);
             }
             else
             {
@@ -693,7 +693,7 @@ namespace telvavo
                 for (int i = 0; i < NB_CONTAINER_DOORS; ++i)
                     if (_container_doors[i] != null)
                     {
-                        var sprite = Globals.Get.GetSprite(EBallShape.DOOR, BallColor);
+                        var sprite = Globals.Get.GetSprite(EBallShape.CONTAINER_DOOR, BallColor);
                         sprite.DrawCenteredRotatedScaled(sb, _container_doors[i].Position, _container_doors[i].Rotation, col, _scale);
                     }
 
@@ -730,11 +730,11 @@ namespace telvavo
         void _Launch(Vector2 launch_pos, Vector2 dir, float launch_power)
         {
             LaunchedBall = true;
-            _pos_type = EPosType.FREE;
+            _pos_type = EPosType.PT_STANDARD;
             Position = launch_pos;
             _dyna.LinearVelocity = dir * launch_power;
             LastThingHit = EHittableThings.JUST_LAUNCHED;
-            SetObjectType(EObjectType.TARGET_FIXED);
+            SetObjectType(EObjectType.OT_BALL);
         }
         void _SetUpShrinkedBall()
         {
@@ -780,7 +780,7 @@ namespace telvavo
         /// ObjectType == IGNORED, and only then the colour and door check; balloons, whose first
         /// door exists, never qualify.
         /// </summary>
-        public bool CanBeBloomBalled { get { return IsATarget && ReplacementGhost==null || ObjectType==EObjectType.IGNORED ? BallColor != EBallColor.NONE && _container_doors[0]==null : false; } }
+        public bool CanBeBloomBalled { get { return IsATarget && ReplacementGhost==null || ObjectType==EObjectType.OT_GHOST ? BallColor != EBallColor.WHITE && _container_doors[0]==null : false; } }
 
         public void SetBloomBall(bool bb)
         {
@@ -801,7 +801,7 @@ namespace telvavo
         /// </summary>
         public bool SetInBucket(Receiver r)
         {
-            if (ObjectType != EObjectType.TARGET && ObjectType != EObjectType.TARGET_FIXED)
+            if (ObjectType != EObjectType.OT_TARGET && ObjectType != EObjectType.OT_BALL)
                 return false;
             if (!InBucket)
             {
@@ -837,7 +837,7 @@ namespace telvavo
             {
                 WorldManifold manifold;
                 contact.GetWorldManifold(out manifold);
-                Vector2 pos = manifold._points[0] * fgGame.PHYS_TO_SCREEN;
+                Vector2 pos = manifold._points[0] * fgPhys.METER2PIXEL;
                 Ball ballA = null, ballB = null;
                 if (up_a is Ball)
                     ballA = (Ball)up_a;
@@ -851,8 +851,8 @@ namespace telvavo
                     return false;
                 }
                 Ball target_ball = ballA.IsATarget ? ballA : ballB.IsATarget ? ballB : null;
-                Ball colored_ball = ballA.ObjectType == EObjectType.TARGET_FIXED ? ballA : ballB.ObjectType == EObjectType.TARGET_FIXED ? ballB : null;
-                Ball switch_ball = ballA.ObjectType == EObjectType.OBSTACLE ? ballA : ballB.ObjectType == EObjectType.OBSTACLE ? ballB : null;
+                Ball colored_ball = ballA.ObjectType == EObjectType.OT_BALL ? ballA : ballB.ObjectType == EObjectType.OT_BALL ? ballB : null;
+                Ball switch_ball = ballA.ObjectType == EObjectType.OT_OBJECT ? ballA : ballB.ObjectType == EObjectType.OT_OBJECT ? ballB : null;
                 bool b_positive_hit = false;
                 object up_ghost = null;
                 if (target_ball != null && colored_ball != null)
@@ -869,7 +869,7 @@ namespace telvavo
                             up_ghost = target_ball;
                             var og = mpt.GetGameDynaType();
                             // Change the ball type to no_sound
-                            mpt.SetObjectType(EObjectType.IGNORED); // So that only one sound is played for the bloom ball and for the ghost
+                            mpt.SetObjectType(EObjectType.OT_GHOST); // So that only one sound is played for the bloom ball and for the ghost
                             mpt.SetGameDynaType(og, 0);
                             target_ball = mpt.ReplacementGhost;
                             mpt.ReplacementGhost = null;
@@ -882,7 +882,7 @@ namespace telvavo
                 }
                 else
                 {
-                     if (switch_ball != null && colored_ball != null && switch_ball.Shape == EBallShape.YELLOW_BUTTON && (switch_ball.BallColor == colored_ball.BallColor || switch_ball.BallColor == EBallColor.NONE)
+                     if (switch_ball != null && colored_ball != null && switch_ball.Shape == EBallShape.SWITCH_SWITCH && (switch_ball.BallColor == colored_ball.BallColor || switch_ball.BallColor == EBallColor.WHITE)
                          && switch_ball.SwitchIsOff)
                      {
                          var switch_ball_localpos = switch_ball.Dyna.GetLocalPoint(pos);
@@ -943,7 +943,7 @@ namespace telvavo
 
         fgParticlesFX _PlayHitFX(Vector2 pos, bool b_ball_color, bool b_big)
         {
-            GMGame.Get.BallHitFX[0].ReleaseColour = ParticleColorFromBallColor(b_ball_color? BallColor : EBallColor.NONE) ;
+            GMGame.Get.BallHitFX[0].ReleaseColour = ParticleColorFromBallColor(b_ball_color? BallColor : EBallColor.WHITE) ;
             GMGame.Get.BallHitFX[0].MinimumTriggerPeriod = 0f;
             GMGame.Get.BallHitFX[0].ReleaseQuantity = b_big ? 5 : 3;
             var fx = fgParticles.Get.Create(GMGame.Get.BallHitFX, pos, 0f, fgParticles.EDrawType.FRONT);
@@ -971,7 +971,7 @@ namespace telvavo
 
                 WorldManifold manifold;
                 contact.GetWorldManifold(out manifold);
-                Vector2 pos = manifold._points[0] * fgGame.PHYS_TO_SCREEN;
+                Vector2 pos = manifold._points[0] * fgPhys.METER2PIXEL;
                 GMGame.Get.PlayContactSound(up_a, up_b, pos, vol);
             }
 
@@ -990,16 +990,16 @@ namespace telvavo
             Ball hit_ball = this;
             // A regular target loses one shrink step per hit and stays in place until it reaches
             // zero.
-            if (_target_type == ETargetType.REGULAR && _shrink_val > 0)
+            if (_target_type == ETargetType.TT_SHRINK && _shrink_val > 0)
             {
                 _shrink_val--;
                 _SetUpShrinkedBall();
                 return;
             }
-            else if (Shape == EBallShape.BALLOON)
+            else if (Shape == EBallShape.CONTAINER)
             {
                 _OpenContainer();
-                SetObjectType(EObjectType.OBSTACLE);
+                SetObjectType(EObjectType.OT_OBJECT);
                 List<Ball> balls = GMGame.Get.Balls.BallsList;
                 for (int i = 0; i < balls.Count; ++i)
                     if (balls[i].Container == this)
@@ -1014,54 +1014,54 @@ namespace telvavo
             else
             {
                 GMGame.Get.Joints.DetachBall(this);
-                SetObjectType(EObjectType.TARGET_FIXED);
+                SetObjectType(EObjectType.OT_BALL);
             }
             GMGame.Get.Bonuses.TargetHit(hit_ball);
-            _pos_type = EPosType.FREE;
+            _pos_type = EPosType.PT_STANDARD;
         }
         public void SetGameDynaType(EGameDynaType gdt, float motor_speed)
         {
             GMGame.Get.Joints.DeleteJoint(Dyna, JointType.Revolute);
             switch (gdt)
             {
-                case EGameDynaType.GRAVITY_LOW:
+                case EGameDynaType.GDT_STATIC:
                     SetBodyType(BodyType.Static);
                     return;
-                case EGameDynaType.REVOLUTE_MOTOR_ENABLED:
-                case EGameDynaType.REVOLUTE_MOTOR_DISABLED:
+                case EGameDynaType.GDT_MOTORISED:
+                case EGameDynaType.GDT_PIVOT:
                     SetBodyType(BodyType.Dynamic);
                     fgPhysJoint joint = new fgPhysJoint();
-                    if (gdt == EGameDynaType.REVOLUTE_MOTOR_ENABLED)
+                    if (gdt == EGameDynaType.GDT_MOTORISED)
                         GMGame.Get.Joints.CreateJointRevolute(Dyna, null, Dyna.Position, motor_speed);
                     else
                         GMGame.Get.Joints.CreateJointRevolute(Dyna, null, Dyna.Position, 0);
 
                     return;
-                case EGameDynaType.IN_CONTAINER:
+                case EGameDynaType.GDT_DYNAMIC:
                     SetBodyType(BodyType.Dynamic);
                     return;
             }
         }
         public EGameDynaType GetGameDynaType()
         {
-            // Static bodies map to GRAVITY_LOW; a dynamic body with no revolute joint, or a
-            // balloon, maps to IN_CONTAINER.
+            // Static bodies map to GDT_STATIC; a dynamic body with no revolute joint, or a
+            // container, maps to GDT_DYNAMIC.
             if (Dyna.BodyType == BodyType.Static)
-                return EGameDynaType.GRAVITY_LOW;
+                return EGameDynaType.GDT_STATIC;
             else if (Dyna.BodyType == BodyType.Dynamic)
             {
-                if (Shape == EBallShape.BALLOON)
-                    return EGameDynaType.IN_CONTAINER;
+                if (Shape == EBallShape.CONTAINER)
+                    return EGameDynaType.GDT_DYNAMIC;
                 RevoluteJoint r = (RevoluteJoint)Dyna.GetJoint(JointType.Revolute);
                 if (r != null)
                 {
                     if (!r.IsMotorEnabled())
-                        return EGameDynaType.REVOLUTE_MOTOR_DISABLED;
-                    return EGameDynaType.REVOLUTE_MOTOR_ENABLED;
+                        return EGameDynaType.GDT_PIVOT;
+                    return EGameDynaType.GDT_MOTORISED;
                 }
-                return EGameDynaType.IN_CONTAINER;
+                return EGameDynaType.GDT_DYNAMIC;
             }
-            return EGameDynaType.GRAVITY_HIGH;
+            return EGameDynaType.GDT_UNKNOWN;
         }
 
         public float MotorSpeed
@@ -1086,7 +1086,7 @@ namespace telvavo
                 f.GetAABB(out xaabb);
                 if (AABB.TestOverlap(ref xaabb, ref aabb))
                 {
-                    local_point = Dyna.LowLevelBody.GetLocalPoint(aabb.GetCenter()) * fgGame.PHYS_TO_SCREEN;
+                    local_point = Dyna.LowLevelBody.GetLocalPoint(aabb.GetCenter()) * fgPhys.METER2PIXEL;
                     return true;
                 }
                 f = f.GetNext();
@@ -1119,7 +1119,7 @@ namespace telvavo
         public void EDIT_CheckIfInContainer()
         {
             _container=null;
-            if (Shape == EBallShape.BALLOON)
+            if (Shape == EBallShape.CONTAINER)
                 return;
             
                 // Casts rays 2.56 units in four directions; the first ray sets the container,
@@ -1148,7 +1148,7 @@ namespace telvavo
                     for (int j = 0; j < balls.Count; ++j)
                     {
                         Ball b = balls[j];
-                        if (b.Shape == EBallShape.BALLOON)
+                        if (b.Shape == EBallShape.CONTAINER)
                         {
                             bool ball_in_area = b.Dyna.LowLevelBody == fix.GetBody();
                             if (!ball_in_area)

@@ -80,7 +80,7 @@ namespace telvavo
                 }
                 else
                 {
-                    b = GMGame.Get.Balls.GetNewBall(ec.Shape, EPosType.EPT_On_Curve);
+                    b = GMGame.Get.Balls.GetNewBall(ec.Shape, EPosType.PT_CURVE);
                 }
 
                 // Inserting at the front means the last ball created sits at index 0, the position
@@ -112,7 +112,7 @@ namespace telvavo
             {
                 if(_balls[i] != null)
                 {
-                    if(_balls[i].PosType == EPosType.EPT_On_Curve)
+                    if(_balls[i].PosType == EPosType.PT_CURVE)
                     {
                         // Positions can exceed TotalSplineLength. ComputePositionAndAngle wraps
                         // them through the spline list.

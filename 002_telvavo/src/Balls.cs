@@ -45,7 +45,7 @@ namespace telvavo
 
     public Ball GetNewBall(EBallShape shape, EPosType type)
     {
-      EBallColor color = Globals.Get.ShapeHasColors(shape) ? EBallColor.RED : EBallColor.NONE;
+      EBallColor color = Globals.Get.ShapeHasColors(shape) ? EBallColor.RED : EBallColor.WHITE;
       Ball ball = GetNewBall(shape, type, color);
       // Created with a placeholder colour (RED when the shape has colours) and then randomized.
       ball.RandomizeColor();
@@ -86,9 +86,9 @@ namespace telvavo
       Ball b = new Ball(shape, type, color);
       b.SetUpSpriteAndDyna();
       if (Globals.Get.ShapeIsTarget(shape))
-        b.SetObjectType(EObjectType.TARGET);
+        b.SetObjectType(EObjectType.OT_TARGET);
       else
-        b.SetObjectType(EObjectType.OBSTACLE);
+        b.SetObjectType(EObjectType.OT_OBJECT);
       _balls.Add(b);
       return b;
     }
@@ -152,9 +152,9 @@ namespace telvavo
       for (int i = 0; i < _balls.Count; i++)
       {
         Ball b = _balls[i];
-        if (b.ObjectType == EObjectType.LAUNCH || b.PosType == EPosType.DYNAMIC)
+        if (b.ObjectType == EObjectType.OT_BALL || b.PosType == EPosType.PT_TELEPORTING)
         {
-          if (b.PosType != EPosType.ANIM && (b.InBucket == false))
+          if (b.PosType != EPosType.PT_ONLAUNCHER && (b.InBucket == false))
           {
             // A null colour_list matches any colour.
             if (color_list != null)
@@ -180,7 +180,7 @@ namespace telvavo
 
     public EBallColor GetRandomAvailableColor(EBallColor[] restriction)
     {
-      return GetRandomAvailableColor(EBallColor.NONE, restriction);
+      return GetRandomAvailableColor(EBallColor.WHITE, restriction);
     }
 
     public void PrepareNewLaunch()
@@ -217,7 +217,7 @@ namespace telvavo
       int nb_color_available = 0;
 
       // Colour indexes 0 to PURPLE are considered; restriction keeps only the listed colours.
-      for (int i = 0; i <= (int)EBallColor.PURPLE; i++)
+      for (int i = 0; i <= (int)EBallColor.GREEN; i++)
       {
         col_list[i] = _targets_per_color[i] != 0;
         if (restriction != null)
@@ -241,7 +241,7 @@ namespace telvavo
       if (nb_color_available == 0)// Oh oh, did not find any color, this can happen e.g cross colored level with left and right color finished 
       {
         // Return random actually handled by Ball.RandomizeColor
-        return (EBallColor)fgMath.RangeRand((int)EBallColor.RED, (int)EBallColor.PURPLE);
+        return (EBallColor)fgMath.RangeRand((int)EBallColor.RED, (int)EBallColor.GREEN);
       }
 
       // First pick of weighted_color is rejected once and redrawn; with two colours available it
@@ -251,7 +251,7 @@ namespace telvavo
       {
         // Find color in the list of color available...
         int rank = fgMath.RangeRand(0, nb_color_available - 1);
-        for (int i = 0; i <= (int)EBallColor.PURPLE; i++)
+        for (int i = 0; i <= (int)EBallColor.GREEN; i++)
         {
           if (col_list[i])
           {
@@ -286,7 +286,7 @@ namespace telvavo
           b.SetDisappearing();
 
           // Add sec, display it
-          if (b.LastThingHit != EENR.NONE)
+          if (b.LastThingHit != EHittableThings.JUST_LAUNCHED)
           {
             int sec = b.BloomBall ? 5 : 2;
             GMGame.Get.Score.AddBonusTime(sec);
@@ -349,7 +349,7 @@ namespace telvavo
         for (int i = 0; i < BallsList.Count; i++)
         {
           Ball b = BallsList[i];
-          if (b.ObjectType == EObjectType.LAUNCH && b.PosType != EPosType.ANIM)
+          if (b.ObjectType == EObjectType.OT_BALL && b.PosType != EPosType.PT_ONLAUNCHER)
           {
             // Launched balls fall under BallGravity; others use level gravity unless it is NONE.
             // Forces are scaled by mass to give the same acceleration.
@@ -358,7 +358,7 @@ namespace telvavo
           else if ((GMGame.Get.Level.EGravity != EGravity.NONE))	// Otherwise balls must stay away !
           {
             b.Dyna.ApplyForceAtCoM(graity * b.Dyna.LowLevelBody.GetMass());
-            if (b.Shape == swg12Shared.EBallShape.SQUARE_BIG)
+            if (b.Shape == swg12Shared.EBallShape.CONTAINER)
             {
               // Doors :)
               for (int j = 0; j < 2; j++)
@@ -399,7 +399,7 @@ namespace telvavo
         Ball b = _balls[i];
 
         // BUMPY balls are drawn later in PostDraw, after the other balls' post draw.
-        if (b.Shape != swg12Shared.EBallShape.BUMPY)
+        if (b.Shape != swg12Shared.EBallShape.BUMPER_CIRCLE)
           b.Draw(sb);// Note that can destroy this
       }
 
@@ -427,7 +427,7 @@ namespace telvavo
       for (int i = 0; i < _balls.Count; i++)
       {
         Ball b = _balls[i];
-        if (b.Shape == swg12Shared.EBallShape.BUMPY)
+        if (b.Shape == swg12Shared.EBallShape.BUMPER_CIRCLE)
         {
           b.Draw(sb);
         }
@@ -465,11 +465,11 @@ namespace telvavo
       for (int i = 0; i < _balls.Count; i++)
       {
         Ball b = _balls[i];
-        if (b.ObjectType == EObjectType.LAUNCH_FORCED_COLOR && b.BallColor != EBallColor.EMPTY)
+        if (b.ObjectType == EObjectType.OT_GHOST && b.BallColor != EBallColor.COL_INVALID)
         {
           converttargetlist.Add(b);
         }
-        if (b.Shape == swg12Shared.EBallShape.SHIELD)
+        if (b.Shape == swg12Shared.EBallShape.FORCE_FIELD_BARRIER)
           bcreate_force_field = true;
       }
 
@@ -478,10 +478,10 @@ namespace telvavo
         // Turns each forced-colour launch ball into a target and adds a static LAUNCH_FORCED_COLOR
         // ghost of the same shape and colour; the bloom flag moves to the ghost.
         EGameDynaType recovered_type = b.GetGameDynaType();
-        b.SetObjectType(EObjectType.TARGET);
-        b.SetGameDynaType(recovered_type);
-        Ball nb = GetNewBall(b.Shape, EPosType.STATIC, b.BallColor);
-        nb.SetObjectType(EObjectType.LAUNCH_FORCED_COLOR);
+        b.SetObjectType(EObjectType.OT_TARGET);
+        b.SetGameDynaType(recovered_type, b.MotorSpeed);
+        Ball nb = GetNewBall(b.Shape, EPosType.PT_STANDARD, b.BallColor);
+        nb.SetObjectType(EObjectType.OT_GHOST);
         b.ReplacementGhost = nb;
         b.ReplacementGhost.SetBloomBall(b.BloomBall);
         b.SetBloomBall(false);

@@ -185,7 +185,7 @@ namespace telvavo
         case EBonus.EXTRA_TIME:
         case EBonus.RECEIVER_GUARD:
         case EBonus.EXPAND_RECEIVER:
-          return EBallColor.PURPLE;
+          return EBallColor.GREEN;
         case EBonus.SHRINK_RECEIVER:
         case EBonus.INVERT_CONTROLS:
         case EBonus._FIRST_BONUS_MULTI_:
@@ -215,7 +215,7 @@ namespace telvavo
 
       // Maps X between the level borders to stereo pan -1..1.
       float pan = fgMath.Lerp(Position.X, GMGame.Get.GetLeftBorder(), GMGame.Get.GetRightBorder(), -1, 1);
-      Game1.Get.PlaySound("snd/bonus", 0.5f,0,pan);
+      Game1.Get.PlaySound("snd/bonus", 0.5f,0,pan, false);
 
       // Apply
       switch (_type)
@@ -228,7 +228,7 @@ namespace telvavo
           for (int i = 0; i < bl.Count; i++)
           {
             Ball b = bl[i];
-            if (b.IsATarget && !b.ForcedColor && b.Container == null && b.Shape != EBallShape.SQUARE_BIG)
+            if (b.IsATarget && !b.ForcedColor && b.Container == null && b.Shape != EBallShape.CONTAINER)
             {
               b.RandomizeColor();
               if (b.ReplacementGhost != null)

@@ -119,7 +119,7 @@ namespace telvavo
                         continue;
 
                     EBonus type = _GetRandomType();
-                    if (!keep && type == EBonus.DUMMY)
+                    if (!keep && type == EBonus.CHANGE_COLORS)
                         continue;
 
                     _balls.Add(rnd_ball);
@@ -133,11 +133,11 @@ namespace telvavo
         private EBonus _GetRandomType()
         {
             if (fgPlayers.IsMultiplayer)
-                return (EBonus)fgMath.RangeRand((int)EBonus.GHOST, (int)EBonus.BLOOM);
+                return (EBonus)fgMath.RangeRand((int)EBonus._FIRST_BONUS_MULTI_, (int)EBonus._LAST_BONUS_);
 
             // The range is inclusive of both ends. Multiplayer excludes every value before GHOST,
             // including DUMMY.
-            return (EBonus)fgMath.RangeRand((int)EBonus.DUMMY, (int)EBonus.BLOOM);
+            return (EBonus)fgMath.RangeRand((int)EBonus.CHANGE_COLORS, (int)EBonus._LAST_BONUS_);
         }
 
         public override void Update(float delta_time)

@@ -89,7 +89,7 @@ namespace telvavo
 
             // This is a throwaway ball for prediction only; it is removed after the loop so it
             // never stays in play.
-            _ball = GMGame.Get.Balls.GetNewBall(EBallShape.Circle, EPosType.Dynamic, EBallColor.Red);
+            _ball = GMGame.Get.Balls.GetNewBall(EBallShape.BIG_CIRCLE_A, EPosType.PT_STANDARD, EBallColor.RED);
             _ball.SetOnLauncher(launcher);
             launcher.ComputeLaunchPosition(_ball, angle);
             _curve_ball_hits = 0;

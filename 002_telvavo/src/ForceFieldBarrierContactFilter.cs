@@ -35,8 +35,8 @@ namespace telvavo
       {
           // A launched ball collides with a shield only when the colours differ; same-colour balls
           // pass through.
-          if ((ball1.Shape == EBallShape.SHIELD && ball2.ObjectType == EObjectType.LAUNCH)||
-            (ball2.Shape == EBallShape.SHIELD && ball1.ObjectType == EObjectType.LAUNCH))
+          if ((ball1.Shape == EBallShape.FORCE_FIELD_BARRIER && ball2.ObjectType == EObjectType.OT_BALL)||
+            (ball2.Shape == EBallShape.FORCE_FIELD_BARRIER && ball1.ObjectType == EObjectType.OT_BALL))
             return ball1.BallColor != ball2.BallColor;
         }
         return true;

@@ -795,7 +795,7 @@ namespace telvavo
                 _options_closed = false;
 
                 _pause.Close();
-                _options.Open(EBGFX.Default);
+                _options.Open(EBGFX.BLOOM);
                 return true;
             }
 
@@ -1043,12 +1043,12 @@ namespace telvavo
             }
 
             //transform bloom into peer
-            if (o1_type == EObjectType.TOKEN) o1_type = EObjectType.PEER;
-            if (o2_type == EObjectType.TOKEN) o2_type = EObjectType.PEER;
+            if (o1_type == EObjectType.OT_GHOST) o1_type = EObjectType.OT_TARGET;
+            if (o2_type == EObjectType.OT_GHOST) o2_type = EObjectType.OT_TARGET;
 
             //if two balls get respective type
-            if ((o1_type == EObjectType.PEER && o2_type == EObjectType.OBJECT) ||
-                (o2_type == EObjectType.PEER && o1_type == EObjectType.OBJECT))
+            if ((o1_type == EObjectType.OT_TARGET && o2_type == EObjectType.OT_BALL) ||
+                (o2_type == EObjectType.OT_TARGET && o1_type == EObjectType.OT_BALL))
             {
                 // Reaching this point requires both types to have been set, so both objects are
                 // Balls.
@@ -1057,7 +1057,7 @@ namespace telvavo
             }
 
             //ball against ball
-            if ((o1_type == EObjectType.OBJECT || o1_type == EObjectType.PEER) && (o2_type == EObjectType.OBJECT || o2_type == EObjectType.PEER))
+            if ((o1_type == EObjectType.OT_BALL || o1_type == EObjectType.OT_TARGET) && (o2_type == EObjectType.OT_BALL || o2_type == EObjectType.OT_TARGET))
             {
                 if (!(o1 as Ball).InBucket && !(o2 as Ball).InBucket){
                     if (match)
@@ -1066,14 +1066,14 @@ namespace telvavo
                         _string_builder_sound.Append("ball");
                 }
             }
-            if (o1_type == EObjectType.OBBLAST && (o1 as Ball).IsBumper ||
-                o2_type == EObjectType.OBBLAST && (o2 as Ball).IsBumper)
+            if (o1_type == EObjectType.OT_OBJECT && (o1 as Ball).IsBumper ||
+                o2_type == EObjectType.OT_OBJECT && (o2 as Ball).IsBumper)
             {
                 _string_builder_sound.Append("bumper");
             }
-            else if (o1_type == EObjectType.OBBLAST && (o1 as Ball).Shape == EBallShape.BUCKET_L || o2_type == EObjectType.OBBLAST && (o2 as Ball).Shape == EBallShape.BUCKET_L)
+            else if (o1_type == EObjectType.OT_OBJECT && (o1 as Ball).Shape == EBallShape.SWITCH_SWITCH || o2_type == EObjectType.OT_OBJECT && (o2 as Ball).Shape == EBallShape.SWITCH_SWITCH)
             {
-                Ball b = o1_type == EObjectType.OBBLAST ? (o1 as Ball) : (o2 as Ball);
+                Ball b = o1_type == EObjectType.OT_OBJECT ? (o1 as Ball) : (o2 as Ball);
                 // A bucket gives its new-ball sound only once, and only while its switch is on.
                 // After that it sounds like a plain ball hit.
                 if (!b.BucketSoundPlayed && !b.SwitchIsOff)
@@ -1086,8 +1086,8 @@ namespace telvavo
                     _string_builder_sound.Append("ball");
                 }
             }
-            else if (o1 is Receiver && o2_type == EObjectType.OBJECT ||
-                o2 is Receiver && o1_type == EObjectType.OBJECT)
+            else if (o1 is Receiver && o2_type == EObjectType.OT_BALL ||
+                o2 is Receiver && o1_type == EObjectType.OT_BALL)
             {
                 Ball b = (int)o1_type != -1 ? (o1 as Ball) : (o2 as Ball);
                 if (!b.BucketSoundPlayed)

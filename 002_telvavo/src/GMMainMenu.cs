@@ -543,11 +543,11 @@ namespace telvavo
 				if (Game1.Get.Save.NbLevelsCompleted == 0)
 				{
 					GMGame.LevelId = 0;
-					fgGame.Get.SetGameModeId(GameModeId.Game);
+					fgGame.Get.SetGameModeId(Game1.GAME_MODE_GAME);
 				}
 				else
 				{
-					fgGame.Get.SetGameModeId(GameModeId.LevelSelect);
+					fgGame.Get.SetGameModeId(Game1.GAME_MODE_LEVEL_SELECT);
 				}
 				return true;
 			}
@@ -570,7 +570,7 @@ namespace telvavo
 			{
 				if (fgGame.Get.IsTrialMode())
 				{
-					_buy.Open(true, false);
+					_buy.Open(true, false, null);
 				}
 				else
 				{
@@ -587,13 +587,13 @@ namespace telvavo
 				else
 				{
 					fgPlayers.SetMulti();
-					fgGame.Get.SetGameModeId(GameModeId.LevelSelect);
+					fgGame.Get.SetGameModeId(Game1.GAME_MODE_LEVEL_SELECT);
 				}
 				return true;
 			}
 			else if (message == "options")
 			{
-				_options.Open(EBGFX.DARKEN);
+				_options.Open(EBGFX.FADE);
 				return true;
 			}
 			else if (message == "bmsg")
@@ -602,7 +602,7 @@ namespace telvavo
 			}
 			else if (message == "credits")
 			{
-				_credits.Open(UICallback, EBGFX.DARKEN);
+				_credits.Open(UICallback, EBGFX.FADE);
 				return true;
 			}
 			else if (message == "back")

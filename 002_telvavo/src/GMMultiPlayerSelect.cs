@@ -122,7 +122,7 @@ namespace telvavo
 							// is still cleared before the mode changes.
 							if (i == 0)
 							{
-								fgGame.Get.SetGameModeId(GameModeId.MainMenu);
+								fgGame.Get.SetGameModeId(Game1.GAME_MODE_MAINMENU);
 							}
 							fgPlayers.PlayersList[i].PlayerIndex = null;
 							break;
@@ -132,7 +132,7 @@ namespace telvavo
 
 				if (fgInput.Get.IsButtonPressed(pi, Buttons.Start) && IsEveryoneReady)
 				{
-					fgGame.Get.SetGameModeId(GameModeId.LevelSelect);
+					fgGame.Get.SetGameModeId(Game1.GAME_MODE_LEVEL_SELECT);
 				}
 			}
 		}
@@ -196,7 +196,7 @@ namespace telvavo
 				{
 					string name = fgPlayers.PlayersList[i].Name;
 
-					fgDebug.Get.DrawText(pos, name, Color.White, TextAlignment.Centered, fgInterface.Get.FontLarge);
+					fgDebug.Get.DrawText(pos, name, Color.White, TextAlignment.Center, fgInterface.Get.FontLarge);
 
 					fgDebug.Get.DrawText(pos + pos_add_y * 3 + shift_players, fgGame.Get.GetString("LeaveGame"), Color.White, TextAlignment.Left, fgInterface.Get.FontSmall);
 					fgInterface.Get.DrawButton(pos + joy_pos_shift + pos_add_y * 3 + shift_players, Buttons.B);

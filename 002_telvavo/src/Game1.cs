@@ -209,7 +209,7 @@ namespace telvavo
 				string s = tv.Value;
 				if (s != null)
 				{
-					fgInterface.Get.DrawText(sb, GMGame.Get.Rewards.IconsFont, menu_text.Pos + pos_dlg, s, menu_text.TextAlignment, new Color(255, 255, 255, alpha));
+					fgInterface.Get.DrawText(sb, GMGame.Get.Rewards.IconsFont, menu_text.Pos + pos_dlg, s, menu_text.TextAlignment, new Color(255, 255, 255, (int)alpha));
 				}
 				return null;
 			}
@@ -221,7 +221,7 @@ namespace telvavo
 				// player index 1.
 				int player = menu_text.Id[menu_text.Id.Length-1] - '0' - 1;
 				Texture2D tex = fgPlayers.PlayersList[player].GamerPicture;
-				if (tex != null) sb.Draw(tex, menu_text.Pos + pos_dlg - new Vector2(tex.Width / 2, tex.Height / 2), new Color(255, 255, 255, alpha));
+				if (tex != null) sb.Draw(tex, menu_text.Pos + pos_dlg - new Vector2(tex.Width / 2, tex.Height / 2), new Color(255, 255, 255, (int)alpha));
 				return null;
 			}
 			if (menu_text.Id.StartsWith("g_GamerTag"))

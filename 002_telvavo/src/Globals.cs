@@ -116,10 +116,10 @@ namespace telvavo
         {
             switch (shape)
             {
-                case EBallShape.ESBS_PENTAGON: return _penta_radius * 0.9f;
-                case EBallShape.ESBS_TARGET: return _small_circle_radius;
-                case EBallShape.ESBS_TARGET2: return big_sq_half_height;
-                case EBallShape.ESBS_BIG_ROUND: return _big_circle_radius;
+                case EBallShape.PENTAGON_A: return _penta_radius * 0.9f;
+                case EBallShape.SMALL_CIRCLE_A: return _small_circle_radius;
+                case EBallShape.COMPLEX_S: return big_sq_half_height;
+                case EBallShape.BIG_CIRCLE_A: return _big_circle_radius;
                 default:
                     return 0;
             }
@@ -133,11 +133,11 @@ namespace telvavo
         {
             switch (shape)
             {
-                case EBallShape.ESBS_SMALL_PLUS:
+                case EBallShape.SMALL_SQUARE_A:
                     rx = small_sq_half_width;
                     ry = small_sq_half_height;
                     return true;
-                case EBallShape.ESBS_BIG_PLUS:
+                case EBallShape.SQUARE_A:
                     rx = big_sq_half_width;
                     ry = big_sq_half_height;
                     return true;
@@ -154,15 +154,15 @@ namespace telvavo
         {
             switch(shape)
             {
-                case EBallShape.ESBS_TARGET: return 1;
-                case EBallShape.ESBS_TARGET2: return 2;
-                case EBallShape.ESBS_BIG_ROUND: return 2;
-                case EBallShape.ESBS_PENTAGON: return 2;
-                case EBallShape.ESBS_SMALL_PLUS: return 2;
-                case EBallShape.ESBS_BIG_PLUS: return 3;
-                case EBallShape.ESBS_TRIANGLE: return 3;
-                case EBallShape.ESBS_SQUARE: return 3;
-                case EBallShape.ESBS_PLUS_EMPTY_SQUARE: return 0;
+                case EBallShape.SMALL_CIRCLE_A: return 1;
+                case EBallShape.COMPLEX_S: return 2;
+                case EBallShape.BIG_CIRCLE_A: return 2;
+                case EBallShape.PENTAGON_A: return 2;
+                case EBallShape.SMALL_SQUARE_A: return 2;
+                case EBallShape.SQUARE_A: return 3;
+                case EBallShape.TRIANGLE_A: return 3;
+                case EBallShape.COMPLEX_L: return 3;
+                case EBallShape.CONTAINER: return 0;
             }
             return 1;
         }
@@ -286,7 +286,7 @@ namespace telvavo
             // Vertices start at 210 degrees and step down by 120 degrees (210, 90, -30) on a 17.5
             // px radius. Sin is negated because screen y points down, and the +1, +4 px offset
             // shifts the hull to line up with the sprite art. Set takes the points in this order.
-            float ang = 210 * fgMath.DegToRadCoef;
+            float ang = 210 * fgMath.DEG_TO_RAD;
             for (int i = 0; i < triangle_sz; i++)
             {
                 points[i] = new Vector2((float)System.Math.Cos(ang) * radius + 1, -(float)System.Math.Sin(ang) * radius + 4);
@@ -316,7 +316,7 @@ namespace telvavo
             points = new Vector2[pentagon_sz];
             // Five vertices start at 234 degrees and step down by 72 degrees on the pentagon
             // radius, shifted 1 px down.
-            ang = 234f * fgMath.DegToRadCoef;
+            ang = 234f * fgMath.DEG_TO_RAD;
             for (int i = 0; i < pentagon_sz; i++)
             {
                 points[i] = new Vector2((float)System.Math.Cos(ang) * radius, -(float)System.Math.Sin(ang) * radius + 1);
@@ -366,13 +366,13 @@ namespace telvavo
             float h2 = 46;
 
             // Two 32 x 16 px boxes, one offset (0, -14) px and one offset (-8, 8) px and rotated
-            // by fgMath.PI_2, together form the plus outline. The sprite is 46 px tall to cover
+            // by fgMath.HALF_PI, together form the plus outline. The sprite is 46 px tall to cover
             // both.
             box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2, new Vector2(0, -14) * 0.04f, 0);
             fixtures.Add(fgPhysDyna.NewFixture(box));
 
             box = new PolygonShape();
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2, new Vector2(-8, 8) * 0.04f, fgMath.PI_2);
+            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2, new Vector2(-8, 8) * 0.04f, fgMath.HALF_PI);
             fixtures.Add(fgPhysDyna.NewFixture(box));
 
             _fixtures.Add(fixtures);
@@ -472,14 +472,14 @@ namespace telvavo
             fixtures.Add(fgPhysDyna.NewFixture(box));
             
             ang = (float)System.Math.PI * 2f / 3f;
-            Vector2 v = fgMath.GenerateRotationVector(ang + fgMath.PI_2);
+            Vector2 v = fgMath.GenerateRotationVector(ang + fgMath.HALF_PI);
             box = new PolygonShape();
             box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2, v * (h *0.04f / 2) + new Vector2(0, 0), ang);
             fixtures.Add(fgPhysDyna.NewFixture(box));
 
             box = new PolygonShape();           
             ang *= 2;            
-            v = fgMath.GenerateRotationVector(ang + fgMath.PI_2);
+            v = fgMath.GenerateRotationVector(ang + fgMath.HALF_PI);
             box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2, v * h * 0.04f / 2 +new Vector2(0,0), ang);
             fixtures.Add(fgPhysDyna.NewFixture(box));
 
@@ -662,7 +662,7 @@ namespace telvavo
             // Shapes with several sprites are indexed by colour, and ESBC_NONE falls back to
             // white. Single-sprite shapes always use index 0. The colour must stay below the five
             // sprites added per shape.
-            return _sprites[(int)(_shape)][Sprites[(int)_shape].Count > 1 ? ((_color == EBallColor.ESBC_NONE) ? (int)EBallColor.ESBC_WHITE : (int)_color) : 0];
+            return _sprites[(int)(_shape)][Sprites[(int)_shape].Count > 1 ? ((_color == EBallColor.COL_INVALID) ? (int)EBallColor.WHITE : (int)_color) : 0];
         }
 
         public System.Collections.Generic.List<FixtureDef> GetFixtures(EBallShape _shape)
@@ -679,7 +679,7 @@ namespace telvavo
             {
                 return true;
             }
-            if (shape == EBallShape.ESBS_EMPTY_CIRCLE) { return true; }
+            if (shape == EBallShape.CIRCLE_CONC) { return true; }
             return false;
         }
 
@@ -687,7 +687,7 @@ namespace telvavo
         {
             // A target is a coloured shape other than the empty circle, the rectangle and the void
             // rectangle.
-            return ShapeHasColors(shape) && shape != EBallShape.ESBS_EMPTY_CIRCLE && shape != EBallShape.ESBS_RECTANGLE_VOID && shape != EBallShape.ESBS_RECTANGLE;
+            return ShapeHasColors(shape) && shape != EBallShape.CIRCLE_CONC && shape != EBallShape.FORCE_FIELD_BARRIER && shape != EBallShape.SMALL_BAR;
         }
     }
 }

@@ -64,12 +64,12 @@ namespace telvavo
             {
                 // The right and left directions, or R1, page through the open dialog by routing
                 // through UICallback, the same path the on-screen buttons use.
-                if(fgInput.Get.IsDirectionPressed(fgInput.EDir.RIGHT, fgInput.EPadItem.TRIGGER_R1))
+                if(fgInput.Get.IsDirectionPressed(fgInput.EDir.RIGHT, fgInput.EPadItem.RStick))
                 {
                     UICallback(d, "next");
                 }
 
-                if(fgInput.Get.IsDirectionPressed(fgInput.EDir.LEFT, fgInput.EPadItem.TRIGGER_R1))
+                if(fgInput.Get.IsDirectionPressed(fgInput.EDir.LEFT, fgInput.EPadItem.RStick))
                 {
                     UICallback(d, "back");
                 }

@@ -28,7 +28,7 @@ namespace telvavo
                 // Only dynamic target balls are affected. Balls made static or kinematic are
                 // skipped.
                 bool b_manage = ball.Dyna.BodyType == BodyType.Dynamic 
-                    && (ball.ObjectType == EObjectType.TARGET_BASE || ball.ObjectType == EObjectType.TARGET_POWERED);
+                    && (ball.ObjectType == EObjectType.OT_TARGET || ball.ObjectType == EObjectType.OT_BALL);
 
                 if (b_manage)
                     ManageBall(ball);

@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using velralix;
 using Box2D.XNA;
+using swg12Shared;
 using Microsoft.Xna.Framework.Input;
 
 namespace telvavo
@@ -124,10 +125,10 @@ namespace telvavo
                 Vector2 p0 = dj.GetAnchorA() * 25.0f;
                 Vector2 p1 = dj.GetAnchorB() * 25.0f;
                 // For a bumper the line ends at the body's centre rather than at its anchor.
-                if((dj.GetBodyA().GetUserData() is Ball) && (dj.GetBodyA().GetUserData() as Ball).ObjectType == EObjectType.EOT_BUMPER)
+                if((dj.GetBodyA().GetUserData() is Ball) && (dj.GetBodyA().GetUserData() as Ball).ObjectType == EObjectType.OT_OBJECT)
                     p0 = dj.GetBodyA().Position * 25.0f;
 
-                if ((dj.GetBodyB().GetUserData() is Ball) && (dj.GetBodyB().GetUserData() as Ball).ObjectType == EObjectType.EOT_BUMPER)
+                if ((dj.GetBodyB().GetUserData() is Ball) && (dj.GetBodyB().GetUserData() as Ball).ObjectType == EObjectType.OT_OBJECT)
                     p1 = dj.GetBodyB().Position * 25.0f;
 
                 // The shared RoundLines list is written in place by index. It must hold at least

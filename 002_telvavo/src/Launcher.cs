@@ -22,7 +22,7 @@ namespace telvavo
 		{
 			base.LoadContent();
 			CanonSprite = new velralix.fgDrawSprite(Globals.Get.SpritesTexture, new Rectangle(0, 300, 50, 76), new Vector2(15.5f, 40f));
-			this.SetSetup(ELauncherSetup.TopLeft);
+			this.SetSetup(ELauncherSetup.TOP_CENTER);
 		}
 
 		public override void Update(float delta_time)
@@ -83,11 +83,11 @@ namespace telvavo
 			// Launcher 0 always belongs to the default player. Multiplayer adds a second launcher
 			// for the second listed player.
 			_launchers.Add(new Launcher(fgGame.Get.DefaultPlayer));
-			if (setup == ELauncherSetup.MP_Player1)
+			if (setup == ELauncherSetup.MULTI_2P_1)
 			{
 				_launchers.Add(new Launcher(fgPlayers.PlayersList[1].PlayerIndex.Value));
-				_launchers[0].SetSetup(ELauncherSetup.MP_Player1);
-				_launchers[1].SetSetup(ELauncherSetup.MP_Player2);
+				_launchers[0].SetSetup(ELauncherSetup.MULTI_2P_1);
+				_launchers[1].SetSetup(ELauncherSetup.MULTI_2P_2);
 			}
 			else
 			{
@@ -135,7 +135,7 @@ namespace telvavo
 		public static EBallColor[] ColorListPlayer1
 			= new EBallColor[] { EBallColor.BLUE, EBallColor.YELLOW };
 		public static EBallColor[] ColorListPlayer2
-			= new EBallColor[] { EBallColor.RED, EBallColor.VERT };
+			= new EBallColor[] { EBallColor.RED, EBallColor.GREEN };
 
 		private const float CORNER_POWER = 750.0f;
 		private const float CORNER_ANGLE_L = MathHelper.Pi;
@@ -147,46 +147,46 @@ namespace telvavo
 		private LauncherSetup[] _setups = {
 			// TopLeft
 			new LauncherSetup(new Vector2(fgGame.TitleSafeArea.Center.X, 115),
-			110.0f * fgMath.D2R,			// Left
-			-110.0f * fgMath.D2R,		// Right
+			110.0f * fgMath.DEG_TO_RAD,			// Left
+			-110.0f * fgMath.DEG_TO_RAD,		// Right
 			500.0f),
 		
 			// BottomLeft
 			new LauncherSetup(new Vector2(GMGame.Get.GetLeftBorder() + shift_from_border, 536),
 			-CORNER_ANGLE_L,				// Left
-			-97.0f * fgMath.D2R,			// Right
+			-97.0f * fgMath.DEG_TO_RAD,			// Right
 			CORNER_POWER),
 		
 			// BottomRight
 			new LauncherSetup(new Vector2(GMGame.Get.GetRightBorder() - shift_from_border, 536),
-			97.0f * fgMath.D2R,			// Left
-			180.0f * fgMath.D2R,			// Right
+			97.0f * fgMath.DEG_TO_RAD,			// Left
+			180.0f * fgMath.DEG_TO_RAD,			// Right
 			CORNER_POWER),
 
 			// LeftLeft
 			new LauncherSetup(new Vector2(GMGame.Get.GetLeftBorder() + shift_from_border, 360),
-			198.0f * fgMath.D2R, 		// Left
-			315.0f * fgMath.D2R, 		// Right
+			198.0f * fgMath.DEG_TO_RAD, 		// Left
+			315.0f * fgMath.DEG_TO_RAD, 		// Right
 			CORNER_POWER),
 
 			// RightRight
 			new LauncherSetup(new Vector2(GMGame.Get.GetRightBorder() - shift_from_border, 360),
-			45.0f * fgMath.D2R, 			// Left
-			162.0f * fgMath.D2R, 		// Right
+			45.0f * fgMath.DEG_TO_RAD, 			// Left
+			162.0f * fgMath.DEG_TO_RAD, 		// Right
 			CORNER_POWER),
 		
 			// TopLeftMultiPlayer
 			new LauncherSetup(new Vector2(fgGame.TitleSafeArea.Width / 4 + fgGame.TitleSafeArea.X,
 			115),
-			97.0f * fgMath.D2R,			// Left
-			-97.0f * fgMath.D2R,		// Right
+			97.0f * fgMath.DEG_TO_RAD,			// Left
+			-97.0f * fgMath.DEG_TO_RAD,		// Right
 			500.0f),
 
 			// TopRightMultiPlayer
 			new LauncherSetup(new Vector2(fgGame.TitleSafeArea.Width  * 3  /4 + fgGame.TitleSafeArea.X,
 			115),
-			97.0f * fgMath.D2R,			// Left
-			-97.0f * fgMath.D2R,		// Right
+			97.0f * fgMath.DEG_TO_RAD,			// Left
+			-97.0f * fgMath.DEG_TO_RAD,		// Right
 			500.0f),
 		};
 
@@ -212,9 +212,9 @@ namespace telvavo
 			{
 				switch (_setup)
 				{
-					case ELauncherSetup.MP_Player1:
+					case ELauncherSetup.MULTI_2P_1:
 						return ColorListPlayer1;
-					case ELauncherSetup.MP_Player2:
+					case ELauncherSetup.MULTI_2P_2:
 						return ColorListPlayer2;
 					default:
 						return null;
@@ -277,14 +277,14 @@ namespace telvavo
 				}
 				// Once the ball has been fired or knocked off, the launcher no longer owns it.
 				// Only the reference is dropped here; the ball itself is not removed.
-				if (_cur_ball.PosType != EPosType.LAUNCHER) // ball left the launcher it's over !
+				if (_cur_ball.PosType != EPosType.PT_ONLAUNCHER) // ball left the launcher it's over !
 				{
 					_cur_ball = null;
 				}
 				else
 				{
 					// Switch the balls
-					if (((fgInput.Get.IsKeyPressed(Keys.Space) || fgInput.Get.IsMouseButtonPressed(fgInput.EMouseButton.Right))
+					if (((fgInput.Get.IsKeyPressed(Keys.Space) || fgInput.Get.IsMouseButtonPressed(fgInput.EMouseButton.RightButton))
 						&& _player_index == PlayerIndex.One)
 						|| ((fgInput.Get.IsKeyPressed(Keys.RightControl) && _player_index == PlayerIndex.Two)
 						|| fgInput.Get.IsButtonPressed(_player_index, Buttons.X)
@@ -306,7 +306,7 @@ namespace telvavo
 					bool launch = fgInput.Get.IsButtonPressed(_player_index, Buttons.A);
 					if (_player_index == PlayerIndex.One)
 					{
-						launch |= fgInput.Get.IsMouseButtonPressed(fgInput.EMouseButton.Left);
+						launch |= fgInput.Get.IsMouseButtonPressed(fgInput.EMouseButton.LeftButton);
 					}
 					else
 					{
@@ -320,7 +320,7 @@ namespace telvavo
 						// Adding PiOver2 converts the cannon's rotation into the direction of
 						// travel.
 						_cur_ball.Launch(_cur_ball.Position,
-							_angle + fgMath.PiOver2,
+							_angle + fgMath.HALF_PI,
 							_cur_setup.LAUNCH_POWER);
 						Game1.Get.PlaySound("snd/launcher");
 						GMGame.Get.Score.BallLaunchedFromLauncher(_cur_ball, this);
@@ -366,13 +366,13 @@ namespace telvavo
 				(fgInput.Get.IsKeyDown(Keys.Right) ? 1.0f : 0.0f)) * 2.0f;
 
 			// Add angle triggers.
-			if (_setup == ELauncherSetup.LeftLeft ||
-				_setup == ELauncherSetup.BottomLeft)
+			if (_setup == ELauncherSetup.MIDDLE_LEFT ||
+				_setup == ELauncherSetup.BOTTOM_LEFT)
 			{
 				add_angle -= add_angle2;
 			}
-			if (_setup == ELauncherSetup.RightRight ||
-				_setup == ELauncherSetup.BottomRight)
+			if (_setup == ELauncherSetup.MIDDLE_RIGHT ||
+				_setup == ELauncherSetup.BOTTOM_RIGHT)
 			{
 				add_angle += add_angle2;
 			}
@@ -415,7 +415,7 @@ namespace telvavo
 						case EBallColor.YELLOW:
 							col = Color.DarkGoldenrod;
 							break;
-						case EBallColor.VERT:
+						case EBallColor.GREEN:
 							col = Color.DarkGreen;
 							break;
 					}
@@ -452,10 +452,10 @@ namespace telvavo
 				// Passing the current colour asks for a different colour for the next ball.
 				// (EBallColor)(-1) is passed when there is no current ball.
 				EBallColor new_col = GMGame.Get.Balls.GetRandomAvailableColor(_cur_ball != null ? _cur_ball.BallColor : (EBallColor)(-1), ColorList);
-				_next_ball = GMGame.Get.Balls.GetNewBall(EBallShape.CIRCLE, EPosType.LAUNCHER, new_col);
+				_next_ball = GMGame.Get.Balls.GetNewBall(EBallShape.BIG_CIRCLE_A, EPosType.PT_ONLAUNCHER, new_col);
 				if (_next_ball != null)
 				{
-					_next_ball.SetObjectType(EObjectType.ObjTypeBall);
+					_next_ball.SetObjectType(EObjectType.OT_BALL);
 					_next_ball.SetOnLauncher(this);
 					// The waiting ball is given the NO_COL filter so it takes no part in
 					// collisions while it sits beside the cannon.

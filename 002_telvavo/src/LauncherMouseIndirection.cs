@@ -67,8 +67,8 @@ namespace telvavo
             }
           }
           break;
-        case swg12Shared.ELauncherSetup.MIDDLE_RIGHT_1:
-        case swg12Shared.ELauncherSetup.MIDDLE_RIGHT_2:
+        case swg12Shared.ELauncherSetup.MIDDLE_LEFT:
+        case swg12Shared.ELauncherSetup.MIDDLE_RIGHT:
           rLaunchersAngles = velralix.fgGame.Get.Content.Load<float[]>( "lmi/anglesMIDDLE_RIGHT" );
           for( i = 0; i < x_sections; i++ )
           {
@@ -76,16 +76,16 @@ namespace telvavo
             {
               // MIDDLE_RIGHT_2 reads the asset as stored. MIDDLE_RIGHT_1 reads the columns right
               // to left and reflects each angle as TwoPi minus the angle.
-              angles[i, j] = rLaunchersAngles[( ls == swg12Shared.ELauncherSetup.MIDDLE_RIGHT_2 ? i: x_sections - 1 - i) + j * x_sections];
-              if( ls == swg12Shared.ELauncherSetup.MIDDLE_RIGHT_1)
+              angles[i, j] = rLaunchersAngles[( ls == swg12Shared.ELauncherSetup.MIDDLE_RIGHT ? i: x_sections - 1 - i) + j * x_sections];
+              if( ls == swg12Shared.ELauncherSetup.MIDDLE_LEFT)
               {
                 angles[i, j] = MathHelper.TwoPi - angles[i, j];
               }
             }
           }
           break;
-        case swg12Shared.ELauncherSetup.BOTTOM_LEFT_1:
-        case swg12Shared.ELauncherSetup.BOTTOM_LEFT_2:
+        case swg12Shared.ELauncherSetup.BOTTOM_LEFT:
+        case swg12Shared.ELauncherSetup.BOTTOM_RIGHT:
           rLaunchersAngles = velralix.fgGame.Get.Content.Load<float[]>( "lmi/anglesBOTTOM_LEFT" );
           for( i = 0; i < x_sections; i++ )
           {
@@ -93,8 +93,8 @@ namespace telvavo
             {
               // BOTTOM_LEFT_1 reads the asset as stored. BOTTOM_LEFT_2 reads the columns mirrored
               // and reflects each angle as TwoPi minus the angle.
-              angles[i, j] = rLaunchersAngles[( ls == swg12Shared.ELauncherSetup.BOTTOM_LEFT_1 ? i : x_sections - 1 - i) + j * x_sections];
-              if( ls == swg12Shared.ELauncherSetup.BOTTOM_LEFT_2 )
+              angles[i, j] = rLaunchersAngles[( ls == swg12Shared.ELauncherSetup.BOTTOM_LEFT ? i : x_sections - 1 - i) + j * x_sections];
+              if( ls == swg12Shared.ELauncherSetup.BOTTOM_RIGHT )
               {
                 angles[i, j] = MathHelper.TwoPi - angles[i, j];
               }
@@ -236,7 +236,7 @@ namespace telvavo
             // x_coef * 1280 is 32 px and y_coef * 720 is 30 px, the same spacing used by
             // FindAngleFromWishedDestination.
             Rectangle r = new Rectangle( (int)( i * x_coef * 1280f - size ), (int)( j * y_coef * 720f - size ), size * 2 + 1, size * 2 + 1 );
-            velralix.fgDebug.Get.DrawFillRectangle( r, angles[i, j] == UNSET ? Color.Red : Color.Green );
+            velralix.fgDebug.Get.DrawFillRectangle( r, angles[i, j] == UNSET ? Color.Red : Color.Green, true );
           }
         }
         velralix.fgDebug.Get.PrimitiveBatch.End();

@@ -11,7 +11,7 @@ namespace telvavo
 	public class Level
 	{
 		List<BallConfig> _ball_configs		= new List<BallConfig>();
-		public EGravity	EGravity			= EGravity.Init;
+		public EGravity	EGravity			= EGravity.DOWN;
 		public float	InitialTime;
 
 		public List<BallConfig> BallConfigs
@@ -22,7 +22,7 @@ namespace telvavo
 		/// gravity at all.
 		/// </summary>
 		public Vector2 Gravity
-		{ get { switch (EGravity) { case EGravity.Init: return GMGame.Get.BallGravity; case EGravity.Normal: return -GMGame.Get.BallGravity; default: return Vector2.Zero; } } }
+		{ get { switch (EGravity) { case EGravity.DOWN: return GMGame.Get.BallGravity; case EGravity.UP: return -GMGame.Get.BallGravity; default: return Vector2.Zero; } } }
 
 		public Level(LevelDef def)
 		{
@@ -51,7 +51,7 @@ namespace telvavo
 				ball.SetUpSpriteAndDyna();
 				// V1 positions are stored absolute; later versions are stored relative and get
 				// GLOBAL_SHIFT added.
-				if (def.Version == LevelDef.EVersion.V1) ball.Position = ball_def.Position;
+				if (def.Version == LevelDef.EVersion.LVL) ball.Position = ball_def.Position;
 				else ball.Position		= ball_def.Position + Globals.GLOBAL_SHIFT;
 				ball.Rotation			= ball_def.Angle;
 				ball.SetBloomBall(ball_def.BloomBall);
@@ -151,13 +151,13 @@ namespace telvavo
 				ItemBase item = null;
 				switch (itemdef.Type)
 				{
-					case EItemType.Teleporter:
+					case EItemType.TELEPORTER:
 						item = new Teleporter(itemdef.V1, itemdef.V2);
 					break;
-					case EItemType.BlackHole:
+					case EItemType.BLACK_HOLE:
 						item = new BlackHole(itemdef.V1);
 					break;
-					case EItemType.Wind:
+					case EItemType.WIND:
 						item = new Wind(itemdef.V1, itemdef.V2);
 					break;
 				}

@@ -212,19 +212,19 @@ namespace telvavo
             PolygonShape bottom = new PolygonShape();
             // Only the floor fixture gets this as user data. CollisionCallback uses that to tell a
             // central catch from a hit on a wall or the lid.
-            bottom.SetAsBox(2.8f * _cur_scale, 0.4f, new Vector2(0, -10) * fgPhysics.PIXEL2METER, 0);
+            bottom.SetAsBox(2.8f * _cur_scale, 0.4f, new Vector2(0, -10) * fgPhys.PIXEL2METER, 0);
 
             // Left
             PolygonShape left = new PolygonShape();
-            left.SetAsBox(0.4f, 2.4f, new Vector2(bucket_width * _cur_scale, -50) * fgPhysics.PIXEL2METER, -0.05f);
+            left.SetAsBox(0.4f, 2.4f, new Vector2(bucket_width * _cur_scale, -50) * fgPhys.PIXEL2METER, -0.05f);
 
             // Right
             PolygonShape right = new PolygonShape();
-            right.SetAsBox(0.4f, 2.4f, new Vector2(-bucket_width  * _cur_scale, -50) * fgPhysics.PIXEL2METER, 0.05f);
+            right.SetAsBox(0.4f, 2.4f, new Vector2(-bucket_width  * _cur_scale, -50) * fgPhys.PIXEL2METER, 0.05f);
 
             // Top
             PolygonShape top = new PolygonShape();
-            top.SetAsBox(2.4f * _cur_scale, 0.4f, new Vector2(0, -100) * fgPhysics.PIXEL2METER, 0);
+            top.SetAsBox(2.4f * _cur_scale, 0.4f, new Vector2(0, -100) * fgPhys.PIXEL2METER, 0);
 
             // Aggregate shapes
             var list = new System.Collections.Generic.List<FixtureDef>();
@@ -344,7 +344,7 @@ namespace telvavo
                         }
                     }
 
-                    float real_vel = (to - from) * fgPhysics.PIXEL2METER * bucket_height;
+                    float real_vel = (to - from) * fgPhys.PIXEL2METER * bucket_height;
                     // The velocity is proportional to the remaining distance and capped at ±2.5.
                     // After the ×30 below, that gives at most 75 per second.
                     vel = fgMath.Clamp(real_vel / 30, -2.5f, 2.5f);
@@ -644,7 +644,7 @@ namespace telvavo
 
             // The first manifold point in pixels decides which light lights up. 602 px is the
             // split between upper and lower side lights.
-            Vector2 extreme_collision = man._points[0] * fgPhysics.METER2PIXEL;
+            Vector2 extreme_collision = man._points[0] * fgPhys.METER2PIXEL;
 
             // Left
             if (contact.GetFixtureA() == _left_fixture || contact.GetFixtureB() == _left_fixture)

@@ -129,7 +129,7 @@ namespace telvavo
                     // Icons come from the unlocked/locked state; only the focused logo gets its
                     // title, description and date text. Index 15 ("UNK") is the locked glyph.
                     string icon = unlocked ? s_RewardChars[i] : s_RewardChars[15];//locked
-                    fgInterface.Get.DrawText(sb, _icons_font, pos + md.Items[k].Pos, icon, md.Items[k].TextAlignment, new Color(255, 255, 255, alpha));
+                    fgInterface.Get.DrawText(sb, _icons_font, pos + md.Items[k].Pos, icon, md.Items[k].TextAlignment, new Color(255, 255, 255, (int)alpha));
                     ++i;
                 }
             }
@@ -139,7 +139,7 @@ namespace telvavo
                 // Pulses the selection glyph's alpha between 0.4 and 1.0 of the dialog alpha, for
                 // example 255 gives about 102 to 255, at 10 radians per second.
                 alpha = (byte)(alpha * ((float)Math.Sin(fgGame.Get.GameTime.TotalGameTime.TotalSeconds * 10.0) * .3F + .7f));
-                fgInterface.Get.DrawText(sb, _icons_font, pos + ((fgMenuText)md.FocusedButton).Pos + new Vector2(0, 12), s_RewardChars[16], ((fgMenuText)md.FocusedButton).TextAlignment, new Color(255, 255, 255, alpha));
+                fgInterface.Get.DrawText(sb, _icons_font, pos + ((fgMenuText)md.FocusedButton).Pos + new Vector2(0, 12), s_RewardChars[16], ((fgMenuText)md.FocusedButton).TextAlignment, new Color(255, 255, 255, (int)alpha));
             }
             // With nothing focused, the title and description are set to a single space instead of
             // left empty, and the hint text takes their place.

@@ -210,21 +210,21 @@ namespace telvavo
                     col = new Color(1.0f, cosin, cosin);
                 }
                 _string_builder.TimePrettyPrintMS(time_remaining, false);
-                fgDebug.Get.DrawText(new Vector2(1130, 560), _string_builder, col, TextAlignment.RIGHT_BOTTOM, fgInterface.Get.FontSmall);
+                fgDebug.Get.DrawText(new Vector2(1130, 560), _string_builder, col, TextAlignment.Right, fgInterface.Get.FontSmall);
             }
 
-            fgDebug.Get.DrawText(new Vector2(1130, 93), fgGame.Get.GetString("Level"), txtColor, TextAlignment.RIGHT_BOTTOM, fgInterface.Get.FontSmall);
-            fgDebug.Get.DrawText(new Vector2(1130, 113), _level_string, Color.White, TextAlignment.RIGHT_BOTTOM, fgInterface.Get.FontSmall);
+            fgDebug.Get.DrawText(new Vector2(1130, 93), fgGame.Get.GetString("Level"), txtColor, TextAlignment.Right, fgInterface.Get.FontSmall);
+            fgDebug.Get.DrawText(new Vector2(1130, 113), _level_string, Color.White, TextAlignment.Right, fgInterface.Get.FontSmall);
             
 			if (!fgPlayers.IsMultiplayer)
 			{
-				fgDebug.Get.DrawText(new Vector2(255, 23), fgGame.Get.GetString("Score"), txtColor, TextAlignment.LEFT_BOTTOM, 0.6f, _font);
+				fgDebug.Get.DrawText(new Vector2(255, 23), fgGame.Get.GetString("Score"), txtColor, TextAlignment.Left, 0.6f, _font);
 				
 				_string_builder.Length = 0;
 				_string_builder.ConcatFormat("{0:0}", (int)(_displayed_score));
-				fgDebug.Get.DrawText(new Vector2(510, -2), _string_builder, color, TextAlignment.CENTER_BOTTOM, 0.75f, _font);
+				fgDebug.Get.DrawText(new Vector2(510, -2), _string_builder, color, TextAlignment.Center, 0.75f, _font);
 				
-				fgDebug.Get.DrawText(new Vector2(240, 88), fgGame.Get.GetString("Rank"), txtColor, TextAlignment.LEFT_BOTTOM, 0.4f, _font);
+				fgDebug.Get.DrawText(new Vector2(240, 88), fgGame.Get.GetString("Rank"), txtColor, TextAlignment.Left, 0.4f, _font);
 
 				int rank = -1;
 				int next_rank = -1;
@@ -248,10 +248,10 @@ namespace telvavo
 	
 					if (next_rank != -1)
 					{
-						fgDebug.Get.DrawText(new Vector2(260, 57), Game1.Get.GetString("NextRank"), txtColor, TextAlignment.LEFT_BOTTOM, 0.35f, _font);
+						fgDebug.Get.DrawText(new Vector2(260, 57), Game1.Get.GetString("NextRank"), txtColor, TextAlignment.Left, 0.35f, _font);
 						_string_builder.Length = 0;
                         _string_builder.ConcatFormat("{0}", next_rank);
-						fgDebug.Get.DrawText(new Vector2(492, 46), _string_builder, color, TextAlignment.CENTER_BOTTOM, 0.35f, _font);
+						fgDebug.Get.DrawText(new Vector2(492, 46), _string_builder, color, TextAlignment.Center, 0.35f, _font);
 					}
 				
 					// v runs from 0 to 1 over RANK_CHANGE_TIME. The rank text shrinks from scale 4
@@ -271,12 +271,12 @@ namespace telvavo
 					_last_rank_displayed = rank;
 					// The first Lerp result is passed as X and the second as Y, so my is the
 					// horizontal coordinate and mx the vertical one.
-					fgDebug.Get.DrawText(new Vector2(my, mx), _string_builder, new Color(r, g, b)*opacity, TextAlignment.CENTER_BOTTOM, scale, _font);	
+					fgDebug.Get.DrawText(new Vector2(my, mx), _string_builder, new Color(r, g, b)*opacity, TextAlignment.Center, scale, _font);	
 				}
 				else
 				{
 					_string_builder.Append("--");
-					fgDebug.Get.DrawText(new Vector2(510, 63), _string_builder, Color.White, TextAlignment.CENTER_BOTTOM, 0.75f, _font);	
+					fgDebug.Get.DrawText(new Vector2(510, 63), _string_builder, Color.White, TextAlignment.Center, 0.75f, _font);	
 				}
 
 				// The value 16 is the only one where the multiplier reaches x5 and steps % 4 is 0.
@@ -320,7 +320,7 @@ namespace telvavo
 				
 				_string_builder.Length = 0;
 				_string_builder.ConcatFormat("x{0:0}", MultiplierValue);
-                fgDebug.Get.DrawText(new Vector2(1024, 92), _string_builder, Color.White, TextAlignment.RIGHT_BOTTOM, 0.6f, fgInterface.Get.FontLarge);
+                fgDebug.Get.DrawText(new Vector2(1024, 92), _string_builder, Color.White, TextAlignment.Right, 0.6f, fgInterface.Get.FontLarge);
 
 				prof_draw.EndProf();
 			}
@@ -355,7 +355,7 @@ namespace telvavo
 				if (GMGame.Get.Receivers.ReceiversList[0].TimeScale > 0 && GMGame.Get.Receivers.ReceiversList[0].TimeScale < tr)
 				{
 					tr = GMGame.Get.Receivers.ReceiversList[0].TimeScale;
-					tr_bonus = (GMGame.Get.Receivers.ReceiversList[0].BigScaled ? EBonus.RECEIVER_SIZEUP : EBonus.RECEIVER_SIZEDOWN);
+					tr_bonus = (GMGame.Get.Receivers.ReceiversList[0].BigScaled ? EBonus.EXPAND_RECEIVER : EBonus.SHRINK_RECEIVER);
 				}
 
 				if (tr < float.MaxValue)
@@ -364,7 +364,7 @@ namespace telvavo
 					sb2.Length = 0;
 					// This rounds up for display, so 0.3 s left shows as 01 and not 00.
 					sb2.ConcatFormat("{0:00}", (int)tr + 1);
-					fgDebug.Get.DrawText(new Vector2(1150, 640), sb2, Color.LightGray, TextAlignment.CENTER_BOTTOM, fgInterface.Get.FontSmall);
+					fgDebug.Get.DrawText(new Vector2(1150, 640), sb2, Color.LightGray, TextAlignment.Center, fgInterface.Get.FontSmall);
 					
 					var s = GMGame.Get.Bonuses.GetSprite(tr_bonus);
 					s.Draw(sb, new Vector2(1100, 585));
@@ -634,10 +634,10 @@ namespace telvavo
 			Ball b2 = o2 is Ball ? (Ball)o2 : null;
 			
 			if (b1 != null)
-			if (b1.ObjectType == EObjectType.BONUS_POINTS)
+			if (b1.ObjectType == EObjectType.OT_OBJECT)
 				b1 = null;
 			if (b2 != null)
-			if (b2.ObjectType == EObjectType.BONUS_POINTS)
+			if (b2.ObjectType == EObjectType.OT_OBJECT)
 				b2 = null;
 			
 			// If only one side is a ball, the collision was with scenery or an object. A launched
@@ -655,7 +655,7 @@ namespace telvavo
 				return;
 			}
 			
-			Ball target = b1.IsATarget || b1.ObjectType == EObjectType.BLOOMBALL ? b1 : (b2.IsATarget || b2.ObjectType == EObjectType.BLOOMBALL ? b2 : null);
+			Ball target = b1.IsATarget || b1.ObjectType == EObjectType.OT_GHOST ? b1 : (b2.IsATarget || b2.ObjectType == EObjectType.OT_GHOST ? b2 : null);
 			
 			if (target == null)
 				return;
@@ -667,7 +667,7 @@ namespace telvavo
 			if (b2.LaunchedBall)
 				last_launched_ball = b2;
 				
-			Ball object_other = b1.ObjectType == EObjectType.OBJECT ? b1 : (b2.ObjectType == EObjectType.OBJECT ? b2 : null);
+			Ball object_other = b1.ObjectType == EObjectType.OT_BALL ? b1 : (b2.ObjectType == EObjectType.OT_BALL ? b2 : null);
 			
 			target.LastThingHit = EHittableThings.JUST_HIT;
 			
@@ -726,7 +726,7 @@ namespace telvavo
 					}
 					last_launched_ball.LastThingHit = EHittableThings.TARGET_MATCH;
 				}
-				else if (last_launched_ball.LastThingHit == EHittableThings.NONE)
+				else if (last_launched_ball.LastThingHit == EHittableThings.JUST_LAUNCHED)
 				{
 					last_launched_ball.LastThingHit = EHittableThings.TARGET_NO_MATCH;
 				}

@@ -36,7 +36,7 @@ namespace telvavo
 		}
 		public override ItemDef CreateItemDef()
 		{
-			return new ItemDef(EItemType.EIT_TELEPORTER, _source, _destination);
+			return new ItemDef(EItemType.TELEPORTER, _source, _destination);
 		}
 		public override bool ManageBall(Ball ball)
 		{
@@ -49,7 +49,7 @@ namespace telvavo
 		public bool ManageBall(Ball ball, bool b_only_returns_info)
 		{
 			// Balls in the linked state are never teleported.
-			if (ball.PosType == EPosType.EPT_LINKED) return false;
+			if (ball.PosType == EPosType.PT_TELEPORTING) return false;
 			
 			float sq_dist = (_source - ball.Position).LengthSquared();
 

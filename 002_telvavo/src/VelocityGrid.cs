@@ -138,7 +138,7 @@ namespace telvavo
                 {
                     Ball ball = GMGame.Get.Balls.BallsList[i_ball];
 
-                    if (ball.Dyna.BodyType == Box2D.XNA.BodyType.Dynamic && ball.ObjectType == swg12Shared.EObjectType.EOT_Mullet)
+                    if (ball.Dyna.BodyType == Box2D.XNA.BodyType.Dynamic && ball.ObjectType == swg12Shared.EObjectType.OT_BALL)
                     {
                         Microsoft.Xna.Framework.Vector2 ball_pos = ball.Position;
                         // Adding half a step rounds to the nearest node. For example, x=17 gives
@@ -436,7 +436,7 @@ namespace telvavo
             {
                 Ball ball = GMGame.Get.Balls.BallsList[i_ball];
 
-                if (ball.ObjectType == swg12Shared.EObjectType.EOT_Bubble)
+                if (ball.ObjectType == swg12Shared.EObjectType.OT_TARGET)
                 {
                     Box2D.XNA.Fixture b_fixture = ball.Dyna.LowLevelBody.GetFixtureList();
                     Box2D.XNA.Shape ball_shape = b_fixture.GetShape();

@@ -65,7 +65,7 @@ namespace telvavo
             float force_launch = 0;
             if (_max_dist != 0) {
                 bool in_segment = false;
-                float dist = fgMath.DistancePointSegment(d.Position, _start, _end, out in_segment, true);
+                float dist = fgMath.DistancePointSegment(d.Position, _start, _end, ref in_segment, true);
                 if (in_segment && dist < _max_dist) {
                     Vector2 dir = d.Position - _start;
                     dir.Normalize();
