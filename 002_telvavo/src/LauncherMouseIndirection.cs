@@ -91,12 +91,12 @@ namespace telvavo
           {
             for( j = 0; j < y_sections; j++ )
             {
-              // BOTTOM_LEFT_1 reads the asset as stored. BOTTOM_LEFT_2 reads the columns mirrored
-              // and reflects each angle as TwoPi minus the angle.
+              // BOTTOM_LEFT reads the asset as stored. BOTTOM_RIGHT reads the columns mirrored
+              // and negates each angle, as its limits are BOTTOM_LEFT's negated.
               angles[i, j] = rLaunchersAngles[( ls == swg12Shared.ELauncherSetup.BOTTOM_LEFT ? i : x_sections - 1 - i) + j * x_sections];
               if( ls == swg12Shared.ELauncherSetup.BOTTOM_RIGHT )
               {
-                angles[i, j] = MathHelper.TwoPi - angles[i, j];
+                angles[i, j] = -angles[i, j];
               }
             }
           }

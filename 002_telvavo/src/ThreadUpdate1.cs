@@ -13,6 +13,7 @@ namespace telvavo
 
         public static bool Threaded;
         private Thread _thread;
+        private volatile bool _b_abort;
 
         // singleton this
         private static ThreadUpdate1 _this;
@@ -22,7 +23,11 @@ namespace telvavo
         public void Abort()
         {
             if (_thread != null)
-                _thread.Abort();
+            {
+                // Thread.Abort is not supported on .NET Core: wake the idle worker and let it return.
+                _b_abort = true;
+                Go.Set();
+            }
         }
         #endregion
 
@@ -52,6 +57,8 @@ namespace telvavo
             {
                 // block until we're told to go
                 Go.WaitOne();
+                if (_b_abort)
+                    return;
 
                 // do some work
                 velralix.fgPhys.Get.ThreadableUpdate();

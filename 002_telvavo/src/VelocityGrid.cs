@@ -705,7 +705,7 @@ new Microsoft.Xna.Framework.Graphics.VertexElement(0+4+8+12+12,Microsoft.Xna.Fra
                 indices[i * 6 + 5] = (ushort)(i * 4 + 3);
             }
 
-            _ib = new Microsoft.Xna.Framework.Graphics.IndexBuffer(velralix.fgGame.Get.GraphicsDevice, typeof(ushort), indices.Length, Microsoft.Xna.Framework.Graphics.BufferUsage.WriteOnly);
+            _ib = new Microsoft.Xna.Framework.Graphics.IndexBuffer(velralix.fgGame.Get.GraphicsDevice, Microsoft.Xna.Framework.Graphics.IndexElementSize.SixteenBits, indices.Length, Microsoft.Xna.Framework.Graphics.BufferUsage.WriteOnly);
             _ib.SetData(indices);
 
             for (int i = 0; i < ball_cols.Length; ++i)

@@ -1,0 +1,117 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using telvavo;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>
+    /// The stand-in ranking server (stubs/RankingServer), run as its own program on a free port with a fresh data
+    /// file; the game reaches it as its HTTP proxy, as with http_proxy.
+    /// </summary>
+    public sealed class RankingServerProcess : IDisposable
+    {
+        readonly Process _process;
+        readonly string _data = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
+        public readonly WebProxy Proxy;
+
+        public RankingServerProcess()
+        {
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "telvavo.slnx")))
+                root = Path.GetDirectoryName(root);
+            _process = Process.Start(new ProcessStartInfo("dotnet", ["run", "--project", Path.Combine(root, "stubs", "RankingServer"), "--", "0", _data]) { RedirectStandardOutput = true });
+            string line;
+            while (!(line = _process.StandardOutput.ReadLine()).StartsWith("Listening on "))
+            {
+            }
+            Proxy = new WebProxy(line.Substring("Listening on ".Length));
+        }
+
+        public void Dispose()
+        {
+            _process.Kill(true);
+            _process.WaitForExit();
+            File.Delete(_data);
+        }
+    }
+
+    /// <summary>
+    /// The ranking answers read by the game's RankingRequest, one data type per caller. Needs Game1 (an X server)
+    /// and the telvavo internals visible to the tests.
+    /// </summary>
+    [Collection("Game")]
+    public class RankingTests : IClassFixture<RankingServerProcess>
+    {
+        readonly RankingServerProcess _server;
+
+        public RankingTests(RankingServerProcess server)
+        {
+            _server = server;
+            if (Game1.Get == null)
+                new Game1();
+        }
+
+        /// A request as the game sends it, through the given proxy; waits for the callback.
+        static RankingPage Send(WebProxy proxy, int level, LevelSave ls, string id, bool answered = true)
+        {
+            WebRequest.DefaultWebProxy = proxy;
+            TaskCompletionSource<bool> done = new TaskCompletionSource<bool>();
+            RankingRequest rr = new RankingRequest();
+            rr.SendRequest(level, (success, user, r) => done.SetResult(success), ls, id);
+            Assert.True(done.Task.Wait(30000));
+            Assert.Equal(answered, done.Task.Result);
+            return rr.RankingPage;
+        }
+
+        static string Lines(RankingPage page)
+        {
+            return string.Join(" | ", page.Lines.Select(l => $"{l.Pos} {l.Name} {l.Score} {l.Time} {l.Caught} {l.Shots}"));
+        }
+
+        [Fact]
+        public void EachDataTypeIsRead()
+        {
+            Save save = Game1.Get.Save;
+            save.Name = "Bob";
+            save.Guid = Guid.NewGuid();
+            save.Levels[5] = new LevelSave { best_score = 300, caught_percentage = 50, shots = 9, time = 80 };
+            Send(_server.Proxy, 5, save.Levels[5], "EOL");
+            Send(_server.Proxy, -1, save.GenerateGlobalLevelSave(), "GAMESTART");
+            save.Name = "Alice";
+            save.Guid = Guid.NewGuid();
+            save.Levels[5] = new LevelSave { best_score = 500, caught_percentage = 90, shots = 7, time = 60 };
+
+            // Each caller gets its data type: the end of a level the rank only (player_pos), the rankings dialog
+            // everything (full), the main menu names and scores (semi_full), the level start scores (other).
+            RankingPage end = Send(_server.Proxy, 5, save.Levels[5], "EOL");
+            Assert.Equal("1  0 0 0 0", Lines(end));
+            Assert.Equal(1, end.LocalPlayerRank);
+            RankingPage dialog = Send(_server.Proxy, 5, save.Levels[5], "RNKPAGE");
+            Assert.Equal("1 Alice 500 60 90 7 | 2 Bob 300 80 50 9", Lines(dialog));
+            Assert.Equal(1, dialog.LocalPlayerRank);
+            Assert.Equal(Game1.Get.GetVersion(), dialog.GameVersion);
+            RankingPage menu = Send(_server.Proxy, -1, save.GenerateGlobalLevelSave(), "MAINMENU");
+            Assert.Equal("1 Alice 500 0 0 0 | 2 Bob 300 0 0 0", Lines(menu));
+            Assert.Equal(1, menu.LocalPlayerRank);
+            RankingPage start = Send(_server.Proxy, 5, null, "LVLSTART");
+            Assert.Equal("1  500 0 0 0 | 2  300 0 0 0", Lines(start));
+            Assert.Equal(-1, start.LocalPlayerRank);
+        }
+
+        [Fact]
+        public void NoServerIsAFailure()
+        {
+            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            WebProxy proxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+            closed.Stop();
+            Assert.Empty(Send(proxy, -1, null, "MAINMENU", false).Lines);
+        }
+    }
+}
