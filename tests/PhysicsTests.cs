@@ -25,8 +25,6 @@ namespace tests
 
         public PhysicsTests()
         {
-            if (Game1.Get == null)
-                new Game1();
             if (_groups == null)
             {
                 _groups = (GMGame)RuntimeHelpers.GetUninitializedObject(typeof(GMGame));

@@ -53,8 +53,6 @@ namespace tests
         public RankingTests(RankingServerProcess server)
         {
             _server = server;
-            if (Game1.Get == null)
-                new Game1();
         }
 
         /// A request as the game sends it, through the given proxy; waits for the callback.
@@ -78,6 +76,8 @@ namespace tests
         public void EachDataTypeIsRead()
         {
             Save save = Game1.Get.Save;
+            for (int i = 0; i < save.Levels.Length; ++i)
+                save.Levels[i] = new LevelSave();
             save.Name = "Bob";
             save.Guid = Guid.NewGuid();
             save.Levels[5] = new LevelSave { best_score = 300, caught_percentage = 50, shots = 9, time = 80 };
