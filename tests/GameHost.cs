@@ -25,12 +25,21 @@ namespace tests
         {
             public GameHost Host;
 
-            /// The time spent waiting for the tests is not game time: each frame is one step, then drawn.
+            static readonly FieldInfo ShouldExit = typeof(Game).GetField("_shouldExit", BindingFlags.NonPublic | BindingFlags.Instance);
+            public bool ExitAsked;
+
+            /// The time spent waiting for the tests is not game time: each frame is one step, then drawn. A quit
+            /// asked for by the game is noted and held back until the tests end.
             protected override void Update(GameTime gameTime)
             {
                 Host._BetweenFrames();
                 ResetElapsedTime();
                 base.Update(new GameTime(gameTime.TotalGameTime, TargetElapsedTime));
+                if (!Host._work.IsAddingCompleted && (bool)ShouldExit.GetValue(this))
+                {
+                    ShouldExit.SetValue(this, false);
+                    ExitAsked = true;
+                }
             }
         }
 
@@ -65,19 +74,21 @@ namespace tests
             _thread = new Thread(() =>
             {
                 _game = new TestGame { Host = this };
+                _input = new InputScript(_game);
+                _game.Components.Add(_input);
                 _game.Run();
             });
             _thread.Start();
-            Do(() =>
-            {
-                _input = new InputScript(_game);
-                _game.Components.Add(_input);
-            });
+            Do(() => { });
         }
+
+        /// True once the game asked to quit (the quit itself is held back).
+        public bool ExitAsked { get { return Get(() => _game.ExitAsked); } }
 
         void _BetweenFrames()
         {
-            for (Action a = _work.Take(); a != null; a = _work.Take())
+            Action a;
+            while (_work.TryTake(out a, Timeout.Infinite) && a != null)
                 a();
         }
 
@@ -157,8 +168,7 @@ namespace tests
 
         public void Dispose()
         {
-            _work.Add(() => _game.Exit());
-            _work.Add(null);
+            _work.Add(() => { _work.CompleteAdding(); _game.Exit(); });
             _thread.Join(TimeSpan.FromSeconds(30));
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
         }

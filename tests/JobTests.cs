@@ -44,11 +44,20 @@ namespace tests
         /// The main menu with a named player and no dialog above it.
         void MainMenu()
         {
-            _game.Do(() => { if (!(fgGame.Get.GameMode is GMMainMenu)) fgGame.Get.SetGameModeId(Game1.GAME_MODE_MAINMENU); });
+            _game.Do(() =>
+            {
+                if (!(fgGame.Get.GameMode is GMMainMenu))
+                {
+                    foreach (fgMenuDialog d in fgInterface.Get.Dialogs.Where(d => d.IsOpen).ToList())
+                        d.Close();
+                    fgGame.Get.SetGameModeId(Game1.GAME_MODE_MAINMENU);
+                }
+            });
             Assert.True(_game.WaitFor(() => IsOpen("MainMenuPC"), 30));
             _game.Do(() => { foreach (fgMenuDialog d in fgInterface.Get.Dialogs.Where(d => d.IsOpen && d.Name != "MainMenuPC" && d.Name != "EnterName").ToList()) d.Close(); });
             if (_game.Get(() => Game1.Get.Save.Name == ""))
             {
+                Assert.True(_game.WaitFor(() => IsOpen("EnterName")));
                 _game.Do(() => ((fgTextInput)OpenDialog("EnterName").FindItemById("Name")).SetText("Tester"));
                 _game.Press(Keys.Enter);
             }
@@ -75,7 +84,7 @@ namespace tests
 
         static Ball BallOnLauncher(int i = 0)
         {
-            return GMGame.Get.Balls.BallsList.First(b => b.PosType == EPosType.PT_ONLAUNCHER && b != Launcher(i).GetNextBall());
+            return GMGame.Get.Balls.BallsList.First(b => b.PosType == EPosType.PT_ONLAUNCHER && b != Launcher(i).GetNextBall() && Math.Abs(b.Position.X - Launcher(i).LauncherX) < 1);
         }
 
         /// Aims the first launcher with the mouse so that the shot, falling under the ball gravity, meets the point.
@@ -95,27 +104,35 @@ namespace tests
             return launcher + 200 * new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle));
         }
 
-        /// Shoots the launcher's ball at a target of its colour, swapping balls first when only the next one matches.
-        Ball ShootAMatchingTarget(out Ball shot)
+        /// Shoots the launcher's balls at the nearest target of their colour (swapping the two balls when only the
+        /// next one has a target) until one hits its target; returns the ball that hit.
+        Ball ShootAMatchingTarget()
         {
-            Func<EBallColor, Ball> target = c => GMGame.Get.Balls.BallsList.Where(b => b.IsATarget && b.BallColor == c && b.Position.Y < 300 && !b.IsBumper).OrderBy(b => Math.Abs(b.Position.X - 640)).FirstOrDefault();
-            Ball aim = _game.Get(() => target(BallOnLauncher().BallColor));
-            if (aim == null && _game.Get(() => target(Launcher().GetNextBall().BallColor)) != null)
+            Func<EBallColor, Ball> target = c => GMGame.Get.Balls.BallsList.Where(b => b.IsATarget && b.BallColor == c && b.Dyna.BodyType == Box2D.XNA.BodyType.Static)
+                .OrderBy(b => Vector2.Distance(b.Position, BallOnLauncher().Position)).FirstOrDefault();
+            for (int shots = 0; shots < 4; ++shots)
             {
-                _game.Press(Keys.Space);
-                aim = _game.Get(() => target(BallOnLauncher().BallColor));
+                Assert.True(_game.WaitFor(() => Launcher().HasBall() && !fgInterface.Get.HasFocus, 20));
+                if (_game.Get(() => target(BallOnLauncher().BallColor)) == null)
+                    _game.Press(Keys.Space);
+                Ball aim = _game.Get(() => target(BallOnLauncher().BallColor));
+                Ball shot = _game.Get(() => BallOnLauncher());
+                Vector2 mouse = AimAt(_game.Get(() => aim.Position));
+                _game.Click(mouse.X, mouse.Y);
+                Assert.Equal(EPosType.PT_STANDARD, _game.Get(() => shot.PosType));
+                if (_game.WaitFor(() => aim.ObjectType == EObjectType.OT_BALL, 4))
+                    return shot;
             }
-            Assert.NotNull(aim);
-            shot = _game.Get(() => BallOnLauncher());
-            Vector2 mouse = AimAt(_game.Get(() => aim.Position));
-            _game.Click(mouse.X, mouse.Y);
-            return aim;
+            Assert.Fail("no shot hit its target");
+            return null;
         }
 
         [Fact]
-        public void StartReachesTheMainMenu()
+        public void StartPreloadsTheContentAndReachesTheMainMenu()
         {
-            Assert.True(_game.WaitFor(() => fgGame.Get.GameMode is GMMainMenu && IsOpen("MainMenuPC"), 30));
+            MainMenu();
+            fgContentLoader loader = (fgContentLoader)typeof(GMMainMenu).GetField("_content_loader", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.True(loader.FullyLoaded);
             Assert.True(_game.Get(() => fgSave.Get.Loaded));
         }
 
@@ -190,12 +207,106 @@ namespace tests
         {
             PlayFirstLevel();
             Assert.Equal(17, _game.Get(() => GMGame.Get.Balls.BallsList.Count(b => b.IsATarget)));
-            Ball shot;
-            Ball target = ShootAMatchingTarget(out shot);
-            Assert.Equal(EObjectType.OT_BALL, _game.Get(() => shot.ObjectType));
-            Assert.Equal(EPosType.PT_STANDARD, _game.Get(() => shot.PosType));
-            Assert.True(_game.WaitFor(() => target.ObjectType == EObjectType.OT_BALL, 5));
+            ShootAMatchingTarget();
             Assert.True(_game.Get(() => GMGame.Get.Score.BallStat.Score + GMGame.Get.Score.LevelStat.Score) > 0);
+        }
+    
+        /// As if the seven harmony balls had been hit: found, and none left on the board.
+        static void AllHarmonyBallsFound()
+        {
+            bool[] found = (bool[])typeof(Score).GetField("_bloom_ball_found", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GMGame.Get.Score);
+            for (int i = 0; i < found.Length; ++i)
+                found[i] = true;
+            foreach (Ball b in GMGame.Get.Balls.BallsList)
+                b.SetBloomBall(false);
+        }
+
+        [Fact]
+        public void EndOfLevelShowsTheStatsSavesTheBestScoreAndGoesOn()
+        {
+            PlayFirstLevel();
+            ShootAMatchingTarget();
+            _game.Do(AllHarmonyBallsFound);
+            Assert.True(_game.WaitFor(() => IsOpen("EOLStatsPC"), 20));
+            Assert.True(_game.Get(() => Game1.Get.Save.Levels[0].best_score) > 0);
+            for (int i = 0; i < 10 && _game.Get(() => GMGame.LevelId) == 0; ++i)
+                _game.Press(Keys.Enter);
+            Assert.True(_game.WaitFor(() => GMGame.LevelId == 1 && !fgInterface.Get.HasFocus && Launcher().HasBall()));
+        }
+
+        [Fact]
+        public void TimeOutLosesAndRetryRestartsTheLevel()
+        {
+            PlayFirstLevel();
+            _game.Do(() => typeof(Score).GetField("_elapsed_time", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(GMGame.Get.Score, 1000f));
+            _game.Click(640, 400);
+            Assert.True(_game.WaitFor(() => IsOpen("Lose"), 20));
+            ClickButton("Lose", "retry");
+            Assert.True(_game.WaitFor(() => !IsOpen("Lose") && GMGame.Get.Score.RemainingTime > 100 && Launcher().HasBall()));
+        }
+
+        [Fact]
+        public void EscapePausesAndResumeGoesOn()
+        {
+            PlayFirstLevel();
+            Ball shot = _game.Get(() => BallOnLauncher());
+            _game.Click(640, 400);
+            _game.Press(Keys.Escape);
+            Assert.True(_game.WaitFor(() => IsOpen("Pause")));
+            Vector2 at = _game.Get(() => shot.Position);
+            _game.Frames(10);
+            Assert.Equal(at, _game.Get(() => shot.Position));
+            ClickButton("Pause", "resume");
+            Assert.True(_game.WaitFor(() => !IsOpen("Pause") && shot.Position != at));
+        }
+
+        [Fact]
+        public void MultiplayerGivesEachPlayerALauncher()
+        {
+            MainMenu();
+            ClickButton("MainMenuPC", "multi");
+            Assert.True(_game.WaitFor(() => IsOpen("LevelSelectMultiPC"), 20));
+            ClickButton("LevelSelectMultiPC", "vali");
+            Assert.True(_game.WaitFor(() => GMGame.Get != null && GMGame.Get.Level != null && fgGame.Get.GameMode == GMGame.Get && Launcher(1).HasBall(), 30));
+            Assert.Equal(2, _game.Get(() => GMGame.Get.Launchers.LaunchersList.Count));
+            Ball second = _game.Get(() => BallOnLauncher(1));
+            _game.Press(Keys.Enter);
+            Assert.Equal(EPosType.PT_STANDARD, _game.Get(() => second.PosType));
+            Assert.True(_game.Get(() => BallOnLauncher(0).PosType == EPosType.PT_ONLAUNCHER));
+        }
+
+        [Fact]
+        public void BuyDialogFormatsTheKeyAndClosesOnceRegistered()
+        {
+            MainMenu();
+            Assert.False(_game.Get(() => OpenDialog("MainMenuPC").FindButtonByMessage("buy").Enabled));
+            _game.Do(() =>
+            {
+                ((GMMainMenu)fgGame.Get.GameMode).UICallback(OpenDialog("MainMenuPC"), "buy");
+                ((fgTextInput)OpenDialog("buyPC").FindItemById("ti_key")).SetText("abcde-fghij#klmnpq");
+            });
+            _game.Frames(1);
+            Assert.False(IsOpen("buyPC"));
+            Assert.Equal("ABCDE-FGHJK-LMNPQ", _game.Get(() => ((fgTextInput)fgInterface.Get.Dialogs.Last(d => d.Name == "buyPC").FindItemById("ti_key")).GeneratedText));
+        }
+
+        [Fact]
+        public void ScreenshotFullscreenAndQuit()
+        {
+            MainMenu();
+            foreach (string old in Directory.GetFiles(".", "screenshot*.png"))
+                File.Delete(old);
+            _game.Press(Keys.PrintScreen);
+            Assert.True(File.Exists("screenshot01.png"));
+            File.Delete("screenshot01.png");
+
+            bool full = _game.Get(() => Resolution.FullScreen);
+            _game.Press(Keys.LeftAlt, Keys.Enter);
+            Assert.Equal(!full, _game.Get(() => Resolution.FullScreen));
+            Assert.True(IsOpen("MainMenuPC"));
+
+            ClickButton("MainMenuPC", "quit");
+            Assert.True(_game.ExitAsked);
         }
     }
 }
