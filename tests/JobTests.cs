@@ -239,8 +239,13 @@ namespace tests
         {
             PlayFirstLevel();
             _game.Do(() => typeof(Score).GetField("_elapsed_time", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(GMGame.Get.Score, 1000f));
-            _game.Click(640, 400);
-            Assert.True(_game.WaitFor(() => IsOpen("Lose"), 20));
+            // A ball caught in the receiver gives time back: shoot until the time is out with nothing moving.
+            for (int i = 0; i < 5 && !IsOpen("Lose"); ++i)
+            {
+                _game.Click(300, 200);
+                _game.WaitFor(() => IsOpen("Lose") || Launcher().HasBall(), 20);
+            }
+            Assert.True(IsOpen("Lose"));
             ClickButton("Lose", "retry");
             Assert.True(_game.WaitFor(() => !IsOpen("Lose") && GMGame.Get.Score.RemainingTime > 100 && Launcher().HasBall()));
         }
