@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using telvavo;
+using velralix;
 using Xunit;
 
 namespace tests
@@ -49,10 +50,12 @@ namespace tests
     public class RankingTests : IClassFixture<RankingServerProcess>
     {
         readonly RankingServerProcess _server;
+        readonly GameHost _game;
 
-        public RankingTests(RankingServerProcess server)
+        public RankingTests(RankingServerProcess server, GameHost game)
         {
             _server = server;
+            _game = game;
         }
 
         /// A request as the game sends it, through the given proxy; waits for the callback.
@@ -112,6 +115,36 @@ namespace tests
             WebProxy proxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
             closed.Stop();
             Assert.Empty(Send(proxy, -1, null, "MAINMENU", false).Lines);
+        }
+    
+        /// The main menu's best players panel and the player's own rank, from the server's answer.
+        [Fact]
+        public void MainMenuShowsTheBestPlayersAndTheRank()
+        {
+            using RankingServerProcess server = new RankingServerProcess();
+            Save save = Game1.Get.Save;
+            Guid guid = save.Guid;
+            save.Name = "Carol";
+            save.Guid = Guid.NewGuid();
+            Send(server.Proxy, -1, new LevelSave { best_score = 900, caught_percentage = 10, shots = 3, time = 30 }, "GAMESTART");
+            save.Name = "Dave";
+            save.Guid = guid;
+            for (int i = 0; i < save.Levels.Length; ++i)
+                save.Levels[i] = new LevelSave();
+
+            // A new main menu asks for the rankings once the player has a name.
+            _game.Do(() => fgGame.Get.SetGameModeId(Game1.GAME_MODE_LEVEL_SELECT));
+            Assert.True(_game.WaitFor(() => fgGame.Get.GameMode is GMLevelSelect, 30));
+            _game.Do(() =>
+            {
+                foreach (velralix.fgMenuDialog d in velralix.fgInterface.Get.Dialogs.Where(d => d.IsOpen).ToList())
+                    d.Close();
+                fgGame.Get.SetGameModeId(Game1.GAME_MODE_MAINMENU);
+            });
+            Func<string, string> variable = name => velralix.fgInterface.Get.Dialogs.LastOrDefault(d => d.IsOpen && d.Name == "MainMenuPC")?.FindVariable(name)?.Value;
+            Assert.True(_game.WaitFor(() => variable("m_name1") == "Carol", 30));
+            Assert.Equal("900", _game.Get(() => variable("m_score1")));
+            Assert.Equal(Game1.Get.GetString("NotRanked"), _game.Get(() => variable("m2_name3")));
         }
     }
 }
