@@ -73,14 +73,7 @@ namespace tests
         [Fact]
         public void EveryLevelLoadsIntoAPlayableLevel()
         {
-            _game.Do(() =>
-            {
-                foreach (fgMenuDialog d in fgInterface.Get.Dialogs.Where(d => d.IsOpen).ToList())
-                    d.Close();
-                GMGame.LevelId = 0;
-                fgGame.Get.SetGameModeId(Game1.GAME_MODE_GAME);
-            });
-            Assert.True(_game.WaitFor(() => GMGame.Get != null && fgGame.Get.GameMode == GMGame.Get, 30));
+            _game.Level(0);
             foreach (bool multi in new[] { false, true })
             {
                 for (int i = 0; i < (multi ? 5 : 35); ++i)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -136,6 +137,26 @@ namespace tests
                 Frames(5);
             }
             return Get(condition);
+        }
+
+        /// The game mode on the given level, entered directly, with no dialog open.
+        public void Level(int level, bool multi = false)
+        {
+            Do(() =>
+            {
+                foreach (fgMenuDialog d in fgInterface.Get.Dialogs.Where(d => d.IsOpen).ToList())
+                    d.Close();
+                GMGame.LevelId = level;
+                fgGame.Get.SetGameModeId(Game1.GAME_MODE_GAME);
+            });
+            Assert.True(WaitFor(() => GMGame.Get != null && fgGame.Get.GameMode == GMGame.Get, 30));
+            Do(() =>
+            {
+                foreach (fgMenuDialog d in fgInterface.Get.Dialogs.Where(d => d.IsOpen).ToList())
+                    d.Close();
+                if (multi) fgPlayers.SetMulti(); else fgPlayers.ResetDefault();
+                GMGame.Get.LoadLevel(level);
+            });
         }
 
         /// The mouse on a point of the 1280x720 screen, then the left (or right) button down for one frame.
