@@ -62,6 +62,8 @@ namespace tests
                 _game.Press(Keys.Enter);
             }
             Assert.True(_game.WaitFor(() => fgInterface.Get.Dialogs.Last(d => d.IsOpen).Name == "MainMenuPC"));
+            // The velocity grid is drawn by the software renderer here: low quality keeps the frames quick.
+            _game.Do(() => Game1.Get.Save.GfxQuality = false);
         }
 
 
@@ -69,7 +71,7 @@ namespace tests
         void PlayFirstLevel()
         {
             MainMenu();
-            _game.Do(() => { for (int i = 0; i < 35; ++i) Game1.Get.Save.Levels[i] = new LevelSave(); Game1.Get.Save.GfxQuality = false; });
+            _game.Do(() => { for (int i = 0; i < 35; ++i) Game1.Get.Save.Levels[i] = new LevelSave(); });
             ClickButton("MainMenuPC", "play");
             Assert.True(_game.WaitFor(() => GMGame.Get != null && fgGame.Get.GameMode == GMGame.Get, 30));
             while (IsOpen("HTPPC") || IsOpen("HTP2PC"))
@@ -278,6 +280,16 @@ namespace tests
             _game.Press(Keys.Enter);
             Assert.Equal(EPosType.PT_STANDARD, _game.Get(() => second.PosType));
             Assert.True(_game.Get(() => BallOnLauncher(0).PosType == EPosType.PT_ONLAUNCHER));
+
+            // Once no target of player 1's colours is left, player 1 wins.
+            _game.Do(() =>
+            {
+                foreach (Ball b in GMGame.Get.Balls.BallsList.Where(b => b.IsATarget && Launcher(0).ColorList.Contains(b.BallColor)).ToList())
+                    b.SetObjectType(EObjectType.OT_OBJECT);
+            });
+            _game.Click(640, 300);
+            Assert.True(_game.WaitFor(() => IsOpen(EOLDialog.DialogNameMulti), 30));
+            Assert.Equal(_game.Get(() => fgPlayers.PlayersList[0].Name), _game.Get(() => OpenDialog(EOLDialog.DialogNameMulti).FindVariable("PlayerWins0").Value));
         }
 
         [Fact]
