@@ -139,21 +139,26 @@ namespace tests
             return Get(condition);
         }
 
+        /// Closes the open dialogs but those kept; call on the game's thread.
+        public static void CloseDialogs(Func<fgMenuDialog, bool> keep = null)
+        {
+            foreach (fgMenuDialog d in fgInterface.Get.Dialogs.Where(d => d.IsOpen && (keep == null || !keep(d))).ToList())
+                d.Close();
+        }
+
         /// The game mode on the given level, entered directly, with no dialog open.
         public void Level(int level, bool multi = false)
         {
             Do(() =>
             {
-                foreach (fgMenuDialog d in fgInterface.Get.Dialogs.Where(d => d.IsOpen).ToList())
-                    d.Close();
+                CloseDialogs();
                 GMGame.LevelId = level;
                 fgGame.Get.SetGameModeId(Game1.GAME_MODE_GAME);
             });
             Assert.True(WaitFor(() => GMGame.Get != null && fgGame.Get.GameMode == GMGame.Get, 30));
             Do(() =>
             {
-                foreach (fgMenuDialog d in fgInterface.Get.Dialogs.Where(d => d.IsOpen).ToList())
-                    d.Close();
+                CloseDialogs();
                 if (multi) fgPlayers.SetMulti(); else fgPlayers.ResetDefault();
                 GMGame.Get.LoadLevel(level);
             });

@@ -48,13 +48,12 @@ namespace tests
             {
                 if (!(fgGame.Get.GameMode is GMMainMenu))
                 {
-                    foreach (fgMenuDialog d in fgInterface.Get.Dialogs.Where(d => d.IsOpen).ToList())
-                        d.Close();
+                    GameHost.CloseDialogs();
                     fgGame.Get.SetGameModeId(Game1.GAME_MODE_MAINMENU);
                 }
             });
             Assert.True(_game.WaitFor(() => IsOpen("MainMenuPC"), 30));
-            _game.Do(() => { foreach (fgMenuDialog d in fgInterface.Get.Dialogs.Where(d => d.IsOpen && d.Name != "MainMenuPC" && d.Name != "EnterName").ToList()) d.Close(); });
+            _game.Do(() => GameHost.CloseDialogs(d => d.Name == "MainMenuPC" || d.Name == "EnterName"));
             if (_game.Get(() => Game1.Get.Save.Name == ""))
             {
                 Assert.True(_game.WaitFor(() => IsOpen("EnterName")));

@@ -137,8 +137,7 @@ namespace tests
             Assert.True(_game.WaitFor(() => fgGame.Get.GameMode is GMLevelSelect, 30));
             _game.Do(() =>
             {
-                foreach (velralix.fgMenuDialog d in velralix.fgInterface.Get.Dialogs.Where(d => d.IsOpen).ToList())
-                    d.Close();
+                GameHost.CloseDialogs();
                 fgGame.Get.SetGameModeId(Game1.GAME_MODE_MAINMENU);
             });
             Func<string, string> variable = name => velralix.fgInterface.Get.Dialogs.LastOrDefault(d => d.IsOpen && d.Name == "MainMenuPC")?.FindVariable(name)?.Value;
