@@ -147,6 +147,8 @@ namespace tests
             _game.Do(() => input.SetText(""));
             _game.Press(Keys.Enter);
             Assert.True(IsOpen("EnterName"));
+            // Moving the focus on, with one input only, comes back to it.
+            _game.Do(() => OpenDialog("EnterName").ChangeTextInputFocus(null));
             foreach (char c in "Bob the 2nd!-_and_more")
                 _game.Do(() => input.OnTextInput(null, new TextInputEventArgs(c)));
             _game.Frames(2);
@@ -304,6 +306,17 @@ namespace tests
             _game.Frames(1);
             Assert.False(IsOpen("buyPC"));
             Assert.Equal("ABCDE-FGHJK-LMNPQ", _game.Get(() => ((fgTextInput)fgInterface.Get.Dialogs.Last(d => d.Name == "buyPC").FindItemById("ti_key")).GeneratedText));
+
+            // The key's answer, after an earlier one, shows its own text.
+            string bought = _game.Get(() => Game1.Get.GetString("GameBought"));
+            _game.Do(() =>
+            {
+                new fgMsgBox(Game1.Get.GetString("InvalidKey"), "");
+                new fgMsgBox(bought, "").Open(null);
+            });
+            Assert.Equal(bought, _game.Get(() => OpenDialog("MsgBox").FindVariable("m_msg").Value));
+            ClickButton("MsgBox", "ok");
+            Assert.False(IsOpen("MsgBox"));
         }
 
         [Fact]
@@ -315,6 +328,10 @@ namespace tests
             _game.Press(Keys.PrintScreen);
             Assert.True(File.Exists("screenshot01.png"));
             File.Delete("screenshot01.png");
+            _game.Do(() => fgGame.Get.RenderInTarget = true);
+            _game.Frames(1);
+            Assert.True(_game.Get(() => fgDraw.Get.BackBuffer.IsDisposed));
+            _game.Do(() => fgGame.Get.RenderInTarget = false);
 
             bool full = _game.Get(() => Resolution.FullScreen);
             _game.Press(Keys.LeftAlt, Keys.Enter);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using telvavo;
@@ -73,6 +74,8 @@ namespace tests
 
             Start();
             Assert.Equal("", _game.Get(() => Game1.Get.Save.Name));
+            // The damaged file is closed again.
+            Assert.DoesNotContain(_file, new DirectoryInfo("/proc/self/fd").GetFiles().Select(fd => fd.LinkTarget));
         }
     }
 }

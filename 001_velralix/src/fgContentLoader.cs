@@ -45,9 +45,9 @@ namespace velralix
         public bool     FullyLoaded { get { return _rsc_to_load.Count == 0; } }
         /// <summary>
         /// Fraction loaded, which stays 0 until the first Update. For example, 10 queued with 4
-        /// left gives 0.6.
+        /// left gives 0.6, and an empty queue gives 1.
         /// </summary>
-        public float    LoadedValue { get { if (_initial_count == -1) return 0; return 1f-(float)(_rsc_to_load.Count) / (float)(_initial_count); } }
+        public float    LoadedValue { get { if (_initial_count == -1) return 0; if (_initial_count == 0) return 1; return 1f-(float)(_rsc_to_load.Count) / (float)(_initial_count); } }
 
         public void Update()
         {

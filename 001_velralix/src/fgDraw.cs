@@ -121,13 +121,13 @@ namespace velralix
 
 
             base.Game.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
-            RenderTargetBinding rtb = base.Game.GraphicsDevice.GetRenderTargets()[0];
+            RenderTargetBinding rtb = base.Game.GraphicsDevice.GetRenderTargets().FirstOrDefault();
             for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
             {
                 effect.CurrentTechnique.Passes[i].Apply();
-                // The primitive count is Length / 3, which fits a triangle list: 9 vertices give 3
-                // triangles. Leftover vertices are ignored.
-                base.Game.GraphicsDevice.DrawUserPrimitives<VertexPositionColorTexture>(prim_type, vertices, 0, vertices.Length / 3);
+                // The primitive count follows the primitive type: 9 vertices give 3 triangles of a
+                // list, 7 of a strip. Leftover vertices are ignored.
+                base.Game.GraphicsDevice.DrawUserPrimitives<VertexPositionColorTexture>(prim_type, vertices, 0, PrimitiveCount(prim_type, vertices.Length));
             }
         }
 
@@ -237,12 +237,23 @@ namespace velralix
         public void End2D()
         {
             _b_begin_called = false;
-            // The primitive count is the vertex count minus two, as for a strip: 6 vertices give 4
-            // primitives. With two or fewer vertices nothing is drawn.
-            int nb_vertices = _current_vertex - 2;
+            // The primitive count follows the primitive type: 6 vertices give 4 triangles of a
+            // strip, 2 of a list. With too few vertices for one primitive nothing is drawn.
+            int nb_vertices = PrimitiveCount(_prim_type, _current_vertex);
             if (nb_vertices > 0)
                 base.Game.GraphicsDevice.DrawUserPrimitives<VertexPositionColorTexture>(_prim_type, _vertices, 0, nb_vertices);
             _cur_effect = null;
+        }
+
+        static int PrimitiveCount(PrimitiveType prim_type, int nb_vertices)
+        {
+            switch (prim_type)
+            {
+                case PrimitiveType.TriangleList: return nb_vertices / 3;
+                case PrimitiveType.LineList: return nb_vertices / 2;
+                case PrimitiveType.LineStrip: return nb_vertices - 1;
+                default: return nb_vertices - 2;
+            }
         }
 
         /// <summary>
@@ -345,10 +356,9 @@ namespace velralix
 
             model.CopyAbsoluteBoneTransformsTo(transforms);
 
-            // These settings change the device's current DepthStencilState object rather than
-            // assigning a new one.
-            base.GraphicsDevice.DepthStencilState.DepthBufferEnable = true;
-            base.GraphicsDevice.DepthStencilState.DepthBufferFunction = CompareFunction.LessEqual;
+            // The stock Default state tests depth with LessEqual; a bound state object cannot be
+            // changed.
+            base.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
             foreach (ModelMesh mesh in model.Meshes)
             {
@@ -374,8 +384,7 @@ namespace velralix
 
             model.CopyAbsoluteBoneTransformsTo(transforms);
 
-            base.GraphicsDevice.DepthStencilState.DepthBufferEnable = true; ;
-            base.GraphicsDevice.DepthStencilState.DepthBufferFunction = CompareFunction.LessEqual;
+            base.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
             foreach (ModelMesh mesh in model.Meshes)
             {
@@ -585,8 +594,8 @@ namespace velralix
             indices[12] = 5;
             indices[13] = 6;
             GraphicsDevice device = fgDraw.Get.GraphicsDevice;
-            // Sets the cull mode on the device's current rasterizer state object.
-            device.RasterizerState.CullMode = CullMode.None;
+            // Binds the stock state with no culling; a bound state object cannot be changed.
+            device.RasterizerState = RasterizerState.CullNone;
             fgDraw.Get.BasicEffect.Projection = fgDraw.Get.Projection3D;
             fgDraw.Get.BasicEffect.View = fgDraw.Get.View;
             // The corners are at plus or minus 1, so scaling by half makes size the edge length:
@@ -601,7 +610,7 @@ namespace velralix
             foreach (EffectPass p2 in fgDraw.Get.BasicEffect.CurrentTechnique.Passes)
             {
                 p2.Apply();
-                device.DrawUserIndexedPrimitives<VertexPositionColor>(PrimitiveType.TriangleList,
+                device.DrawUserIndexedPrimitives<VertexPositionColor>(PrimitiveType.TriangleStrip,
                     points, 0, points.Length, indices, 0, indices.Length - 2);
             }
         }

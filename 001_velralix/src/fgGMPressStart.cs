@@ -79,6 +79,10 @@ namespace velralix
                     }
                     break;
                 case EStates.PRE_RES_LOADING:
+                    if (PreResLoadingDone())
+                    {
+                        _SetState(EStates.ALL_RES_LOADING);
+                    }
                     break;
             }
             // Added after the state work, so a state entered this frame already holds one frame's

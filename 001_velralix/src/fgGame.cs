@@ -377,6 +377,12 @@ namespace velralix
                }
             }
          }
+
+         // The target is made again on the next frame that needs one.
+         if ( render_target != null )
+         {
+            render_target.Dispose();
+         }
       }
 
       public virtual void DebugDraw()

@@ -286,6 +286,7 @@ namespace velralix
 			myProcess.StartInfo.FileName = url;
 			myProcess.StartInfo.UseShellExecute = true;
 			myProcess.Start();
+			myProcess.Dispose();
 		}
 
 	}

@@ -275,9 +275,9 @@ namespace velralix
                 return;
             }
 
-            // The range covers Count - 1 slots after the current one, so the current input is only
-            // picked again when it is the sole input.
-            for (int i = cur_focus_id+1; i < cur_focus_id + Items.Count; i++)
+            // The range covers the Count slots after the current one, ending on it, so the current
+            // input is only picked again when it is the sole input.
+            for (int i = cur_focus_id+1; i <= cur_focus_id + Items.Count; i++)
             {
                 int real_id = i % Items.Count;
                 fgTextInput input = Items[real_id] as fgTextInput;
@@ -394,8 +394,8 @@ namespace velralix
                 new_focused_button = FocusCallback(this, new_focused_button);
             }
 
-            // This flag is never set to true, so the global A message is always sent when no
-            // button is focused.
+            // Set when an item sent its message this frame, so the global A message is not sent
+            // as well.
             bool b_msg_sent = false;
 
             for (int i = 0; i < Items.Count; i++)
@@ -408,6 +408,7 @@ namespace velralix
                 if (msg != "")
                 {
                     _SendMsg(msg);
+                    b_msg_sent = true;
                     break;
                 }
             }

@@ -53,7 +53,7 @@ namespace velralix
 
                 _web_req = (HttpWebRequest)WebRequest.Create(uri);
                 _web_req.UserAgent = fgGame.Get.GetNickName() + " " + fgGame.Get.GetVersion();
-                _cur_async_result = _web_req.BeginGetResponse(RequestResponse, this);
+                _cur_async_result = _web_req.BeginGetResponse(RequestResponse, _web_req);
             }
             catch (Exception)
             {
@@ -69,8 +69,9 @@ namespace velralix
             try
             {
                 // Callbacks from an earlier request are ignored once a newer request has replaced
-                // _cur_async_result.
-                if (ar == _cur_async_result)
+                // _web_req. The request is known before BeginGetResponse returns, so a callback
+                // that comes first is not lost.
+                if (ar.AsyncState == _web_req)
                 {
                     _raw_read_data = new StringBuilder();
                     _web_response = (HttpWebResponse)_web_req.EndGetResponse(ar);

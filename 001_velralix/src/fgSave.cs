@@ -113,7 +113,7 @@ namespace velralix
                         IAsyncResult result = _storage_device.BeginOpenContainer(fgGame.Get.GetName(), null, null);
                         // Opening the container blocks the calling thread until it completes.
                         result.AsyncWaitHandle.WaitOne();
-                        StorageContainer container = _storage_device.EndOpenContainer(result);
+                        using StorageContainer container = _storage_device.EndOpenContainer(result);
                         result.AsyncWaitHandle.Close();
                         // The old file is deleted first so that CreateFile starts from an empty
                         // file.
@@ -125,7 +125,7 @@ namespace velralix
                         container.Dispose();
 
                         // Any exception leaves the data queued, so the save is retried on the next
-                        // Update.
+                        // Update; the container is disposed either way.
                         _data_to_save = null;
                     } 
                     catch(Exception)
@@ -155,6 +155,8 @@ namespace velralix
         /// </summary>
         private static bool _Save(object save_data, Stream stream, bool encrypt)
         {
+            // The stream is closed even when serializing throws.
+            using Stream to_close = stream;
             XmlSerializer serializer = new XmlSerializer(save_data.GetType());
 
             if (encrypt)
@@ -216,11 +218,12 @@ namespace velralix
 
                     IAsyncResult result = _storage_device.BeginOpenContainer(fgGame.Get.GetName(), null, null);
                     result.AsyncWaitHandle.WaitOne();
-                    StorageContainer container = _storage_device.EndOpenContainer(result);
+                    using StorageContainer container = _storage_device.EndOpenContainer(result);
                     result.AsyncWaitHandle.Close();
                     if (container.FileExists(Filename))
                     {
-                        Stream stream = container.OpenFile(Filename, FileMode.Open);
+                        // Closed at the end of this block, also when reading the file throws.
+                        using Stream stream = container.OpenFile(Filename, FileMode.Open);
                         string str = "";
                         XmlSerializer serializer = new XmlSerializer(str.GetType());
                         str = (string)serializer.Deserialize(stream);

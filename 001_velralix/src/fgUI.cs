@@ -31,7 +31,8 @@ namespace velralix
     public delegate bool fgUIMessageCbk(fgMenuDialog sender, string message);
 
     /// <summary>
-    /// Each instance loads and sets up its own copy of the "dlg/MsgBox" dialog.
+    /// Every instance shares the "dlg/MsgBox" dialog that the content manager caches, and sets its
+    /// text.
     /// </summary>
     public class fgMsgBox
     {
@@ -47,7 +48,7 @@ namespace velralix
         public fgMsgBox(string text, string msg_prefix)
         {
             _dialog = fgGame.Get.Content.Load<fgMenuDialog>("dlg/MsgBox");
-            _dialog.Variables.Add(new fgTextVariables("m_msg", text));
+            _dialog.SetVariable("m_msg", text);
             _dialog.LoadContent();
             _msg_prefix = msg_prefix;
         }

@@ -112,7 +112,7 @@ namespace velralix
         {
             if (!GoTo(name))
                 return 0.0f;
-            float tmp = Convert.ToSingle(_xml.Value.Replace('.', ','));
+            float tmp = Convert.ToSingle(_xml.Value, System.Globalization.CultureInfo.InvariantCulture);
             _xml.Read();
             return tmp;
         }
