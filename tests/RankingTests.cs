@@ -2,8 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using telvavo;
 using velralix;
@@ -13,10 +16,11 @@ namespace tests
 {
     /// <summary>
     /// The stand-in ranking server (stubs/RankingServer), run as its own program on a free port with a fresh data
-    /// file; the game reaches it as its HTTP proxy, as with http_proxy.
+    /// file; the game reaches it as its proxy, as with https_proxy, and trusts its certificate, as with SSL_CERT_FILE.
     /// </summary>
     public sealed class RankingServerProcess : IDisposable
     {
+        static readonly HashSet<string> Trusted = new HashSet<string>();
         readonly Process _process;
         readonly string _data = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
         public readonly WebProxy Proxy;
@@ -32,6 +36,9 @@ namespace tests
             {
             }
             Proxy = new WebProxy(line.Substring("Listening on ".Length));
+            lock (Trusted)
+                Trusted.Add(X509Certificate2.CreateFromPem(File.ReadAllText(Path.ChangeExtension(_data, ".crt"))).Thumbprint);
+            ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, errors) => errors == SslPolicyErrors.None || Trusted.Contains(cert.GetCertHashString());
         }
 
         public void Dispose()
@@ -39,6 +46,7 @@ namespace tests
             _process.Kill(true);
             _process.WaitForExit();
             File.Delete(_data);
+            File.Delete(Path.ChangeExtension(_data, ".crt"));
         }
     }
 
@@ -115,6 +123,37 @@ namespace tests
             WebProxy proxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
             closed.Stop();
             Assert.Empty(Send(proxy, -1, null, "MAINMENU", false).Lines);
+        }
+
+        /// While the answer is on its way: the request asked its proxy for a tunnel to the server's HTTPS port, and
+        /// the rankings dialog, its focus switched, shows blank lines.
+        [Fact]
+        public void RankingsBeforeTheAnswer()
+        {
+            TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
+            Task<TcpClient> accepted = proxy.AcceptTcpClientAsync();
+            Rankings rankings = _game.Get(() =>
+            {
+                Rankings r = new Rankings();
+                r.LoadContent();
+                r.Open(-1);
+                return r;
+            });
+            Assert.True(accepted.Wait(30000));
+            using (TcpClient client = accepted.Result)
+            {
+                Assert.StartsWith("CONNECT scores.example:443 ", new StreamReader(client.GetStream()).ReadLine());
+                _game.Do(() =>
+                {
+                    fgMenuDialog dialog = fgInterface.Get.Dialogs.Last(d => d.IsOpen && d.Name == "Rankings");
+                    Assert.True(rankings.UICallback(dialog, "focus"));
+                    Assert.Equal(" ", dialog.FindVariable("m_name1").Value);
+                    dialog.Close();
+                });
+            }
+            proxy.Stop();
         }
     
         /// The main menu's best players panel and the player's own rank, from the server's answer.

@@ -235,6 +235,11 @@ namespace telvavo
                     // Only the radius is scaled, so a polygon fixture keeps its original size
                     // here; the cloned shape leaves the shared fixtures from Globals untouched.
                     new_fix.shape._radius *= Scale; // Circle only for now...
+                    new_fix.density = old_fix.density;
+                    new_fix.friction = old_fix.friction;
+                    new_fix.restitution = old_fix.restitution;
+                    new_fix.filter = old_fix.filter;
+                    new_fix.isSensor = old_fix.isSensor;
                     fixtures.Add(new_fix);
                 }
             }
@@ -888,7 +893,7 @@ namespace telvavo
                          var switch_ball_localpos = switch_ball.Dyna.GetLocalPoint(pos);
                          // The contact must lie in the button's pushable face band, 85% of half
                          // the sprite height, and the ball must move inward in local Y.
-                         if (switch_ball_localpos.Y < -(-switch_ball.Sprite.Height) / 2f * .85f)
+                         if (switch_ball_localpos.Y < -switch_ball.Sprite.Height / 2f * .85f)
                          {
                              // Check if the height is valid
                              var target_vel = colored_ball.Dyna.GetLinearVelocityFromWorldPoint(pos);
@@ -1123,8 +1128,8 @@ namespace telvavo
                 return;
             
                 // Casts rays 2.56 units in four directions; the first ray sets the container,
-                // every later ray must hit the same balloon or a door of it, otherwise _container
-                // stays set to the value found so far and the method returns.
+                // every later ray must hit something, and a balloon it hits must be the same one
+                // or a door of it, otherwise _container is cleared and the method returns.
                 for (int i = 0; i < 4; ++i)
                 {
                     Vector2 origin = Dyna.LowLevelBody.Position;
@@ -1140,10 +1145,13 @@ namespace telvavo
                     }
                     Fixture fix = null;
                     fgPhys.Get.World.RayCast((f, p, n, fr) => { fix = f; return fr; }, origin, dest);
-                    // Any ray that hits nothing leaves this as not contained by returning early;
-                    // after the first ray the container may already be set.
+                    // Any ray that hits nothing leaves this as not contained by returning early,
+                    // clearing a container the first ray set.
                     if (fix == null)
+                    {
+                        _container = null;
                         return ;
+                    }
                     List<Ball> balls = GMGame.Get.Balls.BallsList;
                     for (int j = 0; j < balls.Count; ++j)
                     {
@@ -1160,7 +1168,10 @@ namespace telvavo
                                 if (i == 0)
                                     _container = b;
                                 else if (_container != b)
+                                {
+                                    _container = null;
                                     return;
+                                }
                                 break;
                             }
                         }

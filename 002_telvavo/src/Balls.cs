@@ -245,7 +245,7 @@ namespace telvavo
       }
 
       // First pick of weighted_color is rejected once and redrawn; with two colours available it
-      // wins 1/4 + 1/2 * 1/2 = 1/2 of the time.
+      // wins 1/2 * 1/2 = 1/4 of the time.
       bool was_shifted = false;
       while (true)
       {

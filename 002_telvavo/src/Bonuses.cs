@@ -167,13 +167,14 @@ namespace telvavo
         {
             for (int i = 0; i < _balls.Count; ++i)
             {
-                // _balls and _types are parallel lists. Removing by index keeps the pair aligned
-                // before _types is read at the same index.
+                // _balls and _types are parallel lists. Both lose index i, so the later pairs
+                // stay aligned.
                 if (_balls[i] == hitted)
                 {
                     _balls.Remove(hitted);
 
                     EBonus b = _types[i];
+                    _types.RemoveAt(i);
                     _SpawnBonus(hitted, b);
                     break;
                 }

@@ -335,6 +335,7 @@ namespace telvavo
 
             if (this.Level != null)
                 this.Level.Term();
+            _level_content.Unload();
             foreach (var w in _walls) w.Term();
             _TermFloor();
             _walls.Clear();

@@ -672,6 +672,7 @@ namespace telvavo
                             {
                                 Globals.Cheat = !Globals.Cheat;
                                 no_input = true;
+                                break;
                             }
                         }
                         else

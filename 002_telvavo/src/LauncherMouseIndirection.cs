@@ -60,9 +60,10 @@ namespace telvavo
               angles[i, j] = rLaunchersAngles[i + j * x_sections];
               if( angles[i, j] == UNSET )
               {
-                // A cell stored as UNSET takes the negated angle of the horizontally mirrored
-                // column in the same row, so one half of the grid can stand in for the other.
-                angles[i, j] = -angles[x_sections - 1 - i, j];
+                // A cell stored as UNSET takes the negated angle stored for the horizontally
+                // mirrored column in the same row, so one half of the grid can stand in for the
+                // other.
+                angles[i, j] = -rLaunchersAngles[x_sections - 1 - i + j * x_sections];
               }
             }
           }

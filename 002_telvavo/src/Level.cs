@@ -129,9 +129,9 @@ namespace telvavo
 						}
 					}
 
-					// Pairs queued balls with queued colors by index, so it relies on colors_list
-					// being at least as long as balls_list.
-					for (int i2 = 0; i2 < balls_list.Count; ++i2)
+					// Pairs queued balls with queued colors by index. With an odd number of targets
+					// one ball more than colors is queued, and it keeps its color.
+					for (int i2 = 0; i2 < balls_list.Count && i2 < colors_list.Count; ++i2)
 					{
 						balls_list[i2].ChangeColor(colors_list[i2]);
 					}

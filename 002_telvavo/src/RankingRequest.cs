@@ -21,7 +21,7 @@ namespace telvavo
             string server_name = "scores.example";
             _cbk = cbk;
             _user = user;
-            string url_request = "http://" + server_name + "/games/suh/scores2.php?";
+            string url_request = "https://" + server_name + "/games/suh/scores2.php?";
             string player_name = Game1.Get.Save.Name;
             if (ls != null) {
                 url_request += "score=" + ls.best_score + "&caught=" + ls.caught_percentage + "&shots="+ls.shots + "&time_level=" + ls.time +

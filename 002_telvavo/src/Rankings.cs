@@ -150,12 +150,12 @@ namespace telvavo
                     }
                 }
             }
-            if (idx_top >= rp.Lines.Count) {
+            if (rp != null && idx_top >= rp.Lines.Count) {
                 idx_top = -1;
             }
             // find bottom line
             int idx_bot = idx_top + nb_lines -1;
-            if (idx_bot >= rp.Lines.Count && idx_top != -1) {
+            if (rp != null && idx_bot >= rp.Lines.Count && idx_top != -1) {
                 // fake +nb_shift_bot lines for line finding
                 int nb_shift_bot = idx_bot - (rp.Lines.Count-1);
                 int tmp_pos = rp.Lines[idx_top].Pos;
@@ -169,7 +169,7 @@ namespace telvavo
                 // shift bot to do not go to far
                 idx_bot -= nb_shift_bot;
             }
-            if (idx_bot >= rp.Lines.Count) {
+            if (rp != null && idx_bot >= rp.Lines.Count) {
                 idx_bot = rp.Lines.Count - 1;
             }
             // fill vars

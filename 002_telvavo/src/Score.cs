@@ -34,12 +34,12 @@ namespace telvavo
 			_bloom_ball_sprites[4].SourceUV.Y = 392;
 			_bloom_ball_sprites[5].SourceUV.Y = 465;
 			_bloom_ball_sprites[6].SourceUV.Y = 542;
-			// Each sprite's height is the gap to the next sprite's Y. The last one uses 720 minus
-			// the previous sprite's Y, not its own Y.
+			// Each sprite's height is the gap to the next sprite's Y. The last one reaches down to
+			// 720.
 			for (int i = 0; i < NB_BLOOMBALLS; i++)
 			{
 				if (i == NB_BLOOMBALLS-1)
-					_bloom_ball_sprites[i].SourceUV.Height = 720 - _bloom_ball_sprites[i-1].SourceUV.Y;
+					_bloom_ball_sprites[i].SourceUV.Height = 720 - _bloom_ball_sprites[i].SourceUV.Y;
 				else
 					_bloom_ball_sprites[i].SourceUV.Height = _bloom_ball_sprites[i + 1].SourceUV.Y - _bloom_ball_sprites[i].SourceUV.Y;
 			}
@@ -322,8 +322,9 @@ namespace telvavo
 				_string_builder.ConcatFormat("x{0:0}", MultiplierValue);
                 fgDebug.Get.DrawText(new Vector2(1024, 92), _string_builder, Color.White, TextAlignment.Right, 0.6f, fgInterface.Get.FontLarge);
 
-				prof_draw.EndProf();
 			}
+
+			prof_draw.EndProf();
 		}
 
 		private void _DrawBonusLifetime(SpriteBatch sb)
@@ -537,12 +538,11 @@ namespace telvavo
 			{
 				_cur_ball.MatchingCollisions++;
 
-				if (hitted.BloomBall && !hitted.ShrinkedAndNotBackToNormalYet)
+				if (hitted.BloomBall && !hitted.ShrinkedAndNotBackToNormalYet && _GetNbBloomBallsHit() < NB_BLOOMBALLS)
 				{
 					// This picks which one of the still-missing bloom balls to award. With 3 of 7
 					// found, index is drawn from 0..3, and the loop below walks to that many
-					// unfound slots. If all 7 were already found the range would be empty, so i
-					// would end at NB_BLOOMBALLS.
+					// unfound slots. Once all 7 are found, a hit scores as an ordinary match.
 					int index = fgMath.RangeRand(0, NB_BLOOMBALLS - _GetNbBloomBallsHit() - 1);
 
 					int i = 0;
@@ -744,8 +744,8 @@ namespace telvavo
 				EBallColor bc = target.BallColor;
 				// The distance is compared squared: more than 250 px counts as extra long range
 				// and more than 100 px as long range. A LastHitPos of zero means the object has no
-				// previous hit yet.
-				if (object_other.LastHitPos != Vector2.Zero)
+				// previous hit yet, and a collision with no object-type ball has none.
+				if (object_other != null && object_other.LastHitPos != Vector2.Zero)
 				{
 					float d = (object_other.LastHitPos - contact_point).LengthSquared();
 					

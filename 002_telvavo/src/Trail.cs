@@ -32,6 +32,13 @@ namespace telvavo
     {
       _x.Keys.Add(new CurveKey(_trail_time, p.X));
       _y.Keys.Add(new CurveKey(_trail_time, p.Y));
+      // Keys older than the displayed window go, but the last one before it, which DebugDraw
+      // still evaluates.
+      while( _x.Keys.Count > 1 && _x.Keys[1].Position <= _trail_time - TimeDisplayed )
+      {
+        _x.Keys.RemoveAt(0);
+        _y.Keys.RemoveAt(0);
+      }
     }
 
     public void Refresh(float dt)

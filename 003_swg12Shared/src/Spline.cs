@@ -161,6 +161,8 @@ namespace swg12Shared
 		{
 			angle = 0;
 			
+			if (GeneratedPoints.Count < 2) return new Vector2(0, 0);
+				
 			// p = 0 returns the first point. A negative p extrapolates backward along the first
 			// point's direction.
 			if (p <= 0)
@@ -172,8 +174,6 @@ namespace swg12Shared
 				return GeneratedPoints[0].Position + dir * p;
 			}
 			
-			if (GeneratedPoints.Count < 2) return new Vector2(0, 0);
-				
 			float pos = 0f;
 			
 			for (int i = 0; i < GeneratedPoints.Count - 1; i++)
