@@ -22,6 +22,14 @@ namespace velralix
         }
 
         /// <summary>
+        /// Releases the file or fragment being read.
+        /// </summary>
+        public void Close()
+        {
+            _xml.Close();
+        }
+
+        /// <summary>
         /// The string is parsed as element content, so it may hold several top-level elements.
         /// </summary>
         public void LoadFragment(string fragment)

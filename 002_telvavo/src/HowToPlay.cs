@@ -68,8 +68,7 @@ namespace telvavo
                 {
                     UICallback(d, "next");
                 }
-
-                if(fgInput.Get.IsDirectionPressed(fgInput.EDir.LEFT, fgInput.EPadItem.RStick))
+                else if(fgInput.Get.IsDirectionPressed(fgInput.EDir.LEFT, fgInput.EPadItem.RStick))
                 {
                     UICallback(d, "back");
                 }
