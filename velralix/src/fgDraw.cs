@@ -239,9 +239,9 @@ namespace velralix
             _b_begin_called = false;
             // The primitive count follows the primitive type: 6 vertices give 4 triangles of a
             // strip, 2 of a list. With too few vertices for one primitive nothing is drawn.
-            int nb_vertices = PrimitiveCount(_prim_type, _current_vertex);
-            if (nb_vertices > 0)
-                base.Game.GraphicsDevice.DrawUserPrimitives<VertexPositionColorTexture>(_prim_type, _vertices, 0, nb_vertices);
+            int nb_primitives = PrimitiveCount(_prim_type, _current_vertex);
+            if (nb_primitives > 0)
+                base.Game.GraphicsDevice.DrawUserPrimitives<VertexPositionColorTexture>(_prim_type, _vertices, 0, nb_primitives);
             _cur_effect = null;
         }
 

@@ -11,7 +11,7 @@ namespace velralix
 	public class fgMenuButton : fgMenuText
 	{
 		/// <summary>
-		/// Holds the confirmation message for this button; '!' in it calls for a confirm dialog.
+		/// The message this button sends to its dialog when pressed; buttons are also found by it.
 		/// </summary>
 		public  string				MessageConfirm = "";	// '!' が入ってたら確認ダイアログを作ろう
 

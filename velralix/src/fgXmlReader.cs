@@ -41,18 +41,18 @@ namespace velralix
         // returns true on success
         public bool GoTo(string name)
         {
-            bool found = true;
+            bool searching = true;
             do
             {
                 // rechercher mot cle
                 if (_xml.NodeType == XmlNodeType.Element && _xml.Name == name)
                 {
                     _xml.Read(); // we reached the value of what we searched : we must read next element to avoid a non desired loop
-                    found = false;
+                    searching = false;
                 }
 
                 // sinon lire suivant
-                if (found)
+                if (searching)
                 {
                     bool read_ok = _xml.Read();
                     if (!read_ok)
@@ -60,7 +60,7 @@ namespace velralix
                     if (_xml.NodeType == XmlNodeType.EndElement) // if we reach the element end before finding the name : we have reached the end of an element without finding the content
                         return false;
                 }
-            } while (found);
+            } while (searching);
 
             return true;
         }
@@ -71,21 +71,21 @@ namespace velralix
         /// </summary>
         public bool GoToEnd(string name)
         {
-            bool found = true;
+            bool searching = true;
             do
             {
                 // rechercher mot cle
                 if(_xml.NodeType == XmlNodeType.EndElement && _xml.Name == name)
-                    found = false;
+                    searching = false;
 
                 // sinon lire suivant
-                if (found)
+                if (searching)
                 {
                     bool read_ok = _xml.Read();
                     if (!read_ok)
                         return false; // end of file without content found
                 }
-            } while (found);
+            } while (searching);
 
             return true; // xml read pointing at node end
         }
