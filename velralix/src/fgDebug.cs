@@ -84,8 +84,7 @@ namespace velralix
                 // frame, and left wins over middle, which wins over right.
                 foreach (var btn in Buttons)
                 {
-                    bool r = btn.ButtonRect.Contains(x, y);
-                    if (r)
+                    if (btn.ButtonRect.Contains(x, y))
                     {
                         MouseOverButton = true;
                         if (fgInput.Get.IsMouseButtonPressed(fgInput.EMouseButton.LeftButton))
@@ -167,8 +166,7 @@ namespace velralix
                 int counter = 0;
                 foreach (var btn in Buttons)
                 {
-                    bool r = btn.ButtonRect.Contains(x, y);
-                    Color c = r ? Color.Red : Color.LightGray;
+                    Color c = btn.ButtonRect.Contains(x, y) ? Color.Red : Color.LightGray;
                     fgGame.Get.SpriteBatch.Draw(fgDraw.Get.BlankTexture, btn.ButtonRect, c);
                     // The label is centred horizontally, and its vertical centre sits 8 px above
                     // the button. Odd-indexed buttons go a further 10 px up (Top-18 instead of

@@ -270,8 +270,7 @@ namespace velralix
         }
         public static void DrawCentered(SpriteBatch sb, Texture2D text, Rectangle source_uv, Vector2 p)
         {
-            Color c = Color.White;
-            sb.Draw(text, new Vector2(p.X - source_uv.Width / 2, p.Y - source_uv.Height / 2), source_uv, c);
+            sb.Draw(text, new Vector2(p.X - source_uv.Width / 2, p.Y - source_uv.Height / 2), source_uv, Color.White);
         }
         /// <summary>
         /// Forwards with the scale and colour arguments in swapped order relative to the callee.

@@ -257,8 +257,7 @@ namespace velralix
       {
          try
          {
-            object obj = content.Load<T>( resource_name );
-            return (T)obj;
+            return content.Load<T>( resource_name );
          }
          catch ( ContentLoadException )
          {
@@ -328,9 +327,7 @@ namespace velralix
 
          for ( int i = 0; i < Components.Count; ++i )
          {
-            IGameComponent comp = Components[i];
-
-            fgLib fg_comp = comp as fgLib;
+            fgLib fg_comp = Components[i] as fgLib;
             if ( fg_comp != null )
             {
                fg_comp.PostDraw( delta_time );
@@ -608,7 +605,7 @@ namespace velralix
                      if ( !Light )
                      {
                         string str = string.Format( "{0:00}: {1,-" + ( 25 - depth ) + "}| cur {2,4:00.0} | avg {3,4:00.0} | {4,4:00.0}%",
-                           text_plus, name.ToString(), pi._frame_end_ms - pi._frame_start_ms, length_ms, length_ms * 100.0f / ( 1000.0f / 60.0f ) );
+                           text_plus, name, pi._frame_end_ms - pi._frame_start_ms, length_ms, length_ms * 100.0f / ( 1000.0f / 60.0f ) );
                         for ( ; depth > 0; depth-- )
                         {
                            str = " " + str;
@@ -641,8 +638,8 @@ namespace velralix
                            str = str.Remove( str.Length - 1, 1 );
                         }
 
-                        fgDebug.Get.DrawText( new Vector2( rect.X, rect.Y ), str.ToString(), Color.Black );
-                        fgDebug.Get.DrawText( new Vector2( rect.X - 1, rect.Y - 1 ), str.ToString(), Color.White );
+                        fgDebug.Get.DrawText( new Vector2( rect.X, rect.Y ), str, Color.Black );
+                        fgDebug.Get.DrawText( new Vector2( rect.X - 1, rect.Y - 1 ), str, Color.White );
                      }
                      
                      text_y2 += top_height - 1;

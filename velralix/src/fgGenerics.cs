@@ -29,10 +29,10 @@ namespace velralix
 			// Packs four characters into a uint, first character in the low byte. Each must be
 			// under 256 and str needs at least four characters.
 			return
-				((uint)Convert.ToUInt32( str[0] )) +
-				((uint)Convert.ToUInt32( str[1] ) << 8) +
-				((uint)Convert.ToUInt32( str[2] ) << CRC_LENGTH) +
-				((uint)Convert.ToUInt32( str[3] ) << 24);
+				Convert.ToUInt32( str[0] ) +
+				(Convert.ToUInt32( str[1] ) << 8) +
+				(Convert.ToUInt32( str[2] ) << 16) +
+				(Convert.ToUInt32( str[3] ) << 24);
 		}
 
 		public static string LiteralToString( uint ltr )
