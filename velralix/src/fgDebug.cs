@@ -206,7 +206,7 @@ namespace velralix
                 {
                     // Raw coordinates plus fractions of 1280x720. For example, (640,360) reads
                     // "640 360 (0.50 0.50)".
-                    DrawText(mouse_pos, mouse_pos.X + " " + mouse_pos.Y + string.Format(" ({0:0.00} {1:0.00})", mouse_pos.X / 1280f, mouse_pos.Y / 720f), Color.White);
+                    DrawText(mouse_pos, mouse_pos.X + " " + mouse_pos.Y + string.Format(" ({0:0.00} {1:0.00})", mouse_pos.X / fgGame.ScreenWidth, mouse_pos.Y / fgGame.ScreenHeight), Color.White);
                 }
 
                 bool active = false;
@@ -443,7 +443,7 @@ namespace velralix
         {
             // Buttons are placed left to right with a 60 px stride from x=150, 35 px above the
             // bottom of the screen. For example, the third button starts at x=270.
-            Rectangle r = new Rectangle(150 + Buttons.Count * 60, fgGame.ScreenSize.Height - 30 - 5, 30, 30);
+            Rectangle r = new Rectangle(150 + Buttons.Count * 60, fgGame.ScreenSize.Height - fgDebugButton.Size - 5, fgDebugButton.Size, fgDebugButton.Size);
             Buttons.Add(new fgDebugButton { ButtonRect = r, Text = text, Func = func });
         }
 

@@ -105,7 +105,7 @@ namespace velralix
             _view_proj_2d = Matrix.CreateOrthographicOffCenter(0, base.Game.GraphicsDevice.Viewport.Width, base.Game.GraphicsDevice.Viewport.Height, 0, 0, 1);
             // A -90 degree turn about X, applied after bone transforms in DrawModel and
             // DrawModelBasic.
-            _fbx_transform = Matrix.CreateRotationX(-1.5707964f);
+            _fbx_transform = Matrix.CreateRotationX(-MathHelper.PiOver2);
         }
 
         protected override void LoadContent()

@@ -40,7 +40,7 @@ namespace velralix
 			string str = "";
 			str += Convert.ToChar( ltr );
 			str += Convert.ToChar( ltr >> 8 );
-			str += Convert.ToChar( ltr >> CRC_LENGTH );
+			str += Convert.ToChar( ltr >> 16 );
 			str += Convert.ToChar( ltr >> 24 );
 
 			return str;

@@ -27,7 +27,7 @@ namespace velralix
             RevoluteJointDef joint_def = new RevoluteJointDef();
             // Positions come in pixels and are scaled by 0.04 into physics units, so 100 pixels
             // become 4 units; a null second body pins the joint to the world's ground body.
-            joint_def.Initialize(b1.LowLevelBody, b2 == null?fgPhys.Get.World.GroundBody:b2.LowLevelBody, pos * 0.04f);
+            joint_def.Initialize(b1.LowLevelBody, b2 == null?fgPhys.Get.World.GroundBody:b2.LowLevelBody, pos * fgPhys.PIXEL2METER);
 
             // A zero speed leaves the motor off; any nonzero speed turns it on with a fixed
             // maximum torque of 10000.
@@ -56,7 +56,7 @@ namespace velralix
             WeldJointDef joint_def = new WeldJointDef();
             // Unlike the revolute and distance joints, a null second body is not replaced by
             // ground here and would fail on b2.LowLevelBody.
-            joint_def.Initialize(b1.LowLevelBody, b2.LowLevelBody, pos * 0.04f);
+            joint_def.Initialize(b1.LowLevelBody, b2.LowLevelBody, pos * fgPhys.PIXEL2METER);
 
             _joint = fgPhys.Get.World.CreateJoint(joint_def);
         }
@@ -76,8 +76,8 @@ namespace velralix
 
             def.bodyA = b1;
             def.bodyB = b2;
-            def.localAnchorA = local1 * 0.04f;
-            def.localAnchorB = local2 * 0.04f;
+            def.localAnchorA = local1 * fgPhys.PIXEL2METER;
+            def.localAnchorB = local2 * fgPhys.PIXEL2METER;
 
             Vector2 pA = def.bodyA.GetWorldPoint( def.localAnchorA);
             Vector2 pB = def.bodyB.GetWorldPoint( def.localAnchorB);
