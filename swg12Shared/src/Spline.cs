@@ -188,8 +188,8 @@ namespace swg12Shared
 					// Unwrap so the lerp takes the short way round. For example, a1 = 3.0 and a2 =
 					// -3.0 gives a1 = -3.283, so the angle moves from -3.283 to -3.0 instead of
 					// sweeping through 0.
-					if (a1 - a2 > (float)(Math.PI))    a1 -= 2 * (float)(Math.PI);
-					else if (a2 - a1 > (float)(Math.PI))  a2 -= 2 * (float)(Math.PI);
+					if (a1 - a2 > fgMath.PI)    a1 -= fgMath.TWO_PI;
+					else if (a2 - a1 > fgMath.PI)  a2 -= fgMath.TWO_PI;
 					
 					angle = fgMath.Lerp(p, pos, pos + len, a1, a2);
 					
