@@ -104,7 +104,7 @@ namespace tests
             var keys = new List<string>();
             foreach (fgMenuDialog d in LoadAll().Values)
                 keys.AddRange(d.Items.Where(i => !(i is fgMenuImage || i is fgTextInput || i.Id.StartsWith("§") || i.Id.StartsWith("g_"))).Select(i => i.Id));
-            foreach (string file in Directory.GetFiles(Path.Combine(Root(), "velralix", "src")).Concat(Directory.GetFiles(Path.Combine(Root(), "002_telvavo", "src"))))
+            foreach (string file in Directory.GetFiles(Path.Combine(Root(), "velralix", "src")).Concat(Directory.GetFiles(Path.Combine(Root(), "telvavo", "src"))))
                 keys.AddRange(Regex.Matches(File.ReadAllText(file), "(?:GetString|TranslatedTextFromId)\\(\"(\\w+)\"\\)|\"url:(\\w+)\"").Select(m => m.Groups[1].Value + m.Groups[2].Value));
             for (int i = 0; i < (int)ERewards.UNKNOWN; ++i)
                 keys.AddRange(new[] { "Ach" + Rewards.s_RewardIds[i] + "T", "Ach" + Rewards.s_RewardIds[i] + "D" });
