@@ -966,8 +966,8 @@ namespace telvavo
         {
             // Averages the first two normal impulses; volume maps linearly from 0.2 (silent) to 6
             // (full) and is clamped.
-            float maximpulse = (impulse.normalImpulses[0] + impulse.normalImpulses[1]) * .5f;
-            float vol = fgMath.LerpClamp(maximpulse, .2f, 6f, 0, 1f);
+            float avg_impulse = (impulse.normalImpulses[0] + impulse.normalImpulses[1]) * .5f;
+            float vol = fgMath.LerpClamp(avg_impulse, .2f, 6f, 0, 1f);
 
             if (vol > 0)
             {

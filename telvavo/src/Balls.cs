@@ -345,7 +345,7 @@ namespace telvavo
     {
       if (GMGame.Get.Level != null) // Loaded or crashed
       {
-        Vector2 graity = GMGame.Get.Level.Gravity;
+        Vector2 gravity = GMGame.Get.Level.Gravity;
         for (int i = 0; i < BallsList.Count; i++)
         {
           Ball b = BallsList[i];
@@ -357,14 +357,14 @@ namespace telvavo
           }
           else if ((GMGame.Get.Level.EGravity != EGravity.NONE))	// Otherwise balls must stay away !
           {
-            b.Dyna.ApplyForceAtCoM(graity * b.Dyna.LowLevelBody.GetMass());
+            b.Dyna.ApplyForceAtCoM(gravity * b.Dyna.LowLevelBody.GetMass());
             if (b.Shape == swg12Shared.EBallShape.CONTAINER)
             {
               // Doors :)
               for (int j = 0; j < 2; j++)
               {
-                // SQUARE_BIG balls also carry two door bodies that need the same gravity.
-                b.Doors[j].ApplyForceAtCoM(graity * b.Doors[j].LowLevelBody.GetMass());
+                // CONTAINER balls also carry two door bodies that need the same gravity.
+                b.Doors[j].ApplyForceAtCoM(gravity * b.Doors[j].LowLevelBody.GetMass());
               }
             }
           }
@@ -490,16 +490,16 @@ namespace telvavo
       // or after 10000 tries.
       if (fgPlayers.IsMultiplayer == false)
       {
-        int nbbloombals = 0;
+        int nb_bloom_balls = 0;
         int iter = 10000;
         do
         {
-          nbbloombals = 0;
+          nb_bloom_balls = 0;
           foreach (Ball b in GMGame.Get.Balls.BallsList)
             if (b.BloomBall)
-              nbbloombals++;
+              nb_bloom_balls++;
 
-          if (nbbloombals < 7)
+          if (nb_bloom_balls < Score.NB_BLOOMBALLS)
           {
             int r = fgMath.RangeRand(0, GMGame.Get.Balls.BallsList.Count - 1);
             Ball b = GMGame.Get.Balls.BallsList[r];
@@ -507,7 +507,7 @@ namespace telvavo
               b.SetBloomBall(true);
           }
           iter--;
-        } while (nbbloombals < 7 && nbbloombals != GMGame.Get.Balls.BallsList.Count && iter > 0);
+        } while (nb_bloom_balls < Score.NB_BLOOMBALLS && nb_bloom_balls != GMGame.Get.Balls.BallsList.Count && iter > 0);
       }
       // The filter is replaced on each call, so a level without a shield gets the default filter
       // again.

@@ -67,7 +67,7 @@ namespace telvavo
             float extra = 0.87f * h;
 
             var shape = new PolygonShape();
-            var shapes = new Vector2[6] {
+            var vertices = new Vector2[6] {
                 new Vector2(w / 2,  -h / 2),
                 new Vector2(w / 2 + extra,  0),
                 new Vector2(w / 2,  h / 2),
@@ -76,7 +76,7 @@ namespace telvavo
                 new Vector2(- w / 2 - extra,  0),
                 new Vector2(- w / 2,  - h / 2),
             };
-            shape.Set(shapes, 6);
+            shape.Set(vertices, 6);
 
             _dyna_def = fgPhysDyna.NewFixture(shape);
 

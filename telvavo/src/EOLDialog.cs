@@ -84,7 +84,7 @@ namespace telvavo
 
             string[] sVars = { "m_TimeBonus", "m_ShotsBonus", "m_ObjCaughtBonus", "m_VictObjCaughtBonus" };
             int[] points = { 100, 100, 100, 100 };
-            int[] nb_rand = { tb, sb, ob, vb };
+            int[] nb_steps = { tb, sb, ob, vb };
 
             for (int i = 0; i < sVars.Length; ++i)
             {
@@ -92,9 +92,9 @@ namespace telvavo
 
                 // The tint goes from white at 0 to full green at 10, so a vb of 10 is the top
                 // green.
-                text_item.Color = Microsoft.Xna.Framework.Color.Lerp(Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.Green, nb_rand[i] / 10f);
+                text_item.Color = Microsoft.Xna.Framework.Color.Lerp(Microsoft.Xna.Framework.Color.White, Microsoft.Xna.Framework.Color.Green, nb_steps[i] / 10f);
 
-                int c = points[i] * nb_rand[i];
+                int c = points[i] * nb_steps[i];
                 // A zero bonus gets a single space instead of text, and Update checks for that
                 // space to skip the reveal sound.
                 _dialog.Variables.Add(new velralix.fgTextVariables(sVars[i], (c == 0 ? " " : string.Format(velralix.fgGame.Get.GetString("BonusPts"), c))));

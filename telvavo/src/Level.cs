@@ -199,13 +199,13 @@ namespace telvavo
 
 		public void Refresh(float delta_time)
 		{
-			ProfInfo proto = fgProfile.Get.BeginProf("Level.Refresh");
+			ProfInfo profile = fgProfile.Get.BeginProf("Level.Refresh");
 
 			for (int i = 0; i < _ball_configs.Count; ++i)
 			{
 				_ball_configs[i].Refresh(delta_time);
 			}
-			proto.EndProf();
+			profile.EndProf();
 		}
 
 		/// <summary>

@@ -72,7 +72,7 @@ namespace telvavo
     /// <summary>
     /// Returns the index in Lines of the line with that Pos, or -1.
     /// </summary>
-    public int FindLineListFromPos(int pos)
+    public int FindLineIndexFromPos(int pos)
     {
       for (int i = 0; i < Lines.Count; i++)
       {

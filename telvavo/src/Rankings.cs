@@ -144,9 +144,9 @@ namespace telvavo
                     if (pos < 1) {
                         pos = 1;
                     }
-                    idx_top = rp.FindLineListFromPos(pos);
+                    idx_top = rp.FindLineIndexFromPos(pos);
                     if (idx_top == -1) {
-                        idx_top = rp.FindLineListFromPos(rp.LocalPlayerRank);
+                        idx_top = rp.FindLineIndexFromPos(rp.LocalPlayerRank);
                     }
                 }
             }

@@ -260,8 +260,8 @@ namespace telvavo
 					float v = fgMath.LerpClamp(_animate_rank_change, 0, Score.RANK_CHANGE_TIME, 0, 1);
 					float scale = fgMath.Lerp(v, 0, 1, 4, 0.75f);
                     float opacity = v;
-                    float my = fgMath.Lerp(v, 0, 1, 580, 510);
-					float mx = fgMath.Lerp(v, 0, 1, -33, 63);
+                    float rank_x = fgMath.Lerp(v, 0, 1, 580, 510);
+					float rank_y = fgMath.Lerp(v, 0, 1, -33, 63);
 					int r = (int)fgMath.Lerp(v, 0, 1, 255, color.R);
                     int g = (int)fgMath.Lerp(v, 0, 1, 0, color.G);
 					int b = (int)fgMath.Lerp(v, 0, 1, 0, color.B);
@@ -269,9 +269,7 @@ namespace telvavo
 					_string_builder.Length = 0;
 					_string_builder.ConcatFormat("#{0:0}", rank);
 					_last_rank_displayed = rank;
-					// The first Lerp result is passed as X and the second as Y, so my is the
-					// horizontal coordinate and mx the vertical one.
-					fgDebug.Get.DrawText(new Vector2(my, mx), _string_builder, new Color(r, g, b)*opacity, TextAlignment.Center, scale, _font);	
+					fgDebug.Get.DrawText(new Vector2(rank_x, rank_y), _string_builder, new Color(r, g, b)*opacity, TextAlignment.Center, scale, _font);	
 				}
 				else
 				{

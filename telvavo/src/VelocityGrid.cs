@@ -543,11 +543,11 @@ namespace telvavo
                             }
                             else
                             {
-                                // Converts pixels to physics units at 25 px per unit, the scale
-                                // that the *25 below turns back into pixels.
-                                Microsoft.Xna.Framework.Vector2 BallToPoint = grid_i.BasePosition * 1 / 25f;
+                                // Converts pixels to physics units, the scale that METER2PIXEL below
+                                // turns back into pixels.
+                                Microsoft.Xna.Framework.Vector2 node_pos_phys = grid_i.BasePosition / velralix.fgPhys.METER2PIXEL;
 
-                                if (b_fixture.TestPoint(BallToPoint))
+                                if (b_fixture.TestPoint(node_pos_phys))
                                 {
                                     dist_line = 0;
                                 }
@@ -555,7 +555,7 @@ namespace telvavo
                                 {
                                     {//raycast version
                                         Box2D.XNA.RayCastInput raycast_input;
-                                        raycast_input.p1 = BallToPoint;
+                                        raycast_input.p1 = node_pos_phys;
                                         raycast_input.p2 = ball.Dyna.LowLevelBody.Position;
                                         raycast_input.maxFraction = 1.0f;
                                         Box2D.XNA.RayCastOutput raycast_output;
@@ -634,12 +634,12 @@ namespace telvavo
             pinfo.EndProf();
         }
 
-        void _SetParticleRenderStates(Microsoft.Xna.Framework.Graphics.GraphicsDevice state)
+        void _SetParticleRenderStates(Microsoft.Xna.Framework.Graphics.GraphicsDevice dev)
         {
             // Additive blending with no depth test, so overlapping glows add up without any
             // sorting.
-            state.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.Additive;
-            state.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.None;
+            dev.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.Additive;
+            dev.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.None;
         }
 
         public override void LoadContent()
