@@ -274,7 +274,7 @@ namespace telvavo
                     float maxangle = 270 * (float)Math.PI / 180;
                     // Set and then immediately overridden by the zero limits below, so the doors
                     // start locked shut; _OpenContainer applies the 270 degree limits when the
-                    // balloon is hit.
+                    // container is hit.
                     jhandle.SetLimits(i == 0 ? 0 : -maxangle, i == 0 ? maxangle : 0);
                     jhandle.SetLimits(0, 0);
                     jhandle.EnableLimit(true);
@@ -306,7 +306,7 @@ namespace telvavo
 
         /// <summary>
         /// Change the object type of the body. This function also setup the fixture to let the body interacts with other body groups.
-        /// Example collision TARGET with OBSTACLE.
+        /// Example collision TARGET with OBJECT.
         /// </summary>
         public void SetObjectType(EObjectType type)
         {
@@ -326,8 +326,8 @@ namespace telvavo
                     b_contact_callback = true;
                     break;
                 case EObjectType.OT_BALL:
-                    // A SPECIAL shape always goes into the YELLOW_BUTTON group, whatever its
-                    // target kind.
+                    // A CIRCLE_CONC shape always goes into the CIRCLE_CONC group, whether ball or
+                    // target.
                     group = Shape == EBallShape.CIRCLE_CONC ? CollisionGroup.CIRCLE_CONC : CollisionGroup.BALL;
                     _dyna.SetRestitution(.8f);
                     _dyna.BodyType = BodyType.Dynamic;
@@ -478,7 +478,7 @@ namespace telvavo
                     Dyna.LowLevelBody.SetAwake(true);
                 }
             }
-            // Once the container balloon has been opened, which turns it into an OBSTACLE, the
+            // Once the container has been opened, which turns it into an OT_OBJECT, the
             // ball it held becomes a free coloured ball.
             if (Container != null && ObjectType == EObjectType.OT_TARGET && Container.ObjectType == EObjectType.OT_OBJECT)
                 SetObjectType(EObjectType.OT_BALL);
@@ -498,7 +498,7 @@ namespace telvavo
                     if (b.BallColor != EBallColor.WHITE || b.FindNearestSwitch() == this)
                         b.RemoveBlock();
                 }
-                // A colourless switch releases every other pressed yellow button.
+                // A colourless switch releases every other pressed switch.
                 if (BallColor == EBallColor.WHITE && b.Shape == EBallShape.SWITCH_SWITCH && b != this && !b.SwitchIsOff)
                     b.SwitchOff();
             }
@@ -537,7 +537,7 @@ namespace telvavo
                     }
                 }
             }
-            // Returns null when there is no yellow button.
+            // Returns null when there is no switch.
             return ret;
         }
 
@@ -665,7 +665,7 @@ namespace telvavo
 
         public void Draw(SpriteBatch sb)
         {
-            // Nothing is drawn while teleporting, for removed blocks or for ignored balls;
+            // Nothing is drawn while teleporting, for removed blocks or for ghosts;
             // motionless state is then not updated either.
             if (_pos_type == EPosType.PT_TELEPORTING || _b_no_draw || ObjectType == EObjectType.OT_GHOST)
                 return;
@@ -782,7 +782,7 @@ namespace telvavo
         }
         /// <summary>
         /// Operator precedence makes this (IsATarget &amp;&amp; ReplacementGhost == null) ||
-        /// ObjectType == IGNORED, and only then the colour and door check; balloons, whose first
+        /// ObjectType == OT_GHOST, and only then the colour and door check; containers, whose first
         /// door exists, never qualify.
         /// </summary>
         public bool CanBeBloomBalled { get { return IsATarget && ReplacementGhost==null || ObjectType==EObjectType.OT_GHOST ? BallColor != EBallColor.WHITE && _container_doors[0]==null : false; } }
@@ -866,7 +866,7 @@ namespace telvavo
                     {
                         var vel = colored_ball.Dyna.GetLinearVelocityFromWorldPoint(pos);
                         // When a ghost exists, the ghost takes the hit and the bloom ball is set
-                        // to IGNORED, with its dyna type and joint reinstated, so only one sound
+                        // to OT_GHOST, with its dyna type and joint reinstated, so only one sound
                         // plays.
                         if (target_ball.ReplacementGhost != null)
                         {
@@ -904,7 +904,7 @@ namespace telvavo
                      }
                 }
                 int shotscore = GMGame.Get.Score.TargetHit(target_ball, pos, b_positive_hit);
-                // Nice-shot checks receive the ghost instead of the ball that was set to IGNORED.
+                // Nice-shot checks receive the ghost instead of the ball that was set to OT_GHOST.
                 if (up_a == up_ghost)
                     up_a = target_ball;
                 if (up_b == up_ghost)
@@ -993,7 +993,7 @@ namespace telvavo
         void Hit()
         {
             Ball hit_ball = this;
-            // A regular target loses one shrink step per hit and stays in place until it reaches
+            // A shrinking target loses one shrink step per hit and stays in place until it reaches
             // zero.
             if (_target_type == ETargetType.TT_SHRINK && _shrink_val > 0)
             {
@@ -1010,8 +1010,8 @@ namespace telvavo
                     if (balls[i].Container == this)
                     {
                         hit_ball = balls[i];
-                        // Hitting a balloon scores the first ball whose Container is this balloon;
-                        // bonuses are credited to that ball.
+                        // Hitting a container scores the first ball whose Container is this
+                        // container; bonuses are credited to that ball.
                         GMGame.Get.Score.TargetHit(hit_ball, Position, true);
                         break;
                     }
@@ -1128,7 +1128,7 @@ namespace telvavo
                 return;
             
                 // Casts rays 2.56 units in four directions; the first ray sets the container,
-                // every later ray must hit something, and a balloon it hits must be the same one
+                // every later ray must hit something, and a container it hits must be the same one
                 // or a door of it, otherwise _container is cleared and the method returns.
                 for (int i = 0; i < 4; ++i)
                 {

@@ -216,7 +216,7 @@ namespace telvavo
       bool[] col_list = new bool[5];
       int nb_color_available = 0;
 
-      // Colour indexes 0 to PURPLE are considered; restriction keeps only the listed colours.
+      // Colour indexes 0 to GREEN are considered; restriction keeps only the listed colours.
       for (int i = 0; i <= (int)EBallColor.GREEN; i++)
       {
         col_list[i] = _targets_per_color[i] != 0;
@@ -237,7 +237,7 @@ namespace telvavo
           nb_color_available++;
       }
 
-      // No colour left: picks any from RED to PURPLE regardless of targets.
+      // No colour left: picks any from RED to GREEN regardless of targets.
       if (nb_color_available == 0)// Oh oh, did not find any color, this can happen e.g cross colored level with left and right color finished 
       {
         // Return random actually handled by Ball.RandomizeColor
@@ -398,7 +398,7 @@ namespace telvavo
       {
         Ball b = _balls[i];
 
-        // BUMPY balls are drawn later in PostDraw, after the other balls' post draw.
+        // BUMPER_CIRCLE balls are drawn later in PostDraw, after the other balls' post draw.
         if (b.Shape != swg12Shared.EBallShape.BUMPER_CIRCLE)
           b.Draw(sb);// Note that can destroy this
       }
@@ -475,8 +475,8 @@ namespace telvavo
 
       foreach(Ball b in converttargetlist) 
       {
-        // Turns each forced-colour launch ball into a target and adds a static LAUNCH_FORCED_COLOR
-        // ghost of the same shape and colour; the bloom flag moves to the ghost.
+        // Turns each coloured OT_GHOST ball into a target and adds a static OT_GHOST ball
+        // of the same shape and colour; the bloom flag moves to the ghost.
         EGameDynaType recovered_type = b.GetGameDynaType();
         b.SetObjectType(EObjectType.OT_TARGET);
         b.SetGameDynaType(recovered_type, b.MotorSpeed);
@@ -509,8 +509,8 @@ namespace telvavo
           iter--;
         } while (nb_bloom_balls < Score.NB_BLOOMBALLS && nb_bloom_balls != GMGame.Get.Balls.BallsList.Count && iter > 0);
       }
-      // The filter is replaced on each call, so a level without a shield gets the default filter
-      // again.
+      // The filter is replaced on each call, so a level without a FORCE_FIELD_BARRIER gets the
+      // default filter again.
       fgPhys.Get.World.ContactFilter = (bcreate_force_field == true) ? new ForceFieldBarrierContactFilter() : new DefaultContactFilter();// Filter ball  
        
     }

@@ -220,7 +220,7 @@ namespace telvavo
       // Apply
       switch (_type)
       {
-        // Recolours each free target that is not forced and not SQUARE_BIG, keeps any replacement
+        // Recolours each free target that is not forced and not a CONTAINER, keeps any replacement
         // ghost matching, then rebuilds the colour counts.
         case EBonus._FIRST_BONUS_SOLO_:
         {

@@ -13,8 +13,8 @@ using swg12Shared;
 namespace telvavo
 { 
   /// <summary>
-  /// Contact filter installed only when a level holds a SHIELD ball, letting launched balls pass
-  /// through a shield of their own colour.
+  /// Contact filter installed only when a level holds a FORCE_FIELD_BARRIER ball, letting launched
+  /// balls pass through a barrier of their own colour.
   /// </summary>
   public class ForceFieldBarrierContactFilter:DefaultContactFilter
   {
@@ -33,7 +33,7 @@ namespace telvavo
         // Only ball-to-ball pairs get the colour test; every other pair keeps the base result.
         if (ball1 != null && ball2 != null)
       {
-          // A launched ball collides with a shield only when the colours differ; same-colour balls
+          // A launched ball collides with a barrier only when the colours differ; same-colour balls
           // pass through.
           if ((ball1.Shape == EBallShape.FORCE_FIELD_BARRIER && ball2.ObjectType == EObjectType.OT_BALL)||
             (ball2.Shape == EBallShape.FORCE_FIELD_BARRIER && ball1.ObjectType == EObjectType.OT_BALL))

@@ -817,7 +817,8 @@ namespace telvavo
             {
                 if (fgPlayers.IsMultiplayer)
                 {
-                    // RangeRand(0,4) picks from the multiplayer maps, matching the % 5 wrap above.
+                    // RangeRand(0,4) picks from the multiplayer maps, matching the % NB_DUO_LEVELS
+                    // wrap above.
                     _ilevel = fgMath.RangeRand(0,4);
                 }
                 LoadLevel(_ilevel);
@@ -1043,7 +1044,7 @@ namespace telvavo
                 o2_type = (o2 as Ball).ObjectType;
             }
 
-            //transform bloom into peer
+            //a ghost sounds like a target
             if (o1_type == EObjectType.OT_GHOST) o1_type = EObjectType.OT_TARGET;
             if (o2_type == EObjectType.OT_GHOST) o2_type = EObjectType.OT_TARGET;
 
@@ -1075,7 +1076,7 @@ namespace telvavo
             else if (o1_type == EObjectType.OT_OBJECT && (o1 as Ball).Shape == EBallShape.SWITCH_SWITCH || o2_type == EObjectType.OT_OBJECT && (o2 as Ball).Shape == EBallShape.SWITCH_SWITCH)
             {
                 Ball b = o1_type == EObjectType.OT_OBJECT ? (o1 as Ball) : (o2 as Ball);
-                // A bucket gives its new-ball sound only once, and only while its switch is on.
+                // A switch gives its new-ball sound only once, and only while it is on.
                 // After that it sounds like a plain ball hit.
                 if (!b.BucketSoundPlayed && !b.SwitchIsOff)
                 {

@@ -423,7 +423,7 @@ namespace telvavo
             spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(99, 0, (int)w, (int)h)));
             _sprites.Add(spr);
 
-            // EBS_RECTANGLE
+            // SMALL_BAR
             fixtures = new System.Collections.Generic.List<FixtureDef>();
             spr = new System.Collections.Generic.List<fgDrawSprite>();
 
@@ -439,7 +439,7 @@ namespace telvavo
             spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(165, NB_PTS_PER_CURVE, (int)w, (int)h)));
             _sprites.Add(spr);
 
-            // EBS_PLUS
+            // CROSS
             fixtures = new System.Collections.Generic.List<FixtureDef>();
             spr = new System.Collections.Generic.List<fgDrawSprite>();
            
@@ -458,7 +458,7 @@ namespace telvavo
             spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(0, 171, (int)w, (int)w)));
             _sprites.Add(spr);
 
-            // EBS_TOBLERONE
+            // TRICROSS
             fixtures = new System.Collections.Generic.List<FixtureDef>();
             spr = new System.Collections.Generic.List<fgDrawSprite>();
 
@@ -487,7 +487,7 @@ namespace telvavo
             spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(130, 171, 112, 120)));
             _sprites.Add(spr);
 
-            // EBS_BUMPER
+            // BUMPER_CIRCLE
             fixtures = new System.Collections.Generic.List<FixtureDef>();
             spr = new System.Collections.Generic.List<fgDrawSprite>();
             s = 78;
@@ -506,7 +506,7 @@ namespace telvavo
             spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(BONUS_WIDTH_SPRITE, 320, (int)s, (int)s)));
             _sprites.Add(spr);
 
-            // EBS_BUMPER_SQUARE
+            // BUMPER_SQUARE
             fixtures = new System.Collections.Generic.List<FixtureDef>();
             spr = new System.Collections.Generic.List<fgDrawSprite>();
             w = 100;
@@ -522,7 +522,7 @@ namespace telvavo
             spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(142, 320, (int)w, (int)h)));
             _sprites.Add(spr);
 
-            // EBS_SINGLE_BALL
+            // ENDLINE
             fixtures = new System.Collections.Generic.List<FixtureDef>();
             spr = new System.Collections.Generic.List<fgDrawSprite>();
             s = 96;
@@ -536,7 +536,7 @@ namespace telvavo
             spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(552, 104, (int)s, (int)s)));
             _sprites.Add(spr);
 
-            // EBS_RECTANGLE_VOID
+            // FORCE_FIELD_BARRIER
             fixtures = new System.Collections.Generic.List<FixtureDef>();
             spr = new System.Collections.Generic.List<fgDrawSprite>();
 
@@ -659,7 +659,7 @@ namespace telvavo
 
         public fgDrawSprite GetSprite(EBallShape _shape, EBallColor _color)
         {
-            // Shapes with several sprites are indexed by colour, and ESBC_NONE falls back to
+            // Shapes with several sprites are indexed by colour, and COL_INVALID falls back to
             // white. Single-sprite shapes always use index 0. The colour must stay below the five
             // sprites added per shape.
             return _sprites[(int)(_shape)][Sprites[(int)_shape].Count > 1 ? ((_color == EBallColor.COL_INVALID) ? (int)EBallColor.WHITE : (int)_color) : 0];

@@ -23,8 +23,8 @@ namespace telvavo
         {
             for(int i = 0; i < NbDialogs; ++i)
             {
-                // Page 0 loads "dlg/HTP" and later pages append their 1-based number, e.g. page 1
-                // loads "dlg/HTP2" and then "dlg/HTP2PC".
+                // Page 0 loads "dlg/HTPPC" and later pages insert their 1-based number, e.g. page 1
+                // loads "dlg/HTP2PC".
                 string dlg_name = "dlg/HTP" + (i == 0 ? "" : (i + 1).ToString());
                 dlg_name += "PC";
 
@@ -62,7 +62,7 @@ namespace telvavo
             fgMenuDialog d = GetOpenDialog();
             if(d != null)
             {
-                // The right and left directions, or R1, page through the open dialog by routing
+                // The right stick pushed right or left pages through the open dialog by routing
                 // through UICallback, the same path the on-screen buttons use.
                 if(fgInput.Get.IsDirectionPressed(fgInput.EDir.RIGHT, fgInput.EPadItem.RStick))
                 {

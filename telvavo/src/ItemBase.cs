@@ -21,7 +21,7 @@ namespace telvavo
 
         public virtual void Refresh(float t)
         {
-            // Manage synch for synchable item
+            // Applies this item to every dynamic ball and target
             for (int i = 0; i < GMGame.Get.Balls.BallsList.Count; ++i )
             {
                 Ball ball = GMGame.Get.Balls.BallsList[i];

@@ -24,7 +24,7 @@ namespace telvavo
         }
 
         /// <summary>
-        /// Anchors are given in the bodies' local space. The one-argument overload passes zero,
+        /// Anchors are given in the bodies' local space. The two-argument overload passes zero,
         /// which puts each anchor at its body's origin.
         /// </summary>
         public fgPhysJoint CreateJointDistance(fgPhysDyna pd1, fgPhysDyna pd2, Vector2 local1, Vector2 local2)

@@ -145,44 +145,44 @@ namespace telvavo
 		private const float SLOW_LAUNCHER_SPEED = 0.6f;
 		private LauncherSetup _cur_setup = null;
 		private LauncherSetup[] _setups = {
-			// TopLeft
+			// TOP_CENTER
 			new LauncherSetup(new Vector2(fgGame.TitleSafeArea.Center.X, 115),
 			110.0f * fgMath.DEG_TO_RAD,			// Left
 			-110.0f * fgMath.DEG_TO_RAD,		// Right
 			500.0f),
 		
-			// BottomLeft
+			// BOTTOM_LEFT
 			new LauncherSetup(new Vector2(GMGame.Get.GetLeftBorder() + shift_from_border, 536),
 			-CORNER_ANGLE_L,				// Left
 			-97.0f * fgMath.DEG_TO_RAD,			// Right
 			CORNER_POWER),
 		
-			// BottomRight
+			// BOTTOM_RIGHT
 			new LauncherSetup(new Vector2(GMGame.Get.GetRightBorder() - shift_from_border, 536),
 			97.0f * fgMath.DEG_TO_RAD,			// Left
 			180.0f * fgMath.DEG_TO_RAD,			// Right
 			CORNER_POWER),
 
-			// LeftLeft
+			// MIDDLE_LEFT
 			new LauncherSetup(new Vector2(GMGame.Get.GetLeftBorder() + shift_from_border, 360),
 			198.0f * fgMath.DEG_TO_RAD, 		// Left
 			315.0f * fgMath.DEG_TO_RAD, 		// Right
 			CORNER_POWER),
 
-			// RightRight
+			// MIDDLE_RIGHT
 			new LauncherSetup(new Vector2(GMGame.Get.GetRightBorder() - shift_from_border, 360),
 			45.0f * fgMath.DEG_TO_RAD, 			// Left
 			162.0f * fgMath.DEG_TO_RAD, 		// Right
 			CORNER_POWER),
 		
-			// TopLeftMultiPlayer
+			// MULTI_2P_1
 			new LauncherSetup(new Vector2(fgGame.TitleSafeArea.Width / 4 + fgGame.TitleSafeArea.X,
 			115),
 			97.0f * fgMath.DEG_TO_RAD,			// Left
 			-97.0f * fgMath.DEG_TO_RAD,		// Right
 			500.0f),
 
-			// TopRightMultiPlayer
+			// MULTI_2P_2
 			new LauncherSetup(new Vector2(fgGame.TitleSafeArea.Width  * 3  /4 + fgGame.TitleSafeArea.X,
 			115),
 			97.0f * fgMath.DEG_TO_RAD,			// Left
@@ -240,12 +240,12 @@ namespace telvavo
 		public void SetSetup(ELauncherSetup setup)
 		{
 			_setup = setup;
-			// The cast relies on ELauncherSetup values matching the order of _setups: TopLeft,
-			// BottomLeft, BottomRight, LeftLeft, RightRight, then the two multiplayer tops.
+			// The cast relies on ELauncherSetup values matching the order of _setups: TOP_CENTER,
+			// BOTTOM_LEFT, BOTTOM_RIGHT, MIDDLE_LEFT, MIDDLE_RIGHT, MULTI_2P_1, MULTI_2P_2.
 			_cur_setup = _setups[(int)setup];
 
 			// Every new setup starts with the cannon aimed midway between its limits. Example:
-			// TopLeft gives (110° + -110°) / 2 = 0°.
+			// TOP_CENTER gives (110° + -110°) / 2 = 0°.
 			_angle = (_cur_setup.LEFT_ANGLE + _cur_setup.RIGHT_ANGLE) * 0.5f;
 
 			_lmi.Load(_setup);
@@ -379,7 +379,7 @@ namespace telvavo
 
 			add_angle *= delta_time;
 			// Setups whose left limit is greater than their right limit have the input negated, so
-			// "left" input always moves toward LEFT_ANGLE. Example: in TopLeft, left is 110° and
+			// "left" input always moves toward LEFT_ANGLE. Example: in TOP_CENTER, left is 110° and
 			// right is -110°, so this flips the sign.
 			bool dir_it2r = _cur_setup.LEFT_ANGLE > _cur_setup.RIGHT_ANGLE;
 			if (dir_it2r) add_angle *= -1.0f;

@@ -75,7 +75,7 @@ namespace telvavo
           {
             for( j = 0; j < y_sections; j++ )
             {
-              // MIDDLE_RIGHT_2 reads the asset as stored. MIDDLE_RIGHT_1 reads the columns right
+              // MIDDLE_RIGHT reads the asset as stored. MIDDLE_LEFT reads the columns right
               // to left and reflects each angle as TwoPi minus the angle.
               angles[i, j] = rLaunchersAngles[( ls == swg12Shared.ELauncherSetup.MIDDLE_RIGHT ? i: x_sections - 1 - i) + j * x_sections];
               if( ls == swg12Shared.ELauncherSetup.MIDDLE_LEFT)

@@ -18,8 +18,7 @@ namespace telvavo
 		{ get { return _ball_configs; } set { _ball_configs = value; } }
 	
 		/// <summary>
-		/// Init returns BallGravity and Normal its negation; any other EGravity value yields no
-		/// gravity at all.
+		/// DOWN returns BallGravity and UP its negation; NONE yields no gravity at all.
 		/// </summary>
 		public Vector2 Gravity
 		{ get { switch (EGravity) { case EGravity.DOWN: return GMGame.Get.BallGravity; case EGravity.UP: return -GMGame.Get.BallGravity; default: return Vector2.Zero; } } }
@@ -49,7 +48,7 @@ namespace telvavo
 				if (!ball.ForcedColor) ball.RandomizeColor();
 				else ball.ChangeColor(ball_def.BallColor);
 				ball.SetUpSpriteAndDyna();
-				// V1 positions are stored absolute; later versions are stored relative and get
+				// LVL positions are stored absolute; XML ones are stored relative and get
 				// GLOBAL_SHIFT added.
 				if (def.Version == LevelDef.EVersion.LVL) ball.Position = ball_def.Position;
 				else ball.Position		= ball_def.Position + Globals.GLOBAL_SHIFT;

@@ -551,8 +551,8 @@ namespace telvavo
         #endregion
        
         /// <summary>
-        /// Acts only on the pre-handling pass. Returning false there lets that pass report nothing
-        /// handled.
+        /// Acts only on the pre-handling pass, where it returns true and keeps the contact; the
+        /// post-handling pass returns false, which fgPhys does not use.
         /// </summary>
         public bool CollisionCallback(Contact contact, bool b_before_contact_handling)
         {

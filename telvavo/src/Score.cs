@@ -624,7 +624,7 @@ namespace telvavo
 			ENiceShots ns = ENiceShots.NONE;
 
 			// Collisions that involve a bonus never count as trick shots. Balls of type
-			// BONUS_POINTS are dropped from the check in the same way.
+			// OT_OBJECT are then treated as scenery.
 			if (o1 is Bonus || o2 is Bonus)
 				return;
 			

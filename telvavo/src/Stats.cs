@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 namespace telvavo
 {
     /// <summary>
-    /// Per-player or per-match counters; all start at zero, including the eight BonusCaughts slots.
+    /// Per-launch or per-level counters; all start at zero, including the eight BonusCaughts slots.
     /// </summary>
     public class Stats
     {
@@ -23,7 +23,7 @@ namespace telvavo
 
         /// <summary>
         /// Builds a new Stats and leaves both operands unchanged, so totals can be accumulated
-        /// across rounds.
+        /// across launches.
         /// </summary>
         static public Stats operator +(Stats s1, Stats s2)
         {

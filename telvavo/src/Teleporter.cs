@@ -48,7 +48,7 @@ namespace telvavo
 		/// </summary>
 		public bool ManageBall(Ball ball, bool b_only_returns_info)
 		{
-			// Balls in the linked state are never teleported.
+			// Balls that are already teleporting are not teleported again.
 			if (ball.PosType == EPosType.PT_TELEPORTING) return false;
 			
 			float sq_dist = (_source - ball.Position).LengthSquared();

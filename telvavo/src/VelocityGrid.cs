@@ -213,7 +213,7 @@ namespace telvavo
 
             velralix.ProfInfo pinfo_dc = velralix.fgProfile.Get.BeginProf("VelGrid.Comp.DynaColLines");
 
-            // Glow fades more slowly while a mullet ball is moving, and almost never once all the
+            // Glow fades more slowly while a dynamic ball is moving, and almost never once all the
             // bloom balls have been found.
             float color_fading = found_phy_ball ? friction_color_phy_mul : friction_color_nphy_mul;
 
