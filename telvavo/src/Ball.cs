@@ -750,8 +750,7 @@ namespace telvavo
             // The previous scale must be captured before SetScale so Draw can interpolate from the
             // old size to the new one.
             _prev_scale = _scale;
-            float new_scale = radius / (RADIUS_REGULAR_BALL);
-            SetScale(new_scale);
+            SetScale(radius / RADIUS_REGULAR_BALL);
             // SetScale only rebuilds the body when the scale changed; this call makes sure the
             // body is rebuilt even when it did not.
             SetUpDyna();
@@ -951,15 +950,13 @@ namespace telvavo
             GMGame.Get.BallHitFX[0].ReleaseColour = ParticleColorFromBallColor(b_ball_color? BallColor : EBallColor.WHITE) ;
             GMGame.Get.BallHitFX[0].MinimumTriggerPeriod = 0f;
             GMGame.Get.BallHitFX[0].ReleaseQuantity = b_big ? 5 : 3;
-            var fx = fgParticles.Get.Create(GMGame.Get.BallHitFX, pos, 0f, fgParticles.EDrawType.FRONT);
-            return fx;
+            return fgParticles.Get.Create(GMGame.Get.BallHitFX, pos, 0f, fgParticles.EDrawType.FRONT);
         }
         fgParticlesFX _PlayDestroyFX(Vector2 pos)
         {
             GMGame.Get.BallDestroyFX[0].ReleaseColour = ParticleColorFromBallColor(BallColor);
             GMGame.Get.BallDestroyFX[0].MinimumTriggerPeriod = 0f;
-            var fx = fgParticles.Get.Create(GMGame.Get.BallDestroyFX, pos, 0f, fgParticles.EDrawType.UNDER_SPRITE);
-            return fx;
+            return fgParticles.Get.Create(GMGame.Get.BallDestroyFX, pos, 0f, fgParticles.EDrawType.UNDER_SPRITE);
         }
 
         public bool PostSolveCallback(Contact contact, ref ContactImpulse impulse)
@@ -1117,8 +1114,7 @@ namespace telvavo
                 // into world space.
                 _container_doors[i].BodyType = Dyna.BodyType;
                 _container_doors[i].Rotation = Rotation;
-                Vector2 shift_world = Dyna.GetWorldPoint(DoorsShift[i]);
-                _container_doors[i].Position = shift_world;
+                _container_doors[i].Position = Dyna.GetWorldPoint(DoorsShift[i]);
             }
         }
         public void EDIT_CheckIfInContainer()

@@ -176,8 +176,7 @@ namespace telvavo
                 found_spline = _splines[0];
             }
 
-            Vector2 v = found_spline.ComputePositionAndAngleFromPosOnSpline(t, ref a);
-            return v;
+            return found_spline.ComputePositionAndAngleFromPosOnSpline(t, ref a);
         }
 
         public override void Term()

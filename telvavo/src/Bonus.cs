@@ -209,8 +209,8 @@ namespace telvavo
       // Fx explosion
       Emitter e0 = GMGame.Get.BonusFX[0];
       ((LineEmitter)e0).Angle = Rotation;
-      ((LineEmitter)e0).ReleaseColour = Ball.ParticleColorFromBallColor(_GetColor());
-      ((LineEmitter)e0).MinimumTriggerPeriod = 0.1f;
+      e0.ReleaseColour = Ball.ParticleColorFromBallColor(_GetColor());
+      e0.MinimumTriggerPeriod = 0.1f;
       fgParticles.Get.Create(GMGame.Get.BonusFX, Position, 0.5f, fgParticles.EDrawType.BEFORE_DRAW);
 
       // Maps X between the level borders to stereo pan -1..1.

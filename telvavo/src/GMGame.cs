@@ -132,8 +132,7 @@ namespace telvavo
             // The previous level is torn down before its ContentManager is unloaded in _LoadLevel.
             if (this.Level != null)
                 this.Level.Term();
-            string s = GetLevelName(level, fgPlayers.IsMultiplayer);
-            _LoadLevel("lvl/" + s);
+            _LoadLevel("lvl/" + GetLevelName(level, fgPlayers.IsMultiplayer));
             PrepareForGame();
         }
 

@@ -65,8 +65,7 @@ namespace telvavo
 
 		public override string GetString(string str)
 		{
-			System.Globalization.CultureInfo ci = Strings.Culture;
-			string ret = Strings.ResourceManager.GetString(str, ci);
+			string ret = Strings.ResourceManager.GetString(str, Strings.Culture);
 			// A missing resource key shows as the key with an "[ERR]" prefix rather than null, so
 			// lookups never return null.
 			if (ret == null) return "[ERR]" + str;

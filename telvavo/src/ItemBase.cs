@@ -36,7 +36,7 @@ namespace telvavo
             if (this is Wind)
             {
                 for (int i = 0; i < GMGame.Get.Bonuses.BonusList.Count; ++i)
-                    ((Wind)((object)this)).ManageDyna(GMGame.Get.Bonuses.BonusList[i].Dyna);
+                    ((Wind)this).ManageDyna(GMGame.Get.Bonuses.BonusList[i].Dyna);
             }
         }
     }
@@ -97,8 +97,7 @@ namespace telvavo
             // gives a force of 150.
             float f = fgMath.Lerp(dist, 0, _max_dist, 1, 0);
 
-            Vector2 vec = dir * f * _force;
-            ball.Dyna.ApplyForce(vec, ball.Position);
+            ball.Dyna.ApplyForce(dir * f * _force, ball.Position);
 
             return false;
         }
@@ -110,9 +109,7 @@ namespace telvavo
 
         private void _LaunchFX()
         {
-            var p = GMGame.Get.BlackHoleFX;
-
-            _fx = fgParticles.Get.Create(p, _position, fgParticles.UNLIMITED, fgParticles.EDrawType.ADDITIVE);
+            _fx = fgParticles.Get.Create(GMGame.Get.BlackHoleFX, _position, fgParticles.UNLIMITED, fgParticles.EDrawType.ADDITIVE);
         }
 
         public override void Term()

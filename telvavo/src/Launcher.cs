@@ -381,8 +381,7 @@ namespace telvavo
 			// Setups whose left limit is greater than their right limit have the input negated, so
 			// "left" input always moves toward LEFT_ANGLE. Example: in TOP_CENTER, left is 110° and
 			// right is -110°, so this flips the sign.
-			bool dir_it2r = _cur_setup.LEFT_ANGLE > _cur_setup.RIGHT_ANGLE;
-			if (dir_it2r) add_angle *= -1.0f;
+			if (_cur_setup.LEFT_ANGLE > _cur_setup.RIGHT_ANGLE) add_angle *= -1.0f;
 
 			_angle += add_angle;
 

@@ -260,9 +260,9 @@ namespace telvavo
       float d1 = angles[x + 1, y];
       float d2 = angles[x, y + 1];
       float d3 = angles[x + 1, y + 1];
-      float dx0 = velralix.fgMath.Lerp( dest.X, x * (float)x_cel, ( x + 1 ) * (float)x_cel, d0, d1 );
-      float dx1 = velralix.fgMath.Lerp( dest.X, x * (float)x_cel, ( x + 1 ) * (float)x_cel, d2, d3 );
-      float dxy = velralix.fgMath.Lerp( dest.Y, y * (float)y_cel, ( y + 1 ) * (float)y_cel, dx0, dx1 );
+      float dx0 = velralix.fgMath.Lerp( dest.X, x * x_cel, ( x + 1 ) * x_cel, d0, d1 );
+      float dx1 = velralix.fgMath.Lerp( dest.X, x * x_cel, ( x + 1 ) * x_cel, d2, d3 );
+      float dxy = velralix.fgMath.Lerp( dest.Y, y * y_cel, ( y + 1 ) * y_cel, dx0, dx1 );
       // Only an exact UNSET result is replaced. A blend of set and UNSET corners still returns the
       // mixed value.
       if( dxy == LauncherMouseIndirection.UNSET)

@@ -331,11 +331,9 @@ namespace telvavo
                     {
                         if (fgPlayers.IsMultiplayer)
                         {
-                            var l = GMGame.Get.Launchers.LaunchersList[0];
-                            float pos = l.LauncherX;
                             // Mirrors the target around the first launcher's X. For example,
                             // launcher 640 and mouse 700 give 580.
-                            to = pos * 2 - to;
+                            to = GMGame.Get.Launchers.LaunchersList[0].LauncherX * 2 - to;
                         }
                         else
                         {

@@ -365,8 +365,7 @@ namespace telvavo
 					sb2.ConcatFormat("{0:00}", (int)tr + 1);
 					fgDebug.Get.DrawText(new Vector2(1150, 640), sb2, Color.LightGray, TextAlignment.Center, fgInterface.Get.FontSmall);
 					
-					var s = GMGame.Get.Bonuses.GetSprite(tr_bonus);
-					s.Draw(sb, new Vector2(1100, 585));
+					GMGame.Get.Bonuses.GetSprite(tr_bonus).Draw(sb, new Vector2(1100, 585));
 				}
 			}
 		}

@@ -108,7 +108,7 @@ namespace telvavo
                 }
             }
 
-            ((velralix.fgManager)velralix.BloomComponent.Get).Update(delta_time);
+            velralix.BloomComponent.Get.Update(delta_time);
 
             prof.EndProf();
         }
@@ -619,8 +619,7 @@ namespace telvavo
 
                 for (int ipass = 0; ipass < _shader.CurrentTechnique.Passes.Count; ++ipass)
                 {
-                    Microsoft.Xna.Framework.Graphics.EffectPass p = _shader.CurrentTechnique.Passes[ipass];
-                    p.Apply();
+                    _shader.CurrentTechnique.Passes[ipass].Apply();
                     // 4 vertices and 2 triangles per quad, so NB_PARTS*4/2 = NB_PARTS*2 triangles
                     // from the index buffer.
                     dev.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, NB_PARTS * 4, 0, (NB_PARTS * 4) / 2);
@@ -628,7 +627,7 @@ namespace telvavo
 
                 pinfo_s.EndProf();
 
-                ((velralix.fgManager)velralix.BloomComponent.Get).Draw(delta_time);
+                velralix.BloomComponent.Get.Draw(delta_time);
             }
 
             pinfo.EndProf();

@@ -112,7 +112,7 @@ namespace telvavo
             ParticleEffect pe = GMGame.Get.WindFX;
             if (pe[0] is LineEmitter) {
                 LineEmitter l = (LineEmitter)pe[0];
-                l.Budget = (int)(dist * 1.0f);
+                l.Budget = (int)dist;
                 l.Length = dist;
                 l.Angle = fgMath.ComputeAngleWithVector100(_direction) + (float)Math.PI /2.0f;
                 float release = _force * 0.5f;
