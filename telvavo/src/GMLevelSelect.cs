@@ -45,16 +45,16 @@ namespace telvavo
                     Scale = 0.0f,
                     Color = new Color(255, 255, 255, 0),
                     InterpolatedScreenDirPlus = -1,
-                    InterpolatedScreenDirMinus = LEVELS_ON_SCREEN - 3
+                    InterpolatedScreenDirMinus = 2
             };
 
             SSPositions[1] = new SSPosition()
             {
-                LevelIndex = LEVELS_ON_SCREEN - 3,
+                LevelIndex = 2,
                     Pos = new Vector2(-100, 220),
                     Scale = 0.0f,
                     Color = new Color(255, 255, 255, 0),
-                    InterpolatedScreenDirPlus = LEVELS_ON_SCREEN - 2,
+                    InterpolatedScreenDirPlus = 3,
                     InterpolatedScreenDirMinus = -1
             };
 
@@ -65,17 +65,17 @@ namespace telvavo
                     Scale = 0.5f,
                     Color = new Color(255, 255, 255, 102),
                     InterpolatedScreenDirPlus = 0,
-                    InterpolatedScreenDirMinus = LEVELS_ON_SCREEN - 1
+                    InterpolatedScreenDirMinus = 4
             };
 
             SSPositions[3] = new SSPosition()
             {
-                LevelIndex = LEVELS_ON_SCREEN - 4,
+                LevelIndex = 1,
                     Pos = new Vector2(-50, 180),
                     Scale = 0.5f,
                     Color = new Color(255, 255, 255, 102),
-                    InterpolatedScreenDirPlus = LEVELS_ON_SCREEN - 1,
-                    InterpolatedScreenDirMinus = LEVELS_ON_SCREEN - 4
+                    InterpolatedScreenDirPlus = 4,
+                    InterpolatedScreenDirMinus = 1
             };
 
             SSPositions[4] = new SSPosition()
@@ -84,8 +84,8 @@ namespace telvavo
                     Pos = new Vector2(0, 0),
                     Scale = 1.0f,
                     Color = Color.White,
-                    InterpolatedScreenDirPlus = LEVELS_ON_SCREEN - 3,
-                    InterpolatedScreenDirMinus = LEVELS_ON_SCREEN - 2
+                    InterpolatedScreenDirPlus = 2,
+                    InterpolatedScreenDirMinus = 3
             };
         }
 

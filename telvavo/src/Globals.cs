@@ -204,7 +204,7 @@ namespace telvavo
             System.Collections.Generic.List<FixtureDef> fixtures = new System.Collections.Generic.List<FixtureDef>();
             System.Collections.Generic.List<fgDrawSprite> spr = new System.Collections.Generic.List<fgDrawSprite>();
             float w = 56;
-            float h = big_sq_half_width;
+            float h = 28;
 
             PolygonShape box = new PolygonShape();
             // Pixel sizes become physics units by multiplying by 0.04 (25 px per unit). SetAsBox
@@ -262,8 +262,8 @@ namespace telvavo
 
             box = new PolygonShape();
             w = 32;
-            h = small_sq_half_width;
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
+            h = 16;
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             _fixtures.Add(fixtures);
 
@@ -278,7 +278,7 @@ namespace telvavo
             spr = new System.Collections.Generic.List<fgDrawSprite>();
             float radius = triangle_radius;
             w = 33;
-            h = big_sq_half_width;
+            h = 28;
 
             PolygonShape triangle = new PolygonShape();
             int triangle_sz = 3;
@@ -362,7 +362,7 @@ namespace telvavo
 
             box = new PolygonShape();
             w = 32;
-            h = small_sq_half_width;
+            h = 16;
             float h2 = 46;
 
             // Two 32 x 16 px boxes, one offset (0, -14) px and one offset (-8, 8) px and rotated
@@ -389,7 +389,7 @@ namespace telvavo
 
             box = new PolygonShape();
             w = 32;
-            h = small_sq_half_width;
+            h = 16;
             h2 = 48;
             float w2 = 32;
 
@@ -414,7 +414,7 @@ namespace telvavo
             spr = new System.Collections.Generic.List<fgDrawSprite>();
 
             w = 196;
-            h = small_sq_half_width;
+            h = 16;
             box = new PolygonShape();
             box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
@@ -428,15 +428,13 @@ namespace telvavo
             spr = new System.Collections.Generic.List<fgDrawSprite>();
 
             w = 106;  
-            h = small_sq_half_width;
+            h = 16;
             box = new PolygonShape();
             box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             _fixtures.Add(fixtures);
 
-            // The y coordinate of this cell is taken from NB_PTS_PER_CURVE (18), so changing that
-            // constant also moves this sprite.
-            spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(165, NB_PTS_PER_CURVE, (int)w, (int)h)));
+            spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(165, 18, (int)w, (int)h)));
             _sprites.Add(spr);
 
             // CROSS
@@ -444,7 +442,7 @@ namespace telvavo
             spr = new System.Collections.Generic.List<fgDrawSprite>();
            
             w = 128;
-            h = small_sq_half_width;
+            h = 16;
             box = new PolygonShape();
             box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
@@ -462,7 +460,7 @@ namespace telvavo
             fixtures = new System.Collections.Generic.List<FixtureDef>();
             spr = new System.Collections.Generic.List<fgDrawSprite>();
 
-            w = small_sq_half_width;
+            w = 16;
             h = 60;
             box = new PolygonShape();
             // Three 16 x 60 px bars are each pushed out by half their length along their own
@@ -501,9 +499,7 @@ namespace telvavo
             fixtures.Add(fx);
             _fixtures.Add(fixtures);
             
-            // The x coordinate comes from BONUS_WIDTH_SPRITE (64), so resizing bonus sprites also
-            // moves the bumper cell.
-            spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(BONUS_WIDTH_SPRITE, 320, (int)s, (int)s)));
+            spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(64, 320, (int)s, (int)s)));
             _sprites.Add(spr);
 
             // BUMPER_SQUARE
@@ -541,7 +537,7 @@ namespace telvavo
             spr = new System.Collections.Generic.List<fgDrawSprite>();
 
             w = 196;
-            h = small_sq_half_width;
+            h = 16;
             box = new PolygonShape();
             box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
@@ -564,22 +560,19 @@ namespace telvavo
 
             for (int i = 0; i < 5; i++)
             {
-                // Bonus button cells are spaced by BONUS_WIDTH_SPRITE (64 px) while each one is
-                // only 40 px wide.
-                spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(300 + i * BONUS_WIDTH_SPRITE, 0, (int)w, (int)h)));
+                // Bonus button cells are spaced by 64 px while each one is only 40 px wide.
+                spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(300 + i * 64, 0, (int)w, (int)h)));
             }
             _sprites.Add(spr);
 
             spr = new System.Collections.Generic.List<fgDrawSprite>();
             
             w = 40;
-            // The height reuses BONUS_EXTRA_TIME as a pixel value (30), so changing the bonus
-            // duration also changes this sprite's height.
-            h = BONUS_EXTRA_TIME;
+            h = 30;
 
             for (int i = 0; i < 5; i++)
             {
-                spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(300 + i * BONUS_WIDTH_SPRITE, 33, (int)w, (int)h)));
+                spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(300 + i * 64, 33, (int)w, (int)h)));
             }
           
             // This entry has sprites only, so its fixture slot is null to keep both lists aligned.
@@ -598,8 +591,7 @@ namespace telvavo
 
             for (int i = 0; i < 5; i++)
             {
-                // The row y is BONUS_WIDTH_SPRITE (64), so this cell is tied to that constant too.
-                spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(300 + i * BONUS_WIDTH_SPRITE, BONUS_WIDTH_SPRITE, (int)w, (int)h)));
+                spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(300 + i * 64, 64, (int)w, (int)h)));
             }
             _sprites.Add(spr);
 
@@ -629,7 +621,7 @@ namespace telvavo
                 // Colour indices 0 and 1 share the first cell; higher indices step by 64 px.
                 int j = i - 1;
                 if (j < 0) { j = 0; }
-                spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(392 + j * BONUS_WIDTH_SPRITE, 448, (int)w, (int)w)));
+                spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(392 + j * 64, 448, (int)w, (int)w)));
             }
             _sprites.Add(spr);
 
@@ -647,14 +639,14 @@ namespace telvavo
             {
                 int j = i - 1;
                 if (j < 0) { j = 0; }
-                spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(392 + j * BONUS_WIDTH_SPRITE, 448, (int)(w * (3.0f / 8)), (int)(h))));
+                spr.Add(new fgDrawSprite(_texture, new Microsoft.Xna.Framework.Rectangle(392 + j * 64, 448, (int)(w * (3.0f / 8)), (int)(h))));
             }
             _sprites.Add(spr);
 
             // Teleporter sprites are two adjacent 64 x 64 cells and are not part of the
             // shape-indexed lists.
-            TeleporterSrc = new fgDrawSprite(SpritesTexture, new Microsoft.Xna.Framework.Rectangle(424, 101, Globals.BONUS_WIDTH_SPRITE, Globals.BONUS_WIDTH_SPRITE));
-            TeleporterDst = new fgDrawSprite(SpritesTexture, new Microsoft.Xna.Framework.Rectangle(424 + 64, 101, Globals.BONUS_WIDTH_SPRITE, Globals.BONUS_WIDTH_SPRITE));
+            TeleporterSrc = new fgDrawSprite(SpritesTexture, new Microsoft.Xna.Framework.Rectangle(424, 101, 64, 64));
+            TeleporterDst = new fgDrawSprite(SpritesTexture, new Microsoft.Xna.Framework.Rectangle(424 + 64, 101, 64, 64));
         }
 
         public fgDrawSprite GetSprite(EBallShape _shape, EBallColor _color)

@@ -342,7 +342,7 @@ namespace telvavo
                         }
                     }
 
-                    float real_vel = (to - from) * fgPhys.PIXEL2METER * bucket_height;
+                    float real_vel = (to - from) * fgPhys.PIXEL2METER * 60;
                     // The velocity is proportional to the remaining distance and capped at ±2.5.
                     // After the ×30 below, that gives at most 75 per second.
                     vel = fgMath.Clamp(real_vel / 30, -2.5f, 2.5f);
@@ -421,8 +421,8 @@ namespace telvavo
             if (b_hyper)
             {
                 // In hyper mode one light turns off, stepping through the six lights ten times per
-                // second. border_width serves only as the factor 10 here.
-                nb_on = (int)(GMGame.Get.Score.ElapsedTime * Receiver.border_width) % 6;
+                // second.
+                nb_on = (int)(GMGame.Get.Score.ElapsedTime * 10) % 6;
             }
 
             for (int i = 0; i < _lights.Length; ++i)
