@@ -24,7 +24,7 @@ namespace telvavo
         private const float DISAPPEARING_TIME = .2f;
         private const float RADIUS_REGULAR_BALL = 20f;
 
-        private EObjectType _obj_type = (EObjectType)(-1);
+        private EObjectType _obj_type = EObjectType.OT_INVALID;
         private EBallShape _shape;
         private EPosType _pos_type;
         private EBallColor _color;
@@ -91,7 +91,7 @@ namespace telvavo
 
         public Vector2 LastHitPos = Vector2.Zero;
         public EHittableThings LastThingHit = EHittableThings.NOT_USEFUL;
-        ETargetType _target_type = (ETargetType)(-1);
+        ETargetType _target_type = ETargetType.TT_INVALID;
 
         public fgPhysDyna[] Doors { get { return _container_doors; } }
         public Ball Container { get { return _container; } set { _container = value; } }
@@ -280,7 +280,7 @@ namespace telvavo
                     jhandle.EnableLimit(true);
                     jhandle.SetMaxMotorTorque(0.5f);
                     jhandle.SetMotorSpeed(0);
-                    jhandle.EnableMotor(true);// Overwritten late by another one from JointsManager
+                    jhandle.EnableMotor(true);// Overwritten late by another one from Joints
                 }
             }
             _dyna.Position = pos;
@@ -322,23 +322,23 @@ namespace telvavo
                     break;
                 case EObjectType.OT_OBJECT:
                     group = CollisionGroup.OBJECT;
-                    _dyna.SetRotDamping(.5f);
+                    _dyna.SetRotDamping(Globals.OBJECTS_ANGULAR_DAMPING);
                     b_contact_callback = true;
                     break;
                 case EObjectType.OT_BALL:
                     // A CIRCLE_CONC shape always goes into the CIRCLE_CONC group, whether ball or
                     // target.
                     group = Shape == EBallShape.CIRCLE_CONC ? CollisionGroup.CIRCLE_CONC : CollisionGroup.BALL;
-                    _dyna.SetRestitution(.8f);
+                    _dyna.SetRestitution(Globals.DEFAULT_RESTITUTION);
                     _dyna.BodyType = BodyType.Dynamic;
                     b_contact_callback = true;
                     break;
                 case EObjectType.OT_TARGET:
                     group = Shape == EBallShape.CIRCLE_CONC ? CollisionGroup.CIRCLE_CONC : CollisionGroup.TARGET;
                     _dyna.BodyType = BodyType.Static;
-                    _dyna.SetRotDamping(.5f);
-                    _dyna.SetLinearDamping(.5f);
-                    _dyna.SetRestitution(0.9f);
+                    _dyna.SetRotDamping(Globals.TARGETS_ANGULAR_DAMPING);
+                    _dyna.SetLinearDamping(Globals.TARGETS_LINEAR_DAMPING);
+                    _dyna.SetRestitution(Globals.TARGET_RESTITUTION);
                     b_contact_callback = true;
                     break;
                 case EObjectType.OT_DISABLED:
@@ -637,9 +637,7 @@ namespace telvavo
             switch (Dyna.GetShape().ShapeType)
             {
                 case Box2D.XNA.ShapeType.Circle:
-                    // The factor 25 matches the physics-to-screen conversion used for polygon
-                    // vertices below.
-                    return new ProjectMercury.Emitters.CircleEmitter() { Name = Shape.ToString(), Radiate = false, Radius = Dyna.GetShape()._radius * 25, Ring = true };
+                    return new ProjectMercury.Emitters.CircleEmitter() { Name = Shape.ToString(), Radiate = false, Radius = Dyna.GetShape()._radius * fgPhys.METER2PIXEL, Ring = true };
                 case Box2D.XNA.ShapeType.Polygon:
                     var poly = new ProjectMercury.Emitters.PolygonEmitter();
                     var shape = (Box2D.XNA.PolygonShape)Dyna.GetShape();
@@ -715,7 +713,7 @@ namespace telvavo
         {
             // Below a speed of 10, compared squared as 100 to avoid a square root, the ball counts
             // as motionless.
-            if (Dyna.LinearVelocity.LengthSquared() >= 10 * 10)// 10m/s
+            if (Dyna.LinearVelocity.LengthSquared() >= Globals.MOTIONLESS_VEL * Globals.MOTIONLESS_VEL)// 10m/s
             {
                 _b_motionless = false;
                 return;
@@ -811,7 +809,7 @@ namespace telvavo
             {
                 _receiver = r;
                 GMGame.Get.Score.BallHitReceiver(this, _receiver);
-                _dyna.SetRestitution(.25f);
+                _dyna.SetRestitution(Globals.IN_BUCKET_RESTITUTION);
                 _dyna.SetFilter(GMGame.Get.GetCollisionGroup(CollisionGroup.BALL_ONLY_BUCKET));
                 return true;
 

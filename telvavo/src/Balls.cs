@@ -197,7 +197,7 @@ namespace telvavo
         if (b.IsATarget)
         {
           int key = (int)b.BallColor;
-          if (key != -1 && key != 0)
+          if (key != (int)EBallColor.COL_INVALID && key != (int)EBallColor.WHITE)
           {
             _targets_per_color[key]++;
           }
@@ -281,7 +281,7 @@ namespace telvavo
         _time_before_removing_ball_in_bucket -= delta_time;
         if (_time_before_removing_ball_in_bucket < 0)
         {
-          _time_before_removing_ball_in_bucket += 1.5f;
+          _time_before_removing_ball_in_bucket += Globals.TIME_BEFORE_REMOVING_BALL_IN_BUCKET;
           Ball b = _balls_in_bucket_giving_time[0];
           b.SetDisappearing();
 
@@ -334,7 +334,7 @@ namespace telvavo
       // The timer is reset only when the queue is empty, so added balls don't delay the one
       // waiting.
       if (_balls_in_bucket_giving_time.Count == 0)
-        _time_before_removing_ball_in_bucket = 1.5f;
+        _time_before_removing_ball_in_bucket = Globals.TIME_BEFORE_REMOVING_BALL_IN_BUCKET;
       _balls_in_bucket_giving_time.Add(b);
     }
 
@@ -361,7 +361,7 @@ namespace telvavo
             if (b.Shape == swg12Shared.EBallShape.CONTAINER)
             {
               // Doors :)
-              for (int j = 0; j < 2; j++)
+              for (int j = 0; j < Ball.NB_CONTAINER_DOORS; j++)
               {
                 // CONTAINER balls also carry two door bodies that need the same gravity.
                 b.Doors[j].ApplyForceAtCoM(gravity * b.Doors[j].LowLevelBody.GetMass());

@@ -95,7 +95,7 @@ namespace telvavo
       if (InBucket)
         return;
       _receiver = r;
-      _dyna.SetRestitution(0.25f);
+      _dyna.SetRestitution(Globals.IN_BUCKET_RESTITUTION);
     }
 
     public void Term()
@@ -137,7 +137,7 @@ namespace telvavo
       }
 
       // Moving less than 0.5 units per update for over 2 seconds outside a bucket starts the fade.
-      if (!InBucket && (_prev_pos - Position).LengthSquared() < (0.5f * 0.5f))
+      if (!InBucket && (_prev_pos - Position).LengthSquared() < (Globals.MOTIONLESS_DIST * Globals.MOTIONLESS_DIST))
       {
         _motionless_time += delta_time;
         if (_motionless_time > 2f)
@@ -151,7 +151,7 @@ namespace telvavo
       if (InBucket)
       {
         _time_in_bucket += delta_time;
-        if (_time_in_bucket > 1.5f)
+        if (_time_in_bucket > Globals.BONUS_TIME_BEFORE_APPLYING)
         {
           _Apply();
         }
@@ -163,14 +163,14 @@ namespace telvavo
     {
       // Only starts a fade from the visible state, so repeated calls don't restart it.
       if (_time_disappearing == 0)
-        _time_disappearing = 0.3f;
+        _time_disappearing = Globals.BONUS_DISAPPEARING_TIME;
     }
 
     public void Draw(SpriteBatch sb)
     {
       Color cl = Color.White;
       if (_time_disappearing > 0)
-        cl.A = (byte)fgMath.Lerp(_time_disappearing, 0.3f, 0, 255f, 0);
+        cl.A = (byte)fgMath.Lerp(_time_disappearing, Globals.BONUS_DISAPPEARING_TIME, 0, 255f, 0);
       _sprite.DrawCenteredRotated(sb, Position, Rotation, cl);
     }
 
@@ -188,9 +188,9 @@ namespace telvavo
           return EBallColor.GREEN;
         case EBonus.SHRINK_RECEIVER:
         case EBonus.INVERT_CONTROLS:
-        case EBonus._FIRST_BONUS_MULTI_:
+        case EBonus.DISABLE_CURVEGEN:
           return EBallColor.BLUE;
-        case EBonus._FIRST_BONUS_SOLO_:
+        case EBonus.CHANGE_COLORS:
         default:
           return EBallColor.RED;
       }
@@ -222,7 +222,7 @@ namespace telvavo
       {
         // Recolours each free target that is not forced and not a CONTAINER, keeps any replacement
         // ghost matching, then rebuilds the colour counts.
-        case EBonus._FIRST_BONUS_SOLO_:
+        case EBonus.CHANGE_COLORS:
         {
           List<Ball> bl = GMGame.Get.Balls.BallsList;
           for (int i = 0; i < bl.Count; i++)
@@ -251,17 +251,17 @@ namespace telvavo
           GMGame.Get.Score.ExtraTimeBonusCaught();
           break;
         case EBonus.EXPAND_RECEIVER:
-          _receiver.SetScale(1.6f);
+          _receiver.SetScale(Globals.RECEIVER_EXPAND_SCALE);
           break;
         case EBonus.SHRINK_RECEIVER:
           // Shrink and invert go to the opponent receiver in multiplayer, and to the catcher's own
           // receiver in solo.
-          _ReceiverToApplyMalus().SetScale(0.8f);
+          _ReceiverToApplyMalus().SetScale(Globals.RECEIVER_SHRINK_SCALE);
           break;
         case EBonus.INVERT_CONTROLS:
           _ReceiverToApplyMalus().SetInvert();
           break;
-        case EBonus._FIRST_BONUS_MULTI_:
+        case EBonus.DISABLE_CURVEGEN:
           _LauncherToApplyMalus().MalusDisableCurveGen();
           break;
         case EBonus.RECEIVER_GUARD:

@@ -82,7 +82,7 @@ namespace telvavo
 
             // Create sprites
             for(int i = 0; i < 8; ++i)
-                _sprites[i] = new fgDrawSprite(Globals.Get.SpritesTexture, new Rectangle(592, 204 + i * 24, 64, 24));
+                _sprites[i] = new fgDrawSprite(Globals.Get.SpritesTexture, new Rectangle(592, 204 + i * Globals.BONUS_HEIGHT_SPRITE, Globals.BONUS_WIDTH_SPRITE, Globals.BONUS_HEIGHT_SPRITE));
         }
 
         public void PrepareForGame()
@@ -98,7 +98,7 @@ namespace telvavo
             // Compute amount of bonuses we'll generate (20% of the total)
             int nb_total = balls.GetNbTargets();
             // Truncated. For example, 12 targets give 2 bonuses, and fewer than 5 give none.
-            int nb_bonuses = (int)(nb_total * 0.2f);
+            int nb_bonuses = (int)(nb_total * Globals.BONUS_FREQ);
 
             // Generate all bonuses
             for(int i = 0; i < nb_bonuses; ++i)
@@ -135,9 +135,9 @@ namespace telvavo
             if (fgPlayers.IsMultiplayer)
                 return (EBonus)fgMath.RangeRand((int)EBonus._FIRST_BONUS_MULTI_, (int)EBonus._LAST_BONUS_);
 
-            // The range is inclusive of both ends. Multiplayer excludes every value before GHOST,
-            // including DUMMY.
-            return (EBonus)fgMath.RangeRand((int)EBonus.CHANGE_COLORS, (int)EBonus._LAST_BONUS_);
+            // The range is inclusive of both ends. Multiplayer excludes every value before
+            // _FIRST_BONUS_MULTI_, including CHANGE_COLORS.
+            return (EBonus)fgMath.RangeRand((int)EBonus._FIRST_BONUS_SOLO_, (int)EBonus._LAST_BONUS_);
         }
 
         public override void Update(float delta_time)

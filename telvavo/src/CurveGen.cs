@@ -150,8 +150,8 @@ namespace telvavo
                 fgPhys.Get.World.Collide(bb);
 
                 // update our curve coordinates
-                _cx.Keys[i].Value = (float)(bb.Position.X*(25.0));
-                _cy.Keys[i].Value = (float)(bb.Position.Y*(25.0));
+                _cx.Keys[i].Value = bb.Position.X * fgPhys.METER2PIXEL;
+                _cy.Keys[i].Value = bb.Position.Y * fgPhys.METER2PIXEL;
 
                 // The point is stored before this check so the first hit or exit point is still
                 // drawn.

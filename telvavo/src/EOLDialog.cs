@@ -60,7 +60,7 @@ namespace telvavo
             _dialog.Variables.Add(new velralix.fgTextVariables("EndOfLevel0", (ilevel + 1).ToString()));
             _dialog.Variables.Add(new velralix.fgTextVariables("m_Shots", GMGame.Get.Score.LevelStat.LaunchedBalls.ToString()));
             _dialog.Variables.Add(new velralix.fgTextVariables("m_ObjectsCaught", Score.LevelStat.CaughtBalls.ToString() + "/" + nb_balls.ToString() + " (" + caught_percent.ToString() + "%)"));
-            _dialog.Variables.Add(new velralix.fgTextVariables("m_VictObjCaught", Score.LevelStat.CaughtBloomBalls + "/" + 7));
+            _dialog.Variables.Add(new velralix.fgTextVariables("m_VictObjCaught", Score.LevelStat.CaughtBloomBalls + "/" + Score.NB_BLOOMBALLS));
 
             //time bonus 100pts/10pts
             int tb = (int)velralix.fgMath.LerpClamp(Score.ElapsedTime, Level.InitialTime, Level.InitialTime * 4, 10, 0);

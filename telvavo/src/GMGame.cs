@@ -17,7 +17,7 @@ namespace telvavo
     {
         #region members
         //balls global variables
-        public Vector2 BallGravity = new Vector2(0.0f,300f);
+        public Vector2 BallGravity = new Vector2(0.0f,Globals.GRAVITY_POWER);
 
         //levels
         private Level _level;
@@ -100,7 +100,7 @@ namespace telvavo
         public ThreadUpdate1 ThreadUpdate1;
         #endregion
 
-        private float[] _time_with_nothing_moving = new float[2];
+        private float[] _time_with_nothing_moving = new float[Globals.MAX_PLAYERS];
 
         private Vector2 p0 = new Vector2(100f,100f);
         private Vector2 p1 = new Vector2(980f, 420f);
@@ -175,21 +175,21 @@ namespace telvavo
                 fgPhysDyna f = new fgPhysDyna();
                 float h = 10f;
                 f.InitRectangle(0f, GetRightBorder() - GetLeftBorder(), h);
-                f.Position = new Vector2(fgGame.TitleSafeArea.Center.X, 530f + h/2.0f);
+                f.Position = new Vector2(fgGame.TitleSafeArea.Center.X, Globals.BOTTOM_BORDER_WHEN_NO_GRAVITY + h/2.0f);
                 f.SetFilter(GetCollisionGroup(CollisionGroup.FLOOR));
                 _floor.Add(f);
 
                 //top floor
                 f = new fgPhysDyna();
                 f.InitRectangle(0f, GetRightBorder() - GetLeftBorder(), h);
-                f.Position = new Vector2(fgGame.TitleSafeArea.Center.X, 130f - h/2.0f);
+                f.Position = new Vector2(fgGame.TitleSafeArea.Center.X, Globals.TOP_BORDER_WHEN_NO_GRAVITY - h/2.0f);
                 f.SetFilter(GetCollisionGroup(CollisionGroup.FLOOR));
                 _floor.Add(f);
 
                 //prevent borders from spawning on those floors
                 _no_gravity_borders.Clear();
-                _no_gravity_borders.Add( new RoundLine(new Vector2(Get.GetLeftBorder(), 530f), new Vector2(Get.GetRightBorder(), 530f)));
-                _no_gravity_borders.Add( new RoundLine(new Vector2(Get.GetLeftBorder(), 130f), new Vector2(Get.GetRightBorder(), 130f)));
+                _no_gravity_borders.Add( new RoundLine(new Vector2(Get.GetLeftBorder(), Globals.BOTTOM_BORDER_WHEN_NO_GRAVITY), new Vector2(Get.GetRightBorder(), Globals.BOTTOM_BORDER_WHEN_NO_GRAVITY)));
+                _no_gravity_borders.Add( new RoundLine(new Vector2(Get.GetLeftBorder(), Globals.TOP_BORDER_WHEN_NO_GRAVITY), new Vector2(Get.GetRightBorder(), Globals.TOP_BORDER_WHEN_NO_GRAVITY)));
             }
 
             //clean song statics
@@ -349,10 +349,10 @@ namespace telvavo
 
         private void _InitCollisionGroups()
         {
-            _collision_groups = new Box2D.XNA.Filter[11];
+            _collision_groups = new Box2D.XNA.Filter[(int)CollisionGroup.NB_COLLISION_GROUPS];
 
             //default goes against all
-            for (int i = 0; i < 11; ++i)
+            for (int i = 0; i < (int)CollisionGroup.NB_COLLISION_GROUPS; ++i)
             {
                 // Each of the 11 groups gets its own category bit (group i -> bit 1<<i) and starts
                 // with an empty mask, so nothing collides until a pair is added below. Eleven bits
@@ -620,7 +620,7 @@ namespace telvavo
                         // the first frame. After that, the next launch waits 1s of stillness while
                         // bloom balls remain, or 2.5s once they are all found, which leaves time
                         // to see the cleared board before the end-of-level dialogs open.
-                        if ((_time_with_nothing_moving[i] > 1.0f && !all_bloom_found) || (_time_with_nothing_moving[i] > 2.5f || _time_with_nothing_moving[i] == -1f))
+                        if ((_time_with_nothing_moving[i] > Globals.TIME_BEFORE_PREPARING_A_NEW_LAUNCH && !all_bloom_found) || (_time_with_nothing_moving[i] > Globals.TIME_BEFORE_END_OF_LEVEL || _time_with_nothing_moving[i] == -1f))
                         {
                             // This resets the stillness timer, so the lose and end-of-level checks
                             // below run at most once per wait period rather than on every frame.
@@ -726,7 +726,7 @@ namespace telvavo
                 if (fgPlayers.IsMultiplayer)
                 {
                     // Multiplayer levels cycle through five maps: index 4 wraps back to 0.
-                    LoadLevel((_ilevel + 1) % 5);
+                    LoadLevel((_ilevel + 1) % Globals.NB_DUO_LEVELS);
                     sender.Close();
                     return true;
                 }
@@ -785,7 +785,7 @@ namespace telvavo
             if (msg == "mainmenu")
             {
                 sender.Close();
-                fgGame.Get.SetGameModeId(2);
+                fgGame.Get.SetGameModeId(Game1.GAME_MODE_MAINMENU);
                 return true;
             }
 
@@ -1029,8 +1029,8 @@ namespace telvavo
             //HACK
 
             //does multiple lines and multiple words in contacts
-            EObjectType o1_type = (EObjectType)(-1);
-            EObjectType o2_type = (EObjectType)(-1);
+            EObjectType o1_type = EObjectType.OT_INVALID;
+            EObjectType o2_type = EObjectType.OT_INVALID;
             bool match = false;
 
             //if a ball, get object id
@@ -1090,14 +1090,14 @@ namespace telvavo
             else if (o1 is Receiver && o2_type == EObjectType.OT_BALL ||
                 o2 is Receiver && o1_type == EObjectType.OT_BALL)
             {
-                Ball b = (int)o1_type != -1 ? (o1 as Ball) : (o2 as Ball);
+                Ball b = o1_type != EObjectType.OT_INVALID ? (o1 as Ball) : (o2 as Ball);
                 if (!b.BucketSoundPlayed)
                 {
                     b.BucketSoundPlayed = true;
                     _string_builder_sound.Append("receiver");
                 }
             }
-            else if ((int)o1_type == -1 || (int)o2_type == -1)
+            else if (o1_type == EObjectType.OT_INVALID || o2_type == EObjectType.OT_INVALID)
             {
                 _string_builder_sound.Append("wood");
             }

@@ -30,7 +30,7 @@ namespace telvavo
             {
                 // Multiplayer entry 0 is the random level, followed by five fixed levels. This
                 // must stay consistent with LevelScreenShot and the "vali" mapping.
-                return IsMultiplayer ? 6 : 35;
+                return IsMultiplayer ? 6 : Globals.NB_SOLO_LEVELS;
             }
         }
 
@@ -182,7 +182,7 @@ namespace telvavo
             if(!IsMultiplayer)
                 return "levels_ss/" + string.Format("{0:d2}", i + 1);
 
-            if(i > 5)
+            if(i > Globals.NB_DUO_LEVELS)
                 return null;
 
             if(i == 0)
@@ -378,9 +378,7 @@ namespace telvavo
         {
             if(message == "back")
             {
-                // Game-mode ids 2 and 0 come from the wider game. Here 2 is used for "back" and 0
-                // to start the chosen level.
-                fgGame.Get.SetGameModeId(2);
+                fgGame.Get.SetGameModeId(Game1.GAME_MODE_MAINMENU);
                 return true;
             }
             else if(message == "vali")
@@ -400,7 +398,7 @@ namespace telvavo
                 else
                     GMGame.LevelId = _selection;
 
-                fgGame.Get.SetGameModeId(0);
+                fgGame.Get.SetGameModeId(Game1.GAME_MODE_GAME);
 
                 return true;
             }

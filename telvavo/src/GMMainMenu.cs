@@ -145,12 +145,12 @@ namespace telvavo
 						_content_loader.Add(ContentList.LevelSS.ToList(), "levels_ss/");
 						// Levels 1 to 35 each have a screenshot and a level file. The first five
 						// also have "M" variants, for example "levels_ss/M03" and "lvl/levelM03".
-						for (int i = 0; i < 35; ++i)
+						for (int i = 0; i < Globals.NB_SOLO_LEVELS; ++i)
 						{
 							_content_loader.Add(string.Format("levels_ss/{0:00}", i+1));
 							_content_loader.Add(string.Format("lvl/level{0:00}", i+1));
 
-							if (i < 5)
+							if (i < Globals.NB_DUO_LEVELS)
 							{
 								_content_loader.Add(string.Format("levels_ss/M{0:00}", i+1));
 								_content_loader.Add(string.Format("lvl/levelM{0:00}", i+1));

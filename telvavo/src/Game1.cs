@@ -93,7 +93,7 @@ namespace telvavo
 
 			_bloom_comp = new BloomComponent();
 			// Player count must be set before ResetDefault so the default list has two entries.
-			fgPlayers.NB_PLAYERS = 2;
+			fgPlayers.NB_PLAYERS = Globals.MAX_PLAYERS;
 			fgPlayers.ResetDefault();
 			_rankings = new Rankings();
 
@@ -189,12 +189,12 @@ namespace telvavo
 			{
 				// Older saves with fewer than 35 level slots are padded with fresh LevelSave
 				// entries, keeping existing progress in its original slot.
-				if (_save.Levels.Length < 35)
+				if (_save.Levels.Length < Globals.NB_SOLO_LEVELS)
 				{
 					LevelSave[] l = _save.Levels;
-					_save.Levels = new LevelSave[35];
+					_save.Levels = new LevelSave[Globals.NB_SOLO_LEVELS];
 					for (int i = 0; i < l.Length; ++i) _save.Levels[i] = l[i];
-					for (int i = l.Length; i < 35; ++i) _save.Levels[i] = new LevelSave();
+					for (int i = l.Length; i < Globals.NB_SOLO_LEVELS; ++i) _save.Levels[i] = new LevelSave();
 				}
 				Resolution.SetResolution(_save.ResolutionX, _save.ResolutionY, _save.FullScreen);
 			}

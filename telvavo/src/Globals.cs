@@ -176,7 +176,7 @@ namespace telvavo
             fgPhys.LinearDamping = 0;
             fgPhys.AngularDamping = 0;
             fgPhys.Friction = 0.2f;
-            fgPhys.Restitution = 0.8f;
+            fgPhys.Restitution = DEFAULT_RESTITUTION;
         }
 
         public void Init()
@@ -209,7 +209,7 @@ namespace telvavo
             PolygonShape box = new PolygonShape();
             // Pixel sizes become physics units by multiplying by 0.04 (25 px per unit). SetAsBox
             // takes half extents, so this 56 x 28 px piece is a box of half size 1.12 x 0.56.
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             _fixtures.Add(fixtures);
 
@@ -228,7 +228,7 @@ namespace telvavo
              
             CircleShape sphere = new CircleShape();
             // The 40 px sprite gives a radius of 20 px, which is 0.8 units.
-            sphere._radius = s / 2 * 0.04f;
+            sphere._radius = s / 2 * fgPhys.PIXEL2METER;
             fixtures.Add(fgPhysDyna.NewFixture(sphere));
             _fixtures.Add(fixtures);
 
@@ -244,7 +244,7 @@ namespace telvavo
             spr = new System.Collections.Generic.List<fgDrawSprite>();
             
             sphere = new CircleShape();
-            sphere._radius = s / 2 * 0.04f;
+            sphere._radius = s / 2 * fgPhys.PIXEL2METER;
             fixtures.Add(fgPhysDyna.NewFixture(sphere));
             _fixtures.Add(fixtures);
             
@@ -290,7 +290,7 @@ namespace telvavo
             for (int i = 0; i < triangle_sz; i++)
             {
                 points[i] = new Vector2((float)System.Math.Cos(ang) * radius + 1, -(float)System.Math.Sin(ang) * radius + 4);
-                points[i] *= 0.04f;
+                points[i] *= fgPhys.PIXEL2METER;
                 ang -= MathHelper.TwoPi / triangle_sz;
             }
             triangle.Set(points, triangle_sz);
@@ -320,7 +320,7 @@ namespace telvavo
             for (int i = 0; i < pentagon_sz; i++)
             {
                 points[i] = new Vector2((float)System.Math.Cos(ang) * radius, -(float)System.Math.Sin(ang) * radius + 1);
-                points[i] *= 0.04f;
+                points[i] *= fgPhys.PIXEL2METER;
                 ang -= MathHelper.TwoPi / pentagon_sz;
             }
             pentagon.Set(points, pentagon_sz);
@@ -341,7 +341,7 @@ namespace telvavo
             // This circle is built, but the slot added for this shape is null, so GetFixtures
             // returns null for the empty circle. Callers must handle that.
             sphere = new CircleShape();
-            sphere._radius = s / 2 * 0.04f;
+            sphere._radius = s / 2 * fgPhys.PIXEL2METER;
             fixtures.Add(fgPhysDyna.NewFixture(sphere));
             _fixtures.Add(null);
 
@@ -368,11 +368,11 @@ namespace telvavo
             // Two 32 x 16 px boxes, one offset (0, -14) px and one offset (-8, 8) px and rotated
             // by fgMath.HALF_PI, together form the plus outline. The sprite is 46 px tall to cover
             // both.
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2, new Vector2(0, -14) * 0.04f, 0);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2, new Vector2(0, -14) * fgPhys.PIXEL2METER, 0);
             fixtures.Add(fgPhysDyna.NewFixture(box));
 
             box = new PolygonShape();
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2, new Vector2(-8, 8) * 0.04f, fgMath.HALF_PI);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2, new Vector2(-8, 8) * fgPhys.PIXEL2METER, fgMath.HALF_PI);
             fixtures.Add(fgPhysDyna.NewFixture(box));
 
             _fixtures.Add(fixtures);
@@ -395,10 +395,10 @@ namespace telvavo
 
             // Two 32 x 16 px boxes are offset diagonally by h / 2 = 8 px in opposite directions,
             // forming a staggered pair. The sprite cell is 48 x 32.
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2, new Vector2(-h / 2, -h / 2) * 0.04f, 0);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2, new Vector2(-h / 2, -h / 2) * fgPhys.PIXEL2METER, 0);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             box = new PolygonShape();
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2, new Vector2(h / 2, h / 2) * 0.04f, 0);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2, new Vector2(h / 2, h / 2) * fgPhys.PIXEL2METER, 0);
             fixtures.Add(fgPhysDyna.NewFixture(box));
 
             _fixtures.Add(fixtures);
@@ -416,7 +416,7 @@ namespace telvavo
             w = 196;
             h = 16;
             box = new PolygonShape();
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             _fixtures.Add(fixtures);
 
@@ -430,7 +430,7 @@ namespace telvavo
             w = 106;  
             h = 16;
             box = new PolygonShape();
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             _fixtures.Add(fixtures);
 
@@ -444,12 +444,12 @@ namespace telvavo
             w = 128;
             h = 16;
             box = new PolygonShape();
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             box = new PolygonShape();
             // The second box swaps the extents, giving a 16 x 128 px vertical bar that crosses the
             // horizontal one.
-            box.SetAsBox(h * 0.04f / 2, w * 0.04f / 2);
+            box.SetAsBox(h * fgPhys.PIXEL2METER / 2, w * fgPhys.PIXEL2METER / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             
             _fixtures.Add(fixtures);
@@ -466,19 +466,19 @@ namespace telvavo
             // Three 16 x 60 px bars are each pushed out by half their length along their own
             // direction and rotated 0, 120 and 240 degrees, so they meet at the body origin. The
             // first is offset (0, 30) px, which is 1.2 units.
-            box.SetAsBox(w*0.04f/2, h * 0.04f / 2, new Vector2(0, (h * 0.04f / 2)) + new Vector2(0, 0), 0);
+            box.SetAsBox(w*fgPhys.PIXEL2METER/2, h * fgPhys.PIXEL2METER / 2, new Vector2(0, (h * fgPhys.PIXEL2METER / 2)), 0);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             
             ang = (float)System.Math.PI * 2f / 3f;
             Vector2 v = fgMath.GenerateRotationVector(ang + fgMath.HALF_PI);
             box = new PolygonShape();
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2, v * (h *0.04f / 2) + new Vector2(0, 0), ang);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2, v * (h *fgPhys.PIXEL2METER / 2), ang);
             fixtures.Add(fgPhysDyna.NewFixture(box));
 
             box = new PolygonShape();           
             ang *= 2;            
             v = fgMath.GenerateRotationVector(ang + fgMath.HALF_PI);
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2, v * h * 0.04f / 2 +new Vector2(0,0), ang);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2, v * h * fgPhys.PIXEL2METER / 2, ang);
             fixtures.Add(fgPhysDyna.NewFixture(box));
 
             _fixtures.Add(fixtures);
@@ -491,7 +491,7 @@ namespace telvavo
             s = 78;
             
             sphere = new CircleShape();
-            sphere._radius = s / 2 * 0.04f;
+            sphere._radius = s / 2 * fgPhys.PIXEL2METER;
             FixtureDef fx = fgPhysDyna.NewFixture(sphere);
             // A restitution above 1 makes each bounce leave faster than it arrived, overriding the
             // 0.8 default set in the constructor.
@@ -509,7 +509,7 @@ namespace telvavo
             h = w;
 
             box = new PolygonShape();
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2);
             fx = fgPhysDyna.NewFixture(box);
             fx.restitution = BUMPER_RESTITUTION;
             fixtures.Add(fx);
@@ -524,7 +524,7 @@ namespace telvavo
             s = 96;
 
             sphere = new CircleShape();
-            sphere._radius = s / 2 * 0.04f;
+            sphere._radius = s / 2 * fgPhys.PIXEL2METER;
             fx = fgPhysDyna.NewFixture(sphere);
             fixtures.Add(fx);
             _fixtures.Add(fixtures);
@@ -539,7 +539,7 @@ namespace telvavo
             w = 196;
             h = 16;
             box = new PolygonShape();
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             _fixtures.Add(fixtures);
 
@@ -554,7 +554,7 @@ namespace telvavo
             w = 40;
             h = 32;
             box = new PolygonShape();
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             _fixtures.Add(fixtures);
 
@@ -585,7 +585,7 @@ namespace telvavo
             w = 64;
             h = 32;
             box = new PolygonShape();
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             _fixtures.Add(fixtures);
 
@@ -603,15 +603,15 @@ namespace telvavo
             box = new PolygonShape();
             // Three 64 x 8 px walls, each offset by (64 - 8) / 2 = 28 px, form an open frame with
             // top, left and right sides and no bottom.
-            box.SetAsBox(w * 0.04f / 2, h * 0.04f / 2, new Vector2(0,-(w - h)/2)*0.04f, 0);
+            box.SetAsBox(w * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2, new Vector2(0,-(w - h)/2)*fgPhys.PIXEL2METER, 0);
             fixtures.Add(fgPhysDyna.NewFixture(box));
 
             box = new PolygonShape();
-            box.SetAsBox(h * 0.04f / 2, w * 0.04f / 2, new Vector2(-(w - h) / 2, 0) * 0.04f, 0);
+            box.SetAsBox(h * fgPhys.PIXEL2METER / 2, w * fgPhys.PIXEL2METER / 2, new Vector2(-(w - h) / 2, 0) * fgPhys.PIXEL2METER, 0);
             fixtures.Add(fgPhysDyna.NewFixture(box));
 
             box = new PolygonShape();
-            box.SetAsBox(h * 0.04f / 2, w * 0.04f / 2, new Vector2((w - h) / 2, 0) * 0.04f, 0);
+            box.SetAsBox(h * fgPhys.PIXEL2METER / 2, w * fgPhys.PIXEL2METER / 2, new Vector2((w - h) / 2, 0) * fgPhys.PIXEL2METER, 0);
             fixtures.Add(fgPhysDyna.NewFixture(box));
 
             _fixtures.Add(fixtures);
@@ -631,7 +631,7 @@ namespace telvavo
             box = new PolygonShape();
             // A single bar 3/8 of the frame width, 24 x 8 px, cut from the same cell origin as the
             // frame.
-            box.SetAsBox(w * (3.0f / 8) * 0.04f / 2, h * 0.04f / 2);
+            box.SetAsBox(w * (3.0f / 8) * fgPhys.PIXEL2METER / 2, h * fgPhys.PIXEL2METER / 2);
             fixtures.Add(fgPhysDyna.NewFixture(box));
             _fixtures.Add(fixtures);
 

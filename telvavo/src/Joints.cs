@@ -122,14 +122,15 @@ namespace telvavo
             for (int i = 0; i < _dist_joints.Count; ++i)
             {
                 DistanceJoint dj = _dist_joints[i].GetDistanceJoint();
-                Vector2 p0 = dj.GetAnchorA() * 25.0f;
-                Vector2 p1 = dj.GetAnchorB() * 25.0f;
-                // For a bumper the line ends at the body's centre rather than at its anchor.
+                Vector2 p0 = dj.GetAnchorA() * fgPhys.METER2PIXEL;
+                Vector2 p1 = dj.GetAnchorB() * fgPhys.METER2PIXEL;
+                // For a scenery object (OT_OBJECT) the line ends at the body's centre rather than at
+                // its anchor.
                 if((dj.GetBodyA().GetUserData() is Ball) && (dj.GetBodyA().GetUserData() as Ball).ObjectType == EObjectType.OT_OBJECT)
-                    p0 = dj.GetBodyA().Position * 25.0f;
+                    p0 = dj.GetBodyA().Position * fgPhys.METER2PIXEL;
 
                 if ((dj.GetBodyB().GetUserData() is Ball) && (dj.GetBodyB().GetUserData() as Ball).ObjectType == EObjectType.OT_OBJECT)
-                    p1 = dj.GetBodyB().Position * 25.0f;
+                    p1 = dj.GetBodyB().Position * fgPhys.METER2PIXEL;
 
                 // The shared RoundLines list is written in place by index. It must hold at least
                 // as many entries as there are distance joints.
@@ -159,8 +160,8 @@ namespace telvavo
             foreach (fgPhysJoint pj in _dist_joints)
             {
                 DistanceJoint dj = pj.GetDistanceJoint();
-                Vector2 p0 = dj.GetAnchorA() * 25.0f;
-                Vector2 p1 = dj.GetAnchorB() * 25.0f;
+                Vector2 p0 = dj.GetAnchorA() * fgPhys.METER2PIXEL;
+                Vector2 p1 = dj.GetAnchorB() * fgPhys.METER2PIXEL;
                 float dist = fgMath.DistancePointSegment(mousePos, p0, p1, true);
                 // Negative distances are ignored.
                 if (dist < fThreshold && dist >= 0.0f)
@@ -192,7 +193,7 @@ namespace telvavo
             {
                 DistanceJoint dj = pj.GetDistanceJoint();
                 ld.JointDefs.Add(new swg12Shared.JointDef(JointType.Distance, GMGame.Get.Balls.FindBallIdFromBody(dj.GetBodyA()), GMGame.Get.Balls.FindBallIdFromBody(dj.GetBodyB()),
-                    dj.LocalAnchorA * 25.0f, dj.LocalAnchorB * 25.0f));
+                    dj.LocalAnchorA * fgPhys.METER2PIXEL, dj.LocalAnchorB * fgPhys.METER2PIXEL));
             }
         }
     }

@@ -258,7 +258,7 @@ namespace telvavo
 				ProfInfo profile = fgProfile.Get.BeginProf("GenCurve");
 				// While the malus timer runs, the predicted curve is generated with 0.15 instead
 				// of 3.0, giving a much shorter preview.
-				CurveGen.GeneratePhysCurve(this, _angle, _disable_curve_gen_malus_time> 0.0f? 0.15f:3.0f, true);
+				CurveGen.GeneratePhysCurve(this, _angle, _disable_curve_gen_malus_time> 0.0f? 0.15f:Globals.MAX_CURVE_LENGTH, true);
 				profile.EndProf();
 			}
 
@@ -354,16 +354,16 @@ namespace telvavo
 		private void _UpdateInput(float delta_time)
 		{
 			GamePadState gps = fgInput.Get.GetPadState(_player_index);
-			float add_angle = (gps.ThumbSticks.Left.X * 2.0f + gps.ThumbSticks.Right.X * 2.0f);
+			float add_angle = (gps.ThumbSticks.Left.X * NORMAL_LAUNCHER_SPEED + gps.ThumbSticks.Right.X * NORMAL_LAUNCHER_SPEED);
 			add_angle += (gps.DPad.Left == ButtonState.Pressed? -1.0f :
 				(gps.DPad.Right == ButtonState.Pressed? 1.0f:0.0f)) * SLOW_LAUNCHER_SPEED;
 
-			float add_angle2 = (gps.ThumbSticks.Left.Y * 2.0f + gps.ThumbSticks.Right.Y * 2.0f);
+			float add_angle2 = (gps.ThumbSticks.Left.Y * NORMAL_LAUNCHER_SPEED + gps.ThumbSticks.Right.Y * NORMAL_LAUNCHER_SPEED);
 			add_angle2 += (gps.DPad.Up == ButtonState.Pressed? -1.0f :
 				(gps.DPad.Down == ButtonState.Pressed? 1.0f : 0.0f)) * SLOW_LAUNCHER_SPEED;
 
 			add_angle += (fgInput.Get.IsKeyDown(Keys.Left) ? -1.0f :
-				(fgInput.Get.IsKeyDown(Keys.Right) ? 1.0f : 0.0f)) * 2.0f;
+				(fgInput.Get.IsKeyDown(Keys.Right) ? 1.0f : 0.0f)) * NORMAL_LAUNCHER_SPEED;
 
 			// Add angle triggers.
 			if (_setup == ELauncherSetup.MIDDLE_LEFT ||
@@ -436,7 +436,7 @@ namespace telvavo
 
 		public void MalusDisableCurveGen()
 		{
-			_disable_curve_gen_malus_time = 15.0f;
+			_disable_curve_gen_malus_time = Globals.BONUS_CURVEGEN_DISABLE_TIME;
 		}
 
 		public void PrepareNewLaunch()
@@ -449,8 +449,8 @@ namespace telvavo
 			{
 				_cur_ball = _next_ball;
 				// Passing the current colour asks for a different colour for the next ball.
-				// (EBallColor)(-1) is passed when there is no current ball.
-				EBallColor new_col = GMGame.Get.Balls.GetRandomAvailableColor(_cur_ball != null ? _cur_ball.BallColor : (EBallColor)(-1), ColorList);
+				// COL_INVALID is passed when there is no current ball.
+				EBallColor new_col = GMGame.Get.Balls.GetRandomAvailableColor(_cur_ball != null ? _cur_ball.BallColor : EBallColor.COL_INVALID, ColorList);
 				_next_ball = GMGame.Get.Balls.GetNewBall(EBallShape.BIG_CIRCLE_A, EPosType.PT_ONLAUNCHER, new_col);
 				if (_next_ball != null)
 				{

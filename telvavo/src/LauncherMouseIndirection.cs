@@ -236,7 +236,7 @@ namespace telvavo
             }
             // x_coef * 1280 is 32 px and y_coef * 720 is 30 px, the same spacing used by
             // FindAngleFromWishedDestination.
-            Rectangle r = new Rectangle( (int)( i * x_coef * 1280f - size ), (int)( j * y_coef * 720f - size ), size * 2 + 1, size * 2 + 1 );
+            Rectangle r = new Rectangle( (int)( i * x_coef * velralix.fgGame.ScreenWidth - size ), (int)( j * y_coef * velralix.fgGame.ScreenHeight - size ), size * 2 + 1, size * 2 + 1 );
             velralix.fgDebug.Get.DrawFillRectangle( r, angles[i, j] == UNSET ? Color.Red : Color.Green, true );
           }
         }
@@ -248,8 +248,8 @@ namespace telvavo
     {
       // A 1280x720 screen is split into 40x24 spans, giving 32 px by 30 px cells. For dest (100,
       // 50), that is cell x = 3, y = 1.
-      float x_cel = 1280f / ( x_sections - 1 );
-      float y_cel = 720f / ( y_sections - 1 );
+      float x_cel = (float)velralix.fgGame.ScreenWidth / ( x_sections - 1 );
+      float y_cel = (float)velralix.fgGame.ScreenHeight / ( y_sections - 1 );
       int x = (int)(dest.X / x_cel);
       int y = (int)(dest.Y / y_cel);
       // The index stops at the second-to-last cell so that x + 1 and y + 1 stay inside the array,

@@ -94,7 +94,7 @@ namespace telvavo
 					int the_other_player = half_balls - cur_player;
 					List<Ball> balls_list = new List<Ball>();
 					List<EBallColor> colors_list = new List<EBallColor>();
-					for (int j = 1; j <= 4; ++j)
+					for (int j = (int)EBallColor._FIRST_COLOR; j <= (int)EBallColor._LAST_COLOR; ++j)
 					{
 						List<Ball> l = new List<Ball>();
 						for (int k = 0; k < balls.BallsList.Count; ++k)

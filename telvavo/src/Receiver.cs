@@ -231,7 +231,7 @@ namespace telvavo
 
             FixtureDef f1 = fgPhysDyna.NewFixture(bottom);
             f1.userData = this;
-            f1.restitution = 0.15f;
+            f1.restitution = Globals.RECEIVER_RESTITUTION;
 
             var f2 = fgPhysDyna.NewFixture(left);
             f2.restitution = 0.0f;
@@ -338,7 +338,7 @@ namespace telvavo
                         else
                         {
                             // Mirrors around the centre of a 1280-wide screen.
-                            to = 1280f - to;
+                            to = fgGame.ScreenWidth - to;
                         }
                     }
 
@@ -523,17 +523,17 @@ namespace telvavo
             // Every non-normal scale restarts a 20-second timer. Requesting 1 leaves any running
             // timer to expire on its own.
             if(_wished_scale != 1.0f)
-                _time_before_back_to_normal_scale = 20;
+                _time_before_back_to_normal_scale = Globals.TIME_BEFORE_BACK_TO_NORMAL_SCALE;
         }
 
         public void SetInvert()
         {
-            _time_inverting_controls = 20;
+            _time_inverting_controls = Globals.TIME_INVERTING_CONTROLS;
         }
 
         public void BonusGuard()
         {
-            _time_bonus_guard = 20;
+            _time_bonus_guard = Globals.TIME_BONUS_GUARD;
         }
 
         public bool IsGuardDyna(Body body)
@@ -627,7 +627,7 @@ namespace telvavo
                     if (is_neutralized)
                     {
                         ball.Dyna.SetFilter(GMGame.Get.GetCollisionGroup(CollisionGroup.BALL_ONLY_BUCKET));
-                        ball.Dyna.SetRestitution(0.25f);
+                        ball.Dyna.SetRestitution(Globals.IN_BUCKET_RESTITUTION);
                     }
                 }
             }

@@ -20,7 +20,7 @@ namespace telvavo
         private const int BRONZE_MEDAL_POINTS = 500000;
         private const int SILVER_MEDAL_POINTS = 1000000;
         private const int GOLD_MEDAL_POINTS = 2000000;
-        private const int THE_END_NBLEVELS = 35;
+        private const int THE_END_NBLEVELS = Globals.NB_SOLO_LEVELS;
 
         /// <summary>
         /// Indexed by (int)ERewards, and must stay parallel to s_RewardChars: same length and
@@ -128,7 +128,7 @@ namespace telvavo
                     }
                     // Icons come from the unlocked/locked state; only the focused logo gets its
                     // title, description and date text. Index 15 ("UNK") is the locked glyph.
-                    string icon = unlocked ? s_RewardChars[i] : s_RewardChars[15];//locked
+                    string icon = unlocked ? s_RewardChars[i] : s_RewardChars[(int)ERewards.UNKNOWN];//locked
                     fgInterface.Get.DrawText(sb, _icons_font, pos + md.Items[k].Pos, icon, md.Items[k].TextAlignment, new Color(255, 255, 255, (int)alpha));
                     ++i;
                 }

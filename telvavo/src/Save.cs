@@ -21,10 +21,10 @@ namespace telvavo
     [Serializable]
     public class Save
     {
-        public bool[] RewardsUnlocked = new bool[16];
-        public long[] RewardsUnlockedDate = new long[16];
+        public bool[] RewardsUnlocked = new bool[(int)ERewards.NB_REWARDS];
+        public long[] RewardsUnlockedDate = new long[(int)ERewards.NB_REWARDS];
         // SHALL BE ON ADDING LEVELS
-        public LevelSave[] Levels = new LevelSave[35];
+        public LevelSave[] Levels = new LevelSave[Globals.NB_SOLO_LEVELS];
         public Guid Guid = Guid.Empty;        // internal player ID, do not display for players
         public string Mail = "";
         public string Name = "";
@@ -59,7 +59,7 @@ namespace telvavo
         public int NbRewardsUnlocked {
             get {
                 int nb = 0;
-                for (int i = 0; i < 16; i++)
+                for (int i = 0; i < (int)ERewards.NB_REWARDS; i++)
                     if (RewardsUnlocked[i])
                         nb++;
                 return nb;
@@ -68,7 +68,7 @@ namespace telvavo
         public int RewardsBitField {
             get {
                 int val = 0;
-                for (int i = 0; i < 16; i++)
+                for (int i = 0; i < (int)ERewards.NB_REWARDS; i++)
                     if (RewardsUnlocked[i])
                         val += 1 << i;
                 return val;

@@ -88,8 +88,8 @@ namespace telvavo
 		
 		private int _multiplier_steps = 0;
 		
-		private fgDrawSprite[] _multi_lights = new fgDrawSprite[5];
-		private fgDrawSprite[] _multi_steps = new fgDrawSprite[4];
+		private fgDrawSprite[] _multi_lights = new fgDrawSprite[Globals.MAX_MULTIPLIER];
+		private fgDrawSprite[] _multi_steps = new fgDrawSprite[Globals.MULTIPLIER_STEPS_PER_LEVEL];
 		
 		/// <summary>
 		/// This can go negative once the time runs out. Callers that display it clamp it to zero.
@@ -100,7 +100,7 @@ namespace telvavo
 		/// Every 4 steps raise the multiplier by one. Steps are clamped to 0..16, so the value runs
 		/// from 1 to 5 (e.g. 9 steps give x3, and 16 steps give x5).
 		/// </summary>
-		public int MultiplierValue { get { int modulo4 = _multiplier_steps / 4; return modulo4 + 1; }}
+		public int MultiplierValue { get { return _multiplier_steps / Globals.MULTIPLIER_STEPS_PER_LEVEL + 1; }}
 		
 		public Stats BallStat { get { return _cur_ball; }}
 		public Stats LevelStat { get { return _cur_level; }}
@@ -280,10 +280,10 @@ namespace telvavo
 				// The value 16 is the only one where the multiplier reaches x5 and steps % 4 is 0.
 				// In that case all four step sprites are forced on so the gauge shows full instead
 				// of empty.
-				int displayed_modulo_4 = _multiplier_steps % 4;
+				int displayed_modulo_4 = _multiplier_steps % Globals.MULTIPLIER_STEPS_PER_LEVEL;
 				int displayed_value = MultiplierValue;
-				if (displayed_value == 5)
-					displayed_modulo_4 = 4;
+				if (displayed_value == Globals.MAX_MULTIPLIER)
+					displayed_modulo_4 = Globals.MULTIPLIER_STEPS_PER_LEVEL;
 			
 				for (int i = 0; i < displayed_modulo_4; i++)
 				{
@@ -304,8 +304,8 @@ namespace telvavo
                 {
                     // Once all bloom balls are found, the multiplier lights stop showing the value
                     // and instead cycle one light at a time, 15 times per second.
-                    int blink_index = ((int)(_elapsed_time * 15)) % 5;
-                    for (int i = 0; i < 5; i++)
+                    int blink_index = ((int)(_elapsed_time * 15)) % Globals.MAX_MULTIPLIER;
+                    for (int i = 0; i < Globals.MAX_MULTIPLIER; i++)
                     {
                         if (i == blink_index)
                             sb.Draw(_multi_lights[i].GetTexture(), new Vector2(_multi_lights[i].SourceUV.X - 257 + 799, _multi_lights[i].SourceUV.Y - 291), _multi_lights[i].SourceUV, Color.White);
@@ -336,7 +336,7 @@ namespace telvavo
 				if (GMGame.Get.Launchers.LaunchersList[0].TimeDisableCurveGen > 0 && GMGame.Get.Launchers.LaunchersList[0].TimeDisableCurveGen < tr)
 				{
 					tr = GMGame.Get.Launchers.LaunchersList[0].TimeDisableCurveGen;
-					tr_bonus = EBonus._FIRST_BONUS_MULTI_;
+					tr_bonus = EBonus.DISABLE_CURVEGEN;
 				}
 							
 				if (GMGame.Get.Receivers.ReceiversList[0].TimeGuard > 0 && GMGame.Get.Receivers.ReceiversList[0].TimeGuard < tr)
@@ -448,7 +448,7 @@ namespace telvavo
 
 			if (_cur_ball.CaughtBalls == 0)
 			{
-				AddToMultiplier(-4);
+				AddToMultiplier(-Globals.MULTIPLIER_STEPS_PER_LEVEL);
 			}
 			
 			if (_cur_ball.MatchingBloomCollisions >= 2)
@@ -504,11 +504,11 @@ namespace telvavo
 				if (ball.BloomBall)
 				{
 					_cur_ball.CaughtBloomBalls++;
-					score = 1000 * MultiplierValue;
+					score = Globals.PTS_BALL_RECEIVED_BLOOM * MultiplierValue;
 				}
 				else
 				{
-					score = 100 * MultiplierValue;
+					score = Globals.PTS_BALL_RECEIVED * MultiplierValue;
 				}
 				
 				_cur_ball.Score += score;
@@ -560,14 +560,14 @@ namespace telvavo
 					// The first matching hit on a bloom ball is worth 1000. Each earlier matching
 					// hit of this launch adds 50, and the total is times the multiplier (e.g. the
 					// 3rd match at x2 gives (1000+100)*2 = 2200).
-					score = (1000 + 50*(_cur_ball.MatchingCollisions-1)) * MultiplierValue;
+					score = (Globals.PTS_MATCHING_COLLISION_BLOOM + Globals.PTS_MATCHING_COLLISION*(_cur_ball.MatchingCollisions-1)) * MultiplierValue;
 					_cur_ball.MatchingBloomCollisions++;
 				}
 				else
 				{
 					// Matching hits grow with the chain within one launch. The 1st is 50, the 2nd
 					// is 100, and so on, times the multiplier.
-					score = 50*_cur_ball.MatchingCollisions * MultiplierValue;
+					score = Globals.PTS_MATCHING_COLLISION*_cur_ball.MatchingCollisions * MultiplierValue;
 				}
 				
 				_cur_ball.Score += score;
@@ -609,13 +609,13 @@ namespace telvavo
 
 		public void ExtraPointsBonusCaught(Bonus b)
 		{
-			_LaunchPointsAnim(b.Position, 5000, EBallColor.RED);
-			_cur_ball.Score += 5000;
+			_LaunchPointsAnim(b.Position, Globals.BONUS_EXTRA_POINTS, EBallColor.RED);
+			_cur_ball.Score += Globals.BONUS_EXTRA_POINTS;
 		}
 		
 		public void ExtraTimeBonusCaught()
 		{
-			AddBonusTime(30);
+			AddBonusTime(Globals.BONUS_EXTRA_TIME);
 		}
 		
 		public void CheckForNiceShotsAndDrawAnimTexts(object o1, object o2, Vector2 contact_point, bool b_match, int base_score)

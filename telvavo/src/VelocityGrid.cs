@@ -426,7 +426,7 @@ namespace telvavo
 
             // Pulses between 0.2 and 1.0. Bloom balls, and balls whose ghost is a bloom ball,
             // blend toward white by the remaining amount.
-            float coef_loop = (float)System.Math.Sin(_time * 50.0f / (float)(2 * System.Math.PI)) * 0.4f + 0.6f;
+            float coef_loop = (float)System.Math.Sin(_time * 50.0f / velralix.fgMath.TWO_PI) * 0.4f + 0.6f;
             float coef_loop2 = 1.0f - coef_loop;
 
             Microsoft.Xna.Framework.Vector3 white = Microsoft.Xna.Framework.Vector3.One * coef_loop2;
@@ -567,7 +567,7 @@ namespace telvavo
                                             // from the node, in pixels, is the gap to the shape's
                                             // edge.
                                             Microsoft.Xna.Framework.Vector2 cut = ((1 - raycast_output.fraction) * raycast_input.p1 + raycast_output.fraction * raycast_input.p2);
-                                            dist_line = (raycast_input.p1 - cut).Length() * 25.0f;
+                                            dist_line = (raycast_input.p1 - cut).Length() * velralix.fgPhys.METER2PIXEL;
 
                                             if (dist_line >= 12)
                                             {

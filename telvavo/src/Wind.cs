@@ -114,7 +114,7 @@ namespace telvavo
                 LineEmitter l = (LineEmitter)pe[0];
                 l.Budget = (int)dist;
                 l.Length = dist;
-                l.Angle = fgMath.ComputeAngleWithVector100(_direction) + (float)Math.PI /2.0f;
+                l.Angle = fgMath.ComputeAngleWithVector100(_direction) + fgMath.HALF_PI;
                 float release = _force * 0.5f;
                 l.ReleaseImpulse = _direction * release;
                 l.Term = Math.Abs(_max_dist / release) ;
