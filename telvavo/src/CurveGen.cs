@@ -71,8 +71,8 @@ namespace telvavo
             x = 359;
             for( int i = 0; i < x; i++ )
             {
-                _cx.Keys.Add( new CurveKey((float)i, (float)0.0 ));
-                _cy.Keys.Add( new CurveKey((float)i, (float)0.0 ));
+                _cx.Keys.Add( new CurveKey((float)i, 0f ));
+                _cy.Keys.Add( new CurveKey((float)i, 0f ));
             }
         }       
         

@@ -134,12 +134,12 @@ namespace telvavo
                 }
             }
             // The cast assumes every focusable item on this page is a fgMenuText.
-            if(md.FocusedButton != null && ((fgMenuText)md.FocusedButton).Id != "Back")
+            if(md.FocusedButton != null && md.FocusedButton.Id != "Back")
             {
                 // Pulses the selection glyph's alpha between 0.4 and 1.0 of the dialog alpha, for
                 // example 255 gives about 102 to 255, at 10 radians per second.
                 alpha = (byte)(alpha * ((float)Math.Sin(fgGame.Get.GameTime.TotalGameTime.TotalSeconds * 10.0) * .3F + .7f));
-                fgInterface.Get.DrawText(sb, _icons_font, pos + ((fgMenuText)md.FocusedButton).Pos + new Vector2(0, 12), s_RewardChars[16], ((fgMenuText)md.FocusedButton).TextAlignment, new Color(255, 255, 255, (int)alpha));
+                fgInterface.Get.DrawText(sb, _icons_font, pos + md.FocusedButton.Pos + new Vector2(0, 12), s_RewardChars[16], md.FocusedButton.TextAlignment, new Color(255, 255, 255, (int)alpha));
             }
             // With nothing focused, the title and description are set to a single space instead of
             // left empty, and the hint text takes their place.
